@@ -1,9 +1,9 @@
 using System;
 
 
-using TorvaZa.ConnectedComponentsWorkbench;
-using TorvaZa.ConnectedComponentsWorkbench.CCWSingletons;
-using TorvaZa.ConnectedComponentsWorkbench.InfoModelBase;
+using FenlevioAutomation.ConnectedComponentsWorkbench;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using SELDALOR.ShellExtensions;
 
 namespace SELDALOR.Vsx

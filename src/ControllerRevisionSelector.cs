@@ -1,6 +1,6 @@
-using TorvaZa.ConnectedComponentsWorkbench.InfoModelBase;
-using TorvaZa.ConnectedComponentsWorkbench.Micro800.Globalization;
-using TorvaZa.ConnectedComponentsWorkbench.Utilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
+using SELDALOR.Micro800.Globalization;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Utilities;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -84,7 +84,7 @@ namespace SELDALOR.Vsx
 
         private void OnHelpClicked(object sender, EventArgs e)
         {
-            Utility.DisplayF1HelpTopic("ControllerRevisionSelectorCtrl");
+            FenlevioAutomation.ConnectedComponentsWorkbench.Utilities.Utility.DisplayF1HelpTopic("ControllerRevisionSelectorCtrl");
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using SELDALOR.NavigationService;
 using SELDALOR.Framework.Types;
-using TorvaZa.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.DataProtectionUI;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.DataProtectionUI;
 
 namespace SELDALOR.Vsx
 {

@@ -9,7 +9,7 @@ using SELDALOR.UI.Framework;
 using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
 
-using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800Controller;
+using SELDALOR.Micro800Controller;
 using System.Linq;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUI;
 using System.Windows.Threading;
@@ -105,7 +105,7 @@ namespace SELDALOR.Vsx
         {
             // The last argument false means no tool window is created here; when none exists yet,
             // nothing is done.
-            var parentTW = CCWVsxPackage.Instance.FindToolWindow(typeof(DeviceWindow), 0, false);
+            var parentTW = CcwVsxPackage.Instance.FindToolWindow(typeof(DeviceWindow), 0, false);
 
             if (parentTW != null)
             {

@@ -201,7 +201,7 @@ namespace SELDALOR.Vsx
          // Wiring is created only for a valid plug-in whose type asks for default wiring. Every
          // other case removes whatever complex device the slot had, so the slot is never left with
          // stale wiring.
-         if (upIOModule != null && (pluginId != PPICDConstants.UPPlugIn_SLOT_INVALID) && !UPIODevice.NotCreateUPIOWiringByDefault(upIOModule, slot))
+         if (upIOModule != null && (pluginId != PPICDConstants.UPPlugIn_SLOT_INVALID) && !UPIODevice.CanCreateVariablesForHSCModule(upIOModule, slot))
          {
             UPIODevice.Create(upIOModule, slot);
             ActivateDeviceWindow();

@@ -4,11 +4,12 @@ using log4net;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using TorvaZa.ConnectedComponentsWorkbench;
-using TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
-using TorvaZa.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
+using FenlevioAutomation.ConnectedComponentsWorkbench;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
 using System.Runtime.Versioning;
-using TorvaZa.ConnectedComponentsWorkbench.Utilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Utilities;
+using TorvaZa = FenlevioAutomation;
 
 namespace SELDALOR.Vsx
 {

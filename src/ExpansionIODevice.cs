@@ -18,8 +18,9 @@ using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetad
 using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 using SELDALOR.IOFramework;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
+using SELDALOR.Vsx;
 
-namespace SELDALOR.Vsx
+namespace SELDALOR.Micro800CamLibrary
 {
     public static class ExpansionIODevice
     {

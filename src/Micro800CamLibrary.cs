@@ -29,8 +29,9 @@ using System.Threading;
 using System.Windows.Forms;
 using SELDALOR.CatalogService;
 using Microsoft.VisualStudio.Shell;
+using Micro800Factory = SELDALOR.Vsx.Micro800Factory;
 
-namespace SELDALOR.Vsx
+namespace SELDALOR.Micro800CamLibrary
 {
     public class Micro800CamLibrary : Isa5Library, IDeviceCatalogCompatibility, IVariableConsumer
     {
@@ -111,7 +112,7 @@ namespace SELDALOR.Vsx
             int para3 = -1;
             // Only complex numbers of 201 and above are checked for status or control variables,
             // so complex 200 ("X0") is always named as a plain point.
-            if (nComplex >= 201 && ExpansionIODevice.IsExpansionStatusOrControlVariable(nComplex - 200, nChannel, out pointGroup, out para3, strDirection))
+            if (nComplex >= 201 && ExpansionIODevice.IsExpansionStatusOrControlVariable(nComplex - 200, nChannel, ref pointGroup, ref para3, strDirection))
             {
                 // The two-digit pad turns a point number like 3 into "03".
                 return string.Format("_IO_{0}_{1}_{2,2:00}", para1, pointGroup, para3);

@@ -3,13 +3,14 @@ using Microsoft.VisualStudio.CommandBars;
 using Microsoft.VisualStudio.Shell;
 using SELDALOR.Logger;
 using SELDALOR.Micro800.Globalization;
-using TorvaZa.ConnectedComponentsWorkbench.CCWUtilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
 using System;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows.Interop;
+using TorvaZa = FenlevioAutomation;
 
 namespace SELDALOR.Vsx
 {

@@ -7,9 +7,9 @@ using ISaGRAF.ISaGRAF5.Nodes;
 using SELDALOR.CCWShellUtilities;
 using SELDALOR.OrganizerPackage;
 using SELDALOR.RunModeDownload;
-using TorvaZa.ConnectedComponentsWorkbench;
-using TorvaZa.ConnectedComponentsWorkbench.CCWUtilities;
-using TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using FenlevioAutomation.ConnectedComponentsWorkbench;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 
 namespace SELDALOR.Vsx
 {

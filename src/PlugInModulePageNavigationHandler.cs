@@ -4,8 +4,9 @@ using SELDALOR.Framework.Types;
 using SELDALOR.Micro800.Globalization;
 using SELDALOR.NavigationService;
 using SELDALOR.UI.Framework;
-using TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
-using TorvaZa.ConnectedComponentsWorkbench.Utilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Utilities;
+using TorvaZa = FenlevioAutomation;
 
 namespace SELDALOR.Vsx
 {

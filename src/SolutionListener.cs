@@ -8,12 +8,13 @@ using SELDALOR.CCWShellUtilities;
 using SELDALOR.Micro800Controller;
 using SELDALOR.RunModeDownload;
 using SELDALOR.UI.Framework;
-using TorvaZa.ConnectedComponentsWorkbench;
-using TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
-using TorvaZa.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
-using TorvaZa.ConnectedComponentsWorkbench.Utilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Utilities;
 using System.Reflection;
 using ISaGRAF.Acf.Globalization;
+using TorvaZa = FenlevioAutomation;
 
 namespace SELDALOR.Vsx
 {
@@ -109,7 +110,7 @@ namespace SELDALOR.Vsx
             // The IO lock feature is registered only when both the feature service and a device
             // node exist. The matrix may still be null.
             ISaGRAF.Acf.Core.Rights.IAcfFeatureMatrix matrix = Package.GetGlobalService(typeof(ISaGRAF.Acf.Core.Rights.SAcfFeatureMatrix)) as ISaGRAF.Acf.Core.Rights.IAcfFeatureMatrix;
-            FeatureMatrix.ICcwFeatureMatrixService service = Package.GetGlobalService(typeof(FeatureMatrix.ICcwFeatureMatrixService)) as FeatureMatrix.ICcwFeatureMatrixService;
+            SELDALOR.FeatureMatrix.ICcwFeatureMatrixService service = Package.GetGlobalService(typeof(SELDALOR.FeatureMatrix.ICcwFeatureMatrixService)) as SELDALOR.FeatureMatrix.ICcwFeatureMatrixService;
             if (service != null)
             {
                 ISaGRAF.Acf.Control.Network.IAcfDeviceNode node = Micro800Utility.GetMicro800Device() as ISaGRAF.Acf.Control.Network.IAcfDeviceNode;
@@ -196,7 +197,7 @@ namespace SELDALOR.Vsx
             ExpansionAdvancedSettingsWindow.Instance.CloseWindow();
             ScanCycleChartWindow.Instance.CloseWindow();
 
-            FeatureMatrix.ICcwFeatureMatrixService service = Package.GetGlobalService(typeof(FeatureMatrix.ICcwFeatureMatrixService)) as FeatureMatrix.ICcwFeatureMatrixService;
+            SELDALOR.FeatureMatrix.ICcwFeatureMatrixService service = Package.GetGlobalService(typeof(SELDALOR.FeatureMatrix.ICcwFeatureMatrixService)) as SELDALOR.FeatureMatrix.ICcwFeatureMatrixService;
             if (service != null)
             {
                 // This key must match the one the registered IO lock feature uses.

@@ -12,8 +12,9 @@ using ISaGRAF.ISaGRAF5.DeviceManagement;
 using ISaGRAF.Acf.Control;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetadata;
 using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using SELDALOR.Vsx;
 
-namespace SELDALOR.Vsx
+namespace SELDALOR.Micro800CamLibrary
 {
     /// <summary>
     /// Adds, finds and removes plug-in I/O module entries in the resource. Each module is one

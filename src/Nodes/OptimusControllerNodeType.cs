@@ -21,11 +21,12 @@ using ISaGRAF.ISaGRAF5.Control;
 using ISaGRAF.ISaGRAF5.Nodes;
 using ISaGRAF.ISaGRAF5.Tree;
 using SELDALOR.CCWShellUtilities;
-using TorvaZa.ConnectedComponentsWorkbench.CCWSingletons;
-using TorvaZa.ConnectedComponentsWorkbench.InfoModelBase;
-using TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
-using TorvaZa.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
-using TorvaZa.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
+using TorvaZa = FenlevioAutomation;
 
 namespace SELDALOR.Vsx.Nodes
 {

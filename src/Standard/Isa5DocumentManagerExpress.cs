@@ -10,6 +10,7 @@ namespace SELDALOR.Vsx.Standard
     using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
     using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
     using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetadata;
+    using InfoModelBase = FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 
     /// <summary>
     /// Implementation for Expression Programming Ex Edition.

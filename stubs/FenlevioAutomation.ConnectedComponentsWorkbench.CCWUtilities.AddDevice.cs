@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities.AddDevice
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.ConfigPresenter
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.DataAccessor
+{
+    public class NsPlaceholder__ { }
+}

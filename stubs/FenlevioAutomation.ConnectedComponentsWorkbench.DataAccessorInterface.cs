@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.DataAccessorInterface
+{
+    public class NsPlaceholder__ { }
+}

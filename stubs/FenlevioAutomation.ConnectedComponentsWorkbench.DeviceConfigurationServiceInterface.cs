@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationServiceInterface
+{
+    public class NsPlaceholder__ { }
+}

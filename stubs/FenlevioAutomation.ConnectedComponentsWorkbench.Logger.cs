@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.Logger
+{
+    public class NsPlaceholder__ { }
+}

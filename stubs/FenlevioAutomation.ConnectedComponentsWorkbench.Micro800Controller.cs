@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800Controller
+{
+    public class NsPlaceholder__ { }
+}

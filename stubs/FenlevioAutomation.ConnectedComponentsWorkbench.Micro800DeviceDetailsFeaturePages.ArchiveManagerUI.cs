@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.ArchiveManagerUI
+{
+    public class NsPlaceholder__ { }
+}

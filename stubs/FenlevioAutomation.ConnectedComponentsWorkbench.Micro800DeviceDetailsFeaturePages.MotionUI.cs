@@ -1,0 +1,9 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.MotionUI
+{
+    public class MotionPageCreator
+    {
+        public FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.WPFControlContainer GetMotionStatusControl() { return default; }
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUI.ProjectSetting
+{
+    public class NsPlaceholder__ { }
+}

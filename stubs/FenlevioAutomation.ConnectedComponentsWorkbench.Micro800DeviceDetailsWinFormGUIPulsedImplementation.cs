@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUIPulsedImplementation
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace FenlevioAutomation.ConnectedComponentsWorkbench
+{
+    public class NsPlaceholder__ { }
+}

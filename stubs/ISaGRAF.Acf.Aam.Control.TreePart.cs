@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Aam.Control.TreePart
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Aam.Resources
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Aam
+{
+    public class NsPlaceholder__ { }
+}

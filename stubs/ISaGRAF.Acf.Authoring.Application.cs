@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Authoring.Application
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.CommonServices
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Control.Aam
+{
+    public class NsPlaceholder__ { }
+}

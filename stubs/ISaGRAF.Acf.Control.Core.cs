@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Control.Core
+{
+    public class NsPlaceholder__ { }
+}

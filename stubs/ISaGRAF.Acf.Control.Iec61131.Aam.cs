@@ -1,0 +1,9 @@
+using System;
+
+namespace ISaGRAF.Acf.Control.Iec61131.Aam
+{
+    public enum SymbolTableClasses
+    {
+        Function,
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.DataImport
+{
+    public class NsPlaceholder__ { }
+}

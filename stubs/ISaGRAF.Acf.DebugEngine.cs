@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.DebugEngine
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Editing
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Fmi.Authoring
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.ProjectType.Authoring
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.ProjectType.Nodes
+{
+    public class NsPlaceholder__ { }
+}

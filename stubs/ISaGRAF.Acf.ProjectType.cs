@@ -1,0 +1,5 @@
+using System;
+
+namespace ISaGRAF.Acf.ProjectType
+{
+}

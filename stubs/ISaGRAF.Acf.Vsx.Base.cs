@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.Vsx.Base
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf.VsxBase.Utility
+{
+    public class NsPlaceholder__ { }
+}

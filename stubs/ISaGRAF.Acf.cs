@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Acf
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.CCW.RMD.Vsx
+{
+    public class NsPlaceholder__ { }
+}

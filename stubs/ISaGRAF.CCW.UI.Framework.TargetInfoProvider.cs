@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.CCW.UI.Framework.TargetInfoProvider
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.CCW
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.ISaGRAF5.Control.IIsa5IODevices
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace ISaGRAF.ISaGRAF5.Control
+{
+    public interface IAcfRmdStatusQuerier
+    {
+    }
+}

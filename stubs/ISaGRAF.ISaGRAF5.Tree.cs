@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.ISaGRAF5.Tree
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.ISaGRAF5.Utility
+{
+    public class NsPlaceholder__ { }
+}

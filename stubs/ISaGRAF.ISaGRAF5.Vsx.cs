@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.ISaGRAF5.Vsx
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Workbench.Aam.CCW
+{
+    public class NsPlaceholder__ { }
+}

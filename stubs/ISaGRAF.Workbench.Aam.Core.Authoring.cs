@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Workbench.Aam.Core.Authoring
+{
+    public class NsPlaceholder__ { }
+}

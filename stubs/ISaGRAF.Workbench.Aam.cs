@@ -1,0 +1,6 @@
+using System;
+
+namespace ISaGRAF.Workbench.Aam
+{
+    public class NsPlaceholder__ { }
+}

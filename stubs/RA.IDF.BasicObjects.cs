@@ -1,0 +1,6 @@
+using System;
+
+namespace RA.IDF.BasicObjects
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace RA.IDF.Comm.Message
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace RA.IDF.Comm
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace RA.UDC.Utilities
+{
+    public class IdentityObject
+    {
+    }
+}

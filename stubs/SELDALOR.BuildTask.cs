@@ -1,0 +1,6 @@
+using System;
+
+namespace SELDALOR.BuildTask
+{
+    public class NsPlaceholder__ { }
+}

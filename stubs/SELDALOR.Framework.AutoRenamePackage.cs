@@ -1,0 +1,9 @@
+using System;
+
+namespace SELDALOR.Framework.AutoRenamePackage
+{
+    public interface IAutoRenameService
+    {
+        bool IsExpansionMoveInserting { get; set; }
+    }
+}

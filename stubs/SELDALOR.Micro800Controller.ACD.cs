@@ -1,0 +1,6 @@
+using System;
+
+namespace SELDALOR.Micro800Controller.ACD
+{
+    public class NsPlaceholder__ { }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace SELDALOR.Micro800DeviceBrowserDependency
+{
+    public class NsPlaceholder__ { }
+}

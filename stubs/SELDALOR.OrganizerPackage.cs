@@ -1,0 +1,12 @@
+using System;
+
+namespace SELDALOR.OrganizerPackage
+{
+    public interface INodeStatusQuerier
+    {
+    }
+
+    public interface IVisibleNode
+    {
+    }
+}

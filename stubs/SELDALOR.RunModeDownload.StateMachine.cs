@@ -1,0 +1,6 @@
+using System;
+
+namespace SELDALOR.RunModeDownload.StateMachine
+{
+    public class NsPlaceholder__ { }
+}
