@@ -163,6 +163,38 @@ namespace SELDALOR.Vsx
             OnStartBuild();
         }
         #endregion OnEvents
+
+        #region Project events
+        private BuildEvents buildEvents;
+
+        /// <summary>
+        /// Attaches the keeper to the build events of the solution, so that a build raises StartBuild.
+        /// </summary>
+        /// <param name="dte">The application object; nothing is attached without one.</param>
+        public void InitializeProjEvents(EnvDTE80.DTE2 dte)
+        {
+            if (dte != null)
+            {
+                // The events object is kept, so its subscription lives as long as the project.
+                this.buildEvents = dte.Events.BuildEvents;
+                this.buildEvents.OnBuildBegin -= OnBuildBegin;
+                this.buildEvents.OnBuildBegin += OnBuildBegin;
+            }
+        }
+
+        /// <summary>
+        /// Detaches the keeper from the build events attached by InitializeProjEvents.
+        /// </summary>
+        /// <param name="dte">The application object.</param>
+        public void UnInitializeProjEvents(EnvDTE80.DTE2 dte)
+        {
+            if (this.buildEvents != null)
+            {
+                this.buildEvents.OnBuildBegin -= OnBuildBegin;
+                this.buildEvents = null;
+            }
+        }
+        #endregion Project events
         #region IModuleKeeper Members
         public IIOModuleManager IOModuleMgr { get { return IOModuleMgr_; } }
 

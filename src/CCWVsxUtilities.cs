@@ -180,6 +180,22 @@ namespace SELDALOR.Vsx
         }
 
         /// <summary>
+        /// Gets the variables of the Micro800 resource that are wired to a channel and pass the filter.
+        /// </summary>
+        /// <param name="filter">The test a channel variable must pass.</param>
+        /// <returns>The matching channel variables.</returns>
+        public static IEnumerable<IAcfVariable> GetAllChannelVariables(Func<IAcfVariable, bool> filter)
+        {
+            IAcfVariableCollectionProvider resource = SELDALOR.CCWShellUtilities.Micro800Utility.GetMicro800Resource() as IAcfVariableCollectionProvider;
+            if (resource == null)
+            {
+                return Enumerable.Empty<IAcfVariable>();
+            }
+
+            return resource.Variables.Where(variable => variable.Channel != null).Where(filter);
+        }
+
+        /// <summary>
         /// Getter method to retrieve device name configured
         /// </summary>
         /// <returns></returns>

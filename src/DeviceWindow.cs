@@ -26,6 +26,7 @@ using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetadata;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Utilities;
+using SelectionContainer = Microsoft.VisualStudio.Shell.SelectionContainer;
 
 namespace SELDALOR.Vsx
 {

@@ -19,6 +19,7 @@ using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresent
 using SELDALOR.IOFramework;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
 using SELDALOR.Vsx;
+using SELDALOR.CCWShellUtilities;
 
 namespace SELDALOR.Micro800CamLibrary
 {
@@ -58,7 +59,7 @@ namespace SELDALOR.Micro800CamLibrary
                 RemoveComplexDevice(complexDevInstance);
             }
 
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             string strDevKind = (ioModule.Type == eExpansionIOAnalogDigital.Analog) ?
                     "IOEX_Analog" : "IOEX_Digit";
             // Looks for a complex device type; returns null if the package holds no type of that
@@ -116,7 +117,7 @@ namespace SELDALOR.Micro800CamLibrary
         public static IIsa5IODeviceInstance CreateSimpleExpansionIODeviceInstance(
             ExpansionIODeviceTypeConstants.eInputOutput inOut, eExpansionIOAnalogDigital analogDigital, int nbOfChannels, int parentIndex)
         {
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             string deviceTypeName = GetDeviceTypeNameString((int)inOut, analogDigital);
             IIsa5IODevice isa5DeviceType = FindDeviceType(deviceTypeName, true);
             return CreateSimpleIODeviceInstance(resource, isa5DeviceType, (int)inOut, nbOfChannels, parentIndex);
@@ -226,7 +227,7 @@ namespace SELDALOR.Micro800CamLibrary
 
             IIsa5IODeviceInstance filteredDevice = null;
 
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             IIsa5IODeviceInstanceCollectionProvider resourceIoDeviceCollection = resource as IIsa5IODeviceInstanceCollectionProvider;
             // Only complex devices of this package and driver are considered, so devices of other
             // drivers that share the index stay untouched.
@@ -257,7 +258,7 @@ namespace SELDALOR.Micro800CamLibrary
                 throw new NotSupportedException("Index out of range");
             }
 
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             IIsa5IODeviceInstanceCollectionProvider resourceIoDeviceCollection = resource as IIsa5IODeviceInstanceCollectionProvider;
             IEnumerable<IIsa5IODeviceInstance> filteredDevice = resourceIoDeviceCollection.ResourceIODevices.
                 Where(el => el.IODevice.IsSimple == true
@@ -301,7 +302,7 @@ namespace SELDALOR.Micro800CamLibrary
             {
                 RemoveSimpleDevices(isa5IODevInstance);
 
-                IIsa5IODeviceInstanceCollectionProvider resIODevicCollProvStart = (Utility.GetResource())
+                IIsa5IODeviceInstanceCollectionProvider resIODevicCollProvStart = (Micro800Utility.GetMicro800Resource())
                     as IIsa5IODeviceInstanceCollectionProvider;
                 resIODevicCollProvStart.ResourceIODevices.Remove(isa5IODevInstance);
             }
@@ -389,7 +390,7 @@ namespace SELDALOR.Micro800CamLibrary
                 return isMatch;
             });
 
-            IIsa5Resource resource = Utility.GetResource() as IIsa5Resource;
+            IIsa5Resource resource = Micro800Utility.GetMicro800Resource() as IIsa5Resource;
             foreach (var variable in variables.ToList())
             {
                 // need to cast here to access the standard Remove method
@@ -420,7 +421,7 @@ namespace SELDALOR.Micro800CamLibrary
             // while that Id is still valid, before the device leaves the resource.
             RemoveComplexInstanceListSimpleDevice(resource, simpleDev);
 
-            (Utility.GetResource() as IIsa5IODeviceInstanceCollectionProvider).ResourceIODevices.Remove(simpleDev);
+            (Micro800Utility.GetMicro800Resource() as IIsa5IODeviceInstanceCollectionProvider).ResourceIODevices.Remove(simpleDev);
         }
 
         private static IIsa5IODeviceInstance CreateComplexIODeviceInstance(
@@ -489,7 +490,7 @@ namespace SELDALOR.Micro800CamLibrary
         }
         public static IIsa5IODevice FindDeviceType(string strDevType, bool bIsSimple)
         {
-            IIsa5Configuration device = Utility.GetDevice() as IIsa5Configuration;
+            IIsa5Configuration device = Micro800Utility.GetMicro800Device() as IIsa5Configuration;
             IIsa5Target target = ((IAcfDeviceNode)device).Info as IIsa5Target;
 
             // The first call's result is discarded; the lookup uses the second call.
@@ -835,6 +836,51 @@ namespace SELDALOR.Micro800CamLibrary
 
             return true;
         }
+        /// <summary>
+        /// Rebuilds the expansion module devices from the expansion I/O configuration. The
+        /// presenter's current slot count sets the range. FindModule is called with 1-based slot
+        /// numbers, while the ExpansionIODevice calls use the 0-based index i.
+        /// </summary>
+        public static void UpdateIOWiringForExpansionIO(ExpansionIOConfig expansionIOConfigObj)
+        {
+            if (expansionIOConfigObj != null)
+            {
+                for (int i = 0; i < ExpansionIOPresenter.Instance.NumSlotsProp.GetCurrValue(); i++)
+                {
+                    IOObjectExpansion expansionIOModuleObj = expansionIOConfigObj.FindModule((uint)(i + 1)) as IOObjectExpansion;
+                    if (expansionIOModuleObj != null)
+                    {
+                        var moduleObj = new ExpansionIOModule();
+                        int vendorId = expansionIOModuleObj.ConfigElement.VendorID;
+                        int productType = expansionIOModuleObj.ConfigElement.ProductType;
+                        int productCode = expansionIOModuleObj.ConfigElement.ProductCode;
+                        int seriesRev = expansionIOModuleObj.ConfigElement.SeriesRev;
+                        int numInputChannels = expansionIOModuleObj.ConfigElement.NumberOfInputChannels;
+                        int numOutputChannels = expansionIOModuleObj.ConfigElement.NumberOfOutputChannels;
+                        int sizeOfIOData = expansionIOModuleObj.ConfigElement.SizeOfIOData;
+                        byte[] data = expansionIOModuleObj.DataElement.Data;
+
+                        moduleObj.Init(vendorId, productType, productCode, seriesRev, numInputChannels, numOutputChannels, sizeOfIOData, data);
+
+                        if (IsSameDevice(moduleObj, i))
+                        {
+                            continue;
+                        }
+
+                        Create(moduleObj, i);
+
+                        Logger.Info(String.Format("Create complex device for expansion IO module in slot {0}!", i));
+                    }
+                    else
+                    {
+                        RemoveComplexDevice(i);
+
+                        Logger.Info(String.Format("Remove complex device for expansion IO module in slot {0}!", i));
+                    }
+                }
+            }
+        }
+
         #endregion
     }
 }

@@ -12,7 +12,9 @@ using ISaGRAF.ISaGRAF5.DeviceManagement;
 using ISaGRAF.Acf.Control;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetadata;
 using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
 using SELDALOR.Vsx;
+using SELDALOR.CCWShellUtilities;
 
 namespace SELDALOR.Micro800CamLibrary
 {
@@ -47,7 +49,7 @@ namespace SELDALOR.Micro800CamLibrary
 				RemoveComplexDevice(complexIODevInstance);
 			}
 
-			IAcfResource resource = Utility.GetResource();
+			IAcfResource resource = Micro800Utility.GetMicro800Resource();
 
 			// This name must match the complex device type lookup in IsSameDevice, or every module
 			// would count as changed.
@@ -135,7 +137,7 @@ namespace SELDALOR.Micro800CamLibrary
         public static IIsa5IODeviceInstance CreateSimpleUPDeviceInstance(UPDeviceTypeConstants.eInputOutput inOut,
                                 InfoModelBase.eUPIOAnalogDigital analogDigital, int nbOfChannels, int parentIndex)
         {
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             string str = GetDeviceTypeNameString((int)inOut, analogDigital);
 
             IIsa5IODevice isa5DeviceType = FindDeviceType(str, true);
@@ -199,7 +201,7 @@ namespace SELDALOR.Micro800CamLibrary
         {
             int index = slot + 101;
             IIsa5IODeviceInstance device = null;
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             IIsa5IODeviceInstanceCollectionProvider isaRes = resource as IIsa5IODeviceInstanceCollectionProvider;
 
             // Only the package and driver of this workbench are matched. Returns null when the
@@ -221,7 +223,7 @@ namespace SELDALOR.Micro800CamLibrary
                 throw new NotSupportedException("Index out of range");
 
             IEnumerable<IIsa5IODeviceInstance> deviceList = null;
-            IAcfResource resource = Utility.GetResource();
+            IAcfResource resource = Micro800Utility.GetMicro800Resource();
             IIsa5IODeviceInstanceCollectionProvider isaRes = resource as IIsa5IODeviceInstanceCollectionProvider;
 
             deviceList = isaRes.ResourceIODevices.Where(g => g.IODevice.IsSimple && g.IODevice.PackageName == Utility.PackageName &&
@@ -255,7 +257,7 @@ namespace SELDALOR.Micro800CamLibrary
             if (null != isa5IODevInstance && !isa5IODevInstance.IODevice.IsSimple)
             {
                 RemoveSimpleDevices(isa5IODevInstance);
-                IIsa5IODeviceInstanceCollectionProvider isa5resource = Utility.GetResource() as IIsa5IODeviceInstanceCollectionProvider;
+                IIsa5IODeviceInstanceCollectionProvider isa5resource = Micro800Utility.GetMicro800Resource() as IIsa5IODeviceInstanceCollectionProvider;
                 isa5resource.ResourceIODevices.Remove(isa5IODevInstance);
             }
             else
@@ -309,7 +311,7 @@ namespace SELDALOR.Micro800CamLibrary
                 return keep;
             });
 
-            IIsa5Resource resource = Utility.GetResource() as IIsa5Resource;
+            IIsa5Resource resource = Micro800Utility.GetMicro800Resource() as IIsa5Resource;
 
             // The channel is detached from its device before any non-channel variable bound to it
             // is removed from the resource.
@@ -341,7 +343,7 @@ namespace SELDALOR.Micro800CamLibrary
             // The complex instance list entry is keyed by the simple device Id truncated to int,
             // the same key used when it was added.
             RemoveComplexInstanceListSimpleDevice(resource, simpleDev);
-            IIsa5IODeviceInstanceCollectionProvider isa5resource = Utility.GetResource() as IIsa5IODeviceInstanceCollectionProvider;
+            IIsa5IODeviceInstanceCollectionProvider isa5resource = Micro800Utility.GetMicro800Resource() as IIsa5IODeviceInstanceCollectionProvider;
             isa5resource.ResourceIODevices.Remove(simpleDev);
         }
 
@@ -413,7 +415,7 @@ namespace SELDALOR.Micro800CamLibrary
         /// </summary>
         public static IIsa5IODevice FindDeviceType(string strDevType, bool bIsSimple)
         {
-            IIsa5Configuration device = Utility.GetDevice() as IIsa5Configuration;
+            IIsa5Configuration device = Micro800Utility.GetMicro800Device() as IIsa5Configuration;
             IIsa5Target roboTarget = device.Info as IIsa5Target;
 
             IIsa5IODevice isa5DeviceType = roboTarget.GetCollectionsItems<IIsa5IODevice>().FirstOrDefault(
@@ -615,5 +617,40 @@ namespace SELDALOR.Micro800CamLibrary
         /// variables.
         /// </summary>
         private static Regex NamingRegex = new Regex(@"\A%(?<Direction>I|Q)(?<DataType>[A-Z])(?<Complex>\d+)\.?(?<Simple>\d+)\.(?<Channel>\d+)\z");
+
+        /// <summary>
+        /// Rebuilds the plug-in module devices from the universal port configuration. UP slots are
+        /// numbered from 0. A slot keeps its complex device only if the module is present, the slot
+        /// ID is valid and the module cannot create HSC variables. Any other slot has its complex
+        /// device removed.
+        /// </summary>
+        public static void UpdateIOWiringForUP(UniversalPortConfig uniPortConfigObj)
+        {
+            if (uniPortConfigObj != null)
+            {
+                for (int i = 0; i < uniPortConfigObj.NumberOfUniversalPort; i++)
+                {
+                    ushort moduleId = uniPortConfigObj.Modules[i].ModuleID;
+
+                    InfoModelBase.IUPIOModule moduleObj = uniPortConfigObj.Modules[i].UPModule as InfoModelBase.IUPIOModule;
+                    if ((moduleObj != null) && (moduleId != PPICDConstants.UPPlugIn_SLOT_INVALID) && !CanCreateVariablesForHSCModule(moduleObj, i))
+                    {
+                        // The device is recreated only when the module in the slot differs from
+                        // what is already wired. Re-reading unchanged objects is therefore a
+                        // no-op.
+                        if (IsSameDevice(moduleObj, i))
+                        {
+                            continue;
+                        }
+
+                        Create(moduleObj, i);
+                    }
+                    else
+                    {
+                        RemoveComplexDevice(i);
+                    }
+                }
+            }
+        }
     }
 }

@@ -17,7 +17,7 @@ namespace SELDALOR.Vsx
 
 		public VAResolver()
 		{
-			string projectPath = Utility.ProjectPath;
+			string projectPath = SELDALOR.CCWShellUtilities.Micro800Utility.Micro800ProjectPath;
 			projectPath += "\\";
 			projectPath += "PrjLibrary.mdb";
 			this.prjHandle = HabProImport.HabProInvoke.hplcOpen(projectPath);
@@ -36,7 +36,7 @@ namespace SELDALOR.Vsx
 			}
 			// Resource names compare case-insensitively. The loop stops only on a match, and the
 			// result of later description lookups is not checked.
-			while (!string.Equals(sResRD.szResourceName, Utility.GetResource().ToString(), StringComparison.OrdinalIgnoreCase))
+			while (!string.Equals(sResRD.szResourceName, SELDALOR.CCWShellUtilities.Micro800Utility.GetMicro800Resource().ToString(), StringComparison.OrdinalIgnoreCase))
 			{
 				this.resHandle = HabProImport.HabProInvoke.hplcGetNextRes(this.resHandle);
 				found = HabProImport.HabProInvoke.asGetResDescription(this.resHandle, ref sResRD);

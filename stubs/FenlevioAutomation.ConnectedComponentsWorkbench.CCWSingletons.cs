@@ -1,68 +1,234 @@
+// Stand-in for the workbench's service locator and bridge manager (FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons): registered services and bridged values kept in memory.
 using System;
+using System.Collections.Generic;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
+using ISaGRAF.Acf.Control;
+using ISaGRAF.Acf.Control.Iec61131.Aam;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons
 {
+    // Service locator: services are registered under a string key and handed back by that key.
     public class CCWSingleton
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWSingleton Instance { get; set; }
-        public void AddServiceProvider(object/*?*/ provider_IOModuleKeeper, SELDALOR.Vsx.CCWModuleKeeper arg1) { } // CCWModuleKeeper.cs:32
-        public object/*?*/ GetCCWBridgeManager() { return default; } // OptimusControllerNode.cs:342
-        public FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.ICCWBridgeManagerServer GetCCWBridgeManagerServer() { return default; }
-        public FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.IDeviceInfo GetDeviceInfo() { return default; }
-        public SELDALOR.IOFramework.IModuleKeeper GetServiceProvider(object/*?*/ provider_IOModuleKeeper) { return default; } // ExpansionIODevice.cs:704
-        public static object/*?*/ Provider_CCWShellUtilities { get; set; } // Micro800CamLibrary.cs:44
-        public static object/*?*/ Provider_IOModuleKeeper { get; set; } // ExpansionIODevice.cs:704
+        public const string Provider_IOModuleKeeper = "Provider_IOModuleKeeper";
+        public const string Provider_CCWShellUtilities = "Provider_CCWShellUtilities";
+
+        private readonly Dictionary<string, object> serviceProviders = new Dictionary<string, object>();
+        private IDeviceInfo deviceInfo;
+
+        public static CCWSingleton Instance { get; } = new CCWSingleton();
+
+        // Registering a key again replaces the previous provider.
+        public void AddServiceProvider(string key, object provider)
+        {
+            this.serviceProviders[key] = provider;
+        }
+
+        public void RemoveServiceProvider(string key)
+        {
+            this.serviceProviders.Remove(key);
+        }
+
+        public object GetServiceProvider(string key)
+        {
+            object provider;
+            return key != null && this.serviceProviders.TryGetValue(key, out provider) ? provider : null;
+        }
+
+        public void SetDeviceInfo(IDeviceInfo info)
+        {
+            this.deviceInfo = info;
+        }
+
+        public IDeviceInfo GetDeviceInfo()
+        {
+            return this.deviceInfo;
+        }
+
+        public CCWBridgeManager GetCCWBridgeManager()
+        {
+            return CCWBridgeManager.Instance;
+        }
+
+        public ICCWBridgeManagerServer GetCCWBridgeManagerServer()
+        {
+            return CCWBridgeManager.Instance;
+        }
     }
 
-    public class CCWBridgeManager
-    {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWBridgeManager Instance { get; set; }
-        public object/*?*/ ErrorListProvider { get; set; } // Isa5DocumentManagerExpress.cs:197
-    }
-
-    public class CCWTypeVersionException
-    {
-        public object Version { get; set; }
-        public object/*?*/ Guid { get; set; } // CcwVsxPackage.cs:901
-        public static object/*?*/ GUID_Manifest { get; set; } // CcwVsxPackage.cs:901
-    }
-    public class BridgedObjectCached
-    {
-        public BridgedObjectCached(object/*?*/ arg0) { } // BridgedObjectsProvider.cs:74
-    }
-    public class BridgedObjectViaDelegate
-    {
-        public BridgedObjectViaDelegate(object/*?*/ arg0) { } // OptimusControllerNode.cs:493
-    }
-    public static class CCWBridgeManagerConstants
-    {
-        public static object/*?*/ CCWPostCompile { get; set; } // BridgedObjectsProvider.cs:96
-        public static object/*?*/ CCWProjectClosed { get; set; } // CCWModuleKeeper.cs:347
-        public static object/*?*/ ConfigNode { get; set; } // OptimusControllerNode.cs:493
-        public static object/*?*/ ConfigNodeName { get; set; } // OptimusControllerNode.cs:494
-        public static object/*?*/ ControllerUserName { get; set; } // OptimusControllerNodeType.cs:123
-        public static object/*?*/ CreateProject { get; set; } // BridgedObjectsProvider.cs:179
-        public static object/*?*/ DatalogCompileStatus { get; set; } // BridgedObjectsProvider.cs:155
-        public static object/*?*/ DeviceWindowTrackSelection { get; set; } // DeviceWindow.cs:136
-        public static object/*?*/ DiagnoseToolWindow { get; set; } // BridgedObjectsProvider.cs:103
-        public static object/*?*/ ErrorTaskService { get; set; } // BridgedObjectsProvider.cs:139
-        public static object/*?*/ Micro800CamLibraryType { get; set; } // BridgedObjectsProvider.cs:82
-        public static object/*?*/ ModbusCompileStatus { get; set; } // BridgedObjectsProvider.cs:169
-        public static object/*?*/ MotionToolWindow { get; set; } // BridgedObjectsProvider.cs:121
-        public static object/*?*/ Pous { get; set; } // OptimusControllerNode.cs:342
-        public static object/*?*/ RecipeCompileStatus { get; set; } // BridgedObjectsProvider.cs:162
-        public static object/*?*/ UnknownModuleCompileStatus { get; set; } // BridgedObjectsProvider.cs:146
-    }
     public interface ICCWBridgeManagerServer
     {
-        void AddBridgedObject(object/*?*/ cCWProjectClosed, FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.BridgedObjectCached arg1, object/*?*/ arg2); // BridgedObjectsProvider.cs:73
-        void SetValue(object controllerUserName, object name);
+        void AddBridgedObject(string key, BridgedObject bridgedObject, Action<object> setter = null);
+
+        void SetValue(string key, object value);
     }
+
+    public class BridgedObjectUpdatedEventArgs : EventArgs
+    {
+        public BridgedObjectUpdatedEventArgs(string key)
+        {
+            this.Key = key;
+        }
+
+        public string Key { get; }
+    }
+
+    // Keeps the bridged objects by key. A value set on a key goes to the setter given at
+    // registration, or, without one, into a cached slot.
+    public class CCWBridgeManager : ICCWBridgeManagerServer
+    {
+        private readonly Dictionary<string, BridgedObject> bridgedObjects = new Dictionary<string, BridgedObject>();
+        private readonly Dictionary<string, Action<object>> setters = new Dictionary<string, Action<object>>();
+
+        public static CCWBridgeManager Instance { get; } = new CCWBridgeManager();
+
+        public Microsoft.VisualStudio.Shell.ErrorListProvider ErrorListProvider { get; set; }
+
+        // Raised by Update, so listeners re-read the value of the key.
+        public event EventHandler<BridgedObjectUpdatedEventArgs> BridgedObjectUpdated;
+
+        public void AddBridgedObject(string key, BridgedObject bridgedObject, Action<object> setter = null)
+        {
+            this.bridgedObjects[key] = bridgedObject;
+            if (setter != null)
+            {
+                this.setters[key] = setter;
+            }
+            else
+            {
+                this.setters.Remove(key);
+            }
+        }
+
+        public bool Contains(string key)
+        {
+            return key != null && this.bridgedObjects.ContainsKey(key);
+        }
+
+        public object GetValue(string key)
+        {
+            BridgedObject bridgedObject;
+            return key != null && this.bridgedObjects.TryGetValue(key, out bridgedObject) && bridgedObject != null
+                ? bridgedObject.GetValue()
+                : null;
+        }
+
+        public void SetValue(string key, object value)
+        {
+            Action<object> setter;
+            if (this.setters.TryGetValue(key, out setter))
+            {
+                setter(value);
+                return;
+            }
+
+            BridgedObject bridgedObject;
+            var cached = this.bridgedObjects.TryGetValue(key, out bridgedObject) ? bridgedObject as BridgedObjectCached : null;
+            if (cached != null)
+            {
+                cached.Value = value;
+            }
+            else
+            {
+                // An unknown key (or one read through a delegate) gets a cached slot holding the value.
+                this.bridgedObjects[key] = new BridgedObjectCached(value);
+            }
+        }
+
+        public void Update(string key)
+        {
+            this.BridgedObjectUpdated?.Invoke(this, new BridgedObjectUpdatedEventArgs(key));
+        }
+    }
+
+    public abstract class BridgedObject
+    {
+        public abstract object GetValue();
+    }
+
+    // Holds a value until it is replaced.
+    public class BridgedObjectCached : BridgedObject
+    {
+        public BridgedObjectCached(object initialValue)
+        {
+            this.Value = initialValue;
+        }
+
+        public object Value { get; set; }
+
+        public override object GetValue()
+        {
+            return this.Value;
+        }
+    }
+
+    // Reads the value through a delegate each time it is asked for.
+    public class BridgedObjectViaDelegate : BridgedObject
+    {
+        private readonly Func<object> getter;
+
+        public BridgedObjectViaDelegate(Func<object> getter)
+        {
+            this.getter = getter;
+        }
+
+        public override object GetValue()
+        {
+            return this.getter == null ? null : this.getter();
+        }
+    }
+
+    // Bridge keys; each is equal to its own name.
+    public static class CCWBridgeManagerConstants
+    {
+        public const string CCWPostCompile = "CCWPostCompile";
+        public const string CCWProjectClosed = "CCWProjectClosed";
+        public const string ConfigNode = "ConfigNode";
+        public const string ConfigNodeName = "ConfigNodeName";
+        public const string ControllerUserName = "ControllerUserName";
+        public const string CreateProject = "CreateProject";
+        public const string DatalogCompileStatus = "DatalogCompileStatus";
+        public const string DeviceWindowTrackSelection = "DeviceWindowTrackSelection";
+        public const string DiagnoseToolWindow = "DiagnoseToolWindow";
+        public const string ErrorTaskService = "ErrorTaskService";
+        public const string Micro800CamLibraryType = "Micro800CamLibraryType";
+        public const string ModbusCompileStatus = "ModbusCompileStatus";
+        public const string MotionToolWindow = "MotionToolWindow";
+        public const string Pous = "Pous";
+        public const string RecipeCompileStatus = "RecipeCompileStatus";
+        public const string UnknownModuleCompileStatus = "UnknownModuleCompileStatus";
+    }
+
+    // Thrown when a stored type version is not accepted; Guid names the object that carries it.
+    public class CCWTypeVersionException : Exception
+    {
+        public static readonly Guid GUID_Manifest = new Guid("6A1F0E55-3C2B-4C0E-9B7A-1D2E3F405162");
+
+        public CCWTypeVersionException(Guid guid, string version)
+            : base(string.Format("Type version {0} of {1} is not accepted.", version, guid))
+        {
+            this.Guid = guid;
+            this.Version = version;
+        }
+
+        public Guid Guid { get; }
+
+        public string Version { get; }
+    }
+
     public interface ICCWShellUtilities
     {
+        ISymbolTableUtils SymbolTableUtils { get; }
+
         string GetMicro800ProjectPath();
+
         void RegisterToEventListener(object consumer);
+
         void UnregisterFromEventListener(object consumer);
-        object/*?*/ SymbolTableUtils { get; set; } // Micro800CamLibrary.cs:288
+    }
+
+    public interface ISymbolTableUtils
+    {
+        IEnumerable<IAcfVariable> GetSymbolTableVariable(SymbolTableClasses symbolTableClass);
     }
 }

@@ -1,116 +1,374 @@
+// Stand-in for the workbench's shell helpers (FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities): output, status bar, error list and solution helpers that keep what they are given in memory.
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.VisualStudio.Shell;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities
 {
     public static class CCWBackupDirectory
     {
-        public static bool BackupDirectory(string srcDirPath, string dstDirPath) { return default; }
+        // Copies the whole folder tree; false when the source folder does not exist.
+        public static bool BackupDirectory(string srcDirPath, string dstDirPath)
+        {
+            if (string.IsNullOrEmpty(srcDirPath) || string.IsNullOrEmpty(dstDirPath) || !Directory.Exists(srcDirPath))
+            {
+                return false;
+            }
+
+            Directory.CreateDirectory(dstDirPath);
+            foreach (string file in Directory.GetFiles(srcDirPath))
+            {
+                File.Copy(file, Path.Combine(dstDirPath, Path.GetFileName(file)), true);
+            }
+
+            foreach (string dir in Directory.GetDirectories(srcDirPath))
+            {
+                if (!BackupDirectory(dir, Path.Combine(dstDirPath, Path.GetFileName(dir))))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
     }
 
+    // Maps a project version (its string form) to the version number used for backup folders.
     public class CCWVersionConfigParse
     {
-        public static string GetVersion(System.Version projectVersion) { return default; }
-        public static bool InitializeVersionInfo() { return default; }
-        public static object/*?*/ versionNumHashtable { get; set; } // Isa5DocumentManagerExpress.cs:154
+        public static Hashtable versionNumHashtable { get; } = new Hashtable();
+
+        public static void AddVersion(Version projectVersion, string versionNum)
+        {
+            versionNumHashtable[projectVersion.ToString()] = versionNum;
+        }
+
+        // Nothing is read from disk: the table counts as initialized when it holds entries.
+        public static bool InitializeVersionInfo()
+        {
+            return versionNumHashtable.Count > 0;
+        }
+
+        public static string GetVersion(Version projectVersion)
+        {
+            return projectVersion == null ? null : versionNumHashtable[projectVersion.ToString()] as string;
+        }
     }
 
     public static class VersioningUtility
     {
-        public static System.Version GetCAMEngineVersion() { return default; }
-        public static System.Version GetCAMProjectVersion(string arg0) { return default; }
+        private static readonly Dictionary<string, Version> projectVersions = new Dictionary<string, Version>(StringComparer.OrdinalIgnoreCase);
+
+        public static Version CAMEngineVersion { get; set; }
+
+        public static Version GetCAMEngineVersion()
+        {
+            return CAMEngineVersion;
+        }
+
+        public static void SetCAMProjectVersion(string projectFilePath, Version version)
+        {
+            projectVersions[projectFilePath] = version;
+        }
+
+        // Null when no version was recorded for the project file.
+        public static Version GetCAMProjectVersion(string projectFilePath)
+        {
+            Version version;
+            return projectFilePath != null && projectVersions.TryGetValue(projectFilePath, out version) ? version : null;
+        }
     }
 
     public class DteCommandLineFlags
     {
         public static string ControllerPassword { get; set; }
+
         public static bool IsApplyCommSetting { get; set; }
+
         public static bool IsCommandExecutedFromCommandLine { get; set; }
+
         public static bool IsDownloadWithProjectValue { get; set; }
+
         public static bool IsSwitchToRunModeAfterDownload { get; set; }
     }
 
+    public class ErrorListEntry
+    {
+        public ErrorListEntry(TaskErrorCategory errorCategory, TaskCategory taskCategory, string message)
+        {
+            this.ErrorCategory = errorCategory;
+            this.TaskCategory = taskCategory;
+            this.Message = message;
+        }
+
+        public TaskErrorCategory ErrorCategory { get; }
+
+        public TaskCategory TaskCategory { get; }
+
+        public string Message { get; }
+    }
+
+    // Keeps the error list entries in memory; nothing is shown.
     public static class ErrorListWindowUtility
     {
-        public static void BringUpErrorListWindow(bool arg0, bool arg1) { }
-        public static int GetBuildErrorNumber() { return default; }
-        public static int GetBuildWarningNumber() { return default; }
-        public static void AddError(object/*?*/ errorListProvider, Microsoft.VisualStudio.Shell.TaskErrorCategory error, Microsoft.VisualStudio.Shell.TaskCategory buildCompile, string message) { } // Isa5DocumentManagerExpress.cs:197
-        public static void ClearError(object/*?*/ errorListProvider) { } // ControllerConnectionEventHandler.cs:156
+        public static List<ErrorListEntry> Entries { get; } = new List<ErrorListEntry>();
+
+        public static int BringUpCount { get; private set; }
+
+        public static void BringUpErrorListWindow(bool showErrors, bool showWarnings)
+        {
+            BringUpCount++;
+        }
+
+        public static int GetBuildErrorNumber()
+        {
+            return Entries.Count(entry => entry.ErrorCategory == TaskErrorCategory.Error);
+        }
+
+        public static int GetBuildWarningNumber()
+        {
+            return Entries.Count(entry => entry.ErrorCategory == TaskErrorCategory.Warning);
+        }
+
+        public static void AddError(ErrorListProvider errorListProvider, TaskErrorCategory errorCategory, TaskCategory taskCategory, string message)
+        {
+            Entries.Add(new ErrorListEntry(errorCategory, taskCategory, message));
+        }
+
+        public static void ClearError(ErrorListProvider errorListProvider)
+        {
+            Entries.Clear();
+        }
     }
 
+    // Keeps the texts written to each pane; nothing is shown.
     public static class OutputWindowUtility
     {
-        public static void ActivateGeneralOutputPane() { }
-        public static void BringUpOutputWindow() { }
-        public static void WriteToGeneralOutputPane() { }
-        public static void WriteToGeneralOutputPane(string arg0, bool arg1, bool arg2) { }
-        public static void RemoveOutputPane(string controllerChangeProjectConversionLabel) { }
-        public static void WriteToBuildOutputPane(string arg0) { }
+        public static List<string> GeneralPaneTexts { get; } = new List<string>();
+
+        public static List<string> BuildPaneTexts { get; } = new List<string>();
+
+        public static List<string> RemovedPanes { get; } = new List<string>();
+
+        public static bool IsGeneralPaneActive { get; private set; }
+
+        public static bool IsOutputWindowShown { get; private set; }
+
+        public static void ActivateGeneralOutputPane()
+        {
+            IsGeneralPaneActive = true;
+        }
+
+        public static void BringUpOutputWindow()
+        {
+            IsOutputWindowShown = true;
+        }
+
+        public static void WriteToGeneralOutputPane(string message = "", bool clearPane = false, bool activatePane = true)
+        {
+            if (clearPane)
+            {
+                GeneralPaneTexts.Clear();
+            }
+
+            GeneralPaneTexts.Add(message);
+            if (activatePane)
+            {
+                IsGeneralPaneActive = true;
+            }
+        }
+
+        public static void WriteToBuildOutputPane(string message)
+        {
+            BuildPaneTexts.Add(message);
+        }
+
+        public static void RemoveOutputPane(string paneName)
+        {
+            RemovedPanes.Add(paneName);
+        }
     }
 
+    // Solution state the shell would report; the host (or a test) sets it.
     public static class SolutionItemsUtil
     {
-        public static ISaGRAF.Acf.Core.Authoring.IAcfSolution GetAcfSolution() { return default; }
-        public static EnvDTE80.Solution2 GetSolution2() { return default; }
-        public static bool IsBuildingContext() { return default; }
-        public static bool IsDebugging() { return default; }
-        public static bool IsDownloading() { return default; }
-        public static void RemoveControllerProjectInSolution() { }
-        public static void SaveProject() { }
-        public static bool BackupSolution(object/*?*/ fullName, out string outputMessage) { outputMessage = default; return default; } // CcwDeviceCatalog.cs:691
-        public static void ShowMicro800DeviceWindow(object/*?*/ controllerWindowName) { } // CCWVsxUtilities.cs:511
+        public static ISaGRAF.Acf.Core.Authoring.IAcfSolution AcfSolution { get; set; }
+
+        public static EnvDTE80.Solution2 Solution2 { get; set; }
+
+        public static bool IsBuilding { get; set; }
+
+        public static bool IsInDebugging { get; set; }
+
+        public static bool IsInDownloading { get; set; }
+
+        public static int SaveCount { get; private set; }
+
+        public static bool IsControllerProjectRemoved { get; private set; }
+
+        public static string ShownDeviceWindowName { get; private set; }
+
+        public static ISaGRAF.Acf.Core.Authoring.IAcfSolution GetAcfSolution()
+        {
+            return AcfSolution;
+        }
+
+        public static EnvDTE80.Solution2 GetSolution2()
+        {
+            return Solution2;
+        }
+
+        public static bool IsBuildingContext()
+        {
+            return IsBuilding;
+        }
+
+        public static bool IsDebugging()
+        {
+            return IsInDebugging;
+        }
+
+        public static bool IsDownloading()
+        {
+            return IsInDownloading;
+        }
+
+        public static void RemoveControllerProjectInSolution()
+        {
+            IsControllerProjectRemoved = true;
+        }
+
+        public static void SaveProject()
+        {
+            SaveCount++;
+        }
+
+        // Copies the folder holding the solution file into a sibling "<folder>_Backup" folder.
+        public static bool BackupSolution(string solutionFullName, out string outputMessage)
+        {
+            string solutionDir = string.IsNullOrEmpty(solutionFullName) ? null : Path.GetDirectoryName(solutionFullName);
+            if (string.IsNullOrEmpty(solutionDir) || !Directory.Exists(solutionDir))
+            {
+                outputMessage = string.Format("Solution folder of '{0}' was not found; no backup was made.", solutionFullName);
+                return false;
+            }
+
+            string backupDir = solutionDir.TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + "_Backup";
+            bool copied = CCWBackupDirectory.BackupDirectory(solutionDir, backupDir);
+            outputMessage = copied
+                ? string.Format("Solution backed up to '{0}'.", backupDir)
+                : string.Format("Backup of '{0}' failed.", solutionDir);
+            return copied;
+        }
+
+        public static void ShowMicro800DeviceWindow(string controllerWindowName)
+        {
+            ShownDeviceWindowName = controllerWindowName;
+        }
     }
 
+    // Most recently used solutions, newest first, without duplicates.
     public static class MRUItemsUtil
     {
-        public static void AddToMRUList(object/*?*/ fullName) { } // CcwDeviceCatalog.cs:689
+        public static List<string> MRUList { get; } = new List<string>();
+
+        public static void AddToMRUList(string fullName)
+        {
+            MRUList.RemoveAll(item => string.Equals(item, fullName, StringComparison.OrdinalIgnoreCase));
+            MRUList.Insert(0, fullName);
+        }
     }
 
     public class ProductInfo
     {
-        public static string GetCopyright() { return default; }
+        public static string Copyright { get; set; }
+
+        public static string GetCopyright()
+        {
+            return Copyright;
+        }
     }
 
     public static class DTECommandsUtility
     {
-        public static void ExecuteBuild() { }
+        public static int BuildCount { get; private set; }
+
+        public static void ExecuteBuild()
+        {
+            BuildCount++;
+        }
     }
 
-    public class Micro800ControlFlashWrapper
+    public static class Micro800ControlFlashWrapper
     {
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice arg0) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice flashableController) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice arg0) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice flashableController) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice arg0) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice flashableController) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice arg0) { }
-        public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice flashableController) { }
-        public class Micro800ControlFlash { }
+        // Wraps the device that the firmware update works on.
+        public class Micro800ControlFlash : SELDALOR.ControlFlash.IControlFlashWrapper
+        {
+            public Micro800ControlFlash(SELDALOR.ControlFlash.IFlashableDevice flashableDevice)
+            {
+                this.FlashableDevice = flashableDevice;
+            }
+
+            public SELDALOR.ControlFlash.IFlashableDevice FlashableDevice { get; }
+        }
     }
 
+    // Keeps the status bar text; nothing is shown.
     public static class StatusBarUtility
     {
-        public static void ClearStatusBar() { }
-        public static void OutputToStatusBar(string message) { }
+        public static List<string> Messages { get; } = new List<string>();
+
+        public static string CurrentText { get; private set; }
+
+        public static void ClearStatusBar()
+        {
+            CurrentText = null;
+        }
+
+        public static void OutputToStatusBar(string message)
+        {
+            CurrentText = message;
+            Messages.Add(message);
+        }
     }
+
     public enum DeviceContext
     {
+        // Default: no device context known yet.
+        NotSupported,
         Micro800,
     }
+
     public interface IFeatureConfigFileManager
     {
-        void ExportConfiguration(string temp);
+        void ExportConfiguration(string filePath);
+
         string GetXMLConfigFilePath();
-        void GetFromXMLFile(object/*?*/ arg0); // AnnexedFilePort.cs:213
+
+        // A null path reloads from GetXMLConfigFilePath().
+        void GetFromXMLFile(string filePath);
     }
-    public class CCWPostCompileTask
+
+    public static class MainWindowWrapper
     {
-        public static bool ValidateConfiguration(System.IServiceProvider package, bool IsShowingMessageBoxes) { return default; }
-        public static bool IsMicro800PrjSuccessful { get; set; }
-    }
-    public class MainWindowWrapper
-    {
-        public static object/*?*/ GetMainWindow() { return default; } // Micro800MenuCommandService.cs:442
+        public static IntPtr MainWindowHandle { get; set; }
+
+        public static System.Windows.Forms.IWin32Window GetMainWindow()
+        {
+            return new WindowHandle(MainWindowHandle);
+        }
+
+        private class WindowHandle : System.Windows.Forms.IWin32Window
+        {
+            public WindowHandle(IntPtr handle)
+            {
+                this.Handle = handle;
+            }
+
+            public IntPtr Handle { get; }
+        }
     }
 }

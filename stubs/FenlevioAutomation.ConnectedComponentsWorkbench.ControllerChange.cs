@@ -1,11 +1,20 @@
+// Stand-in for the workbench's controller change (FenlevioAutomation.ConnectedComponentsWorkbench.ControllerChange): the change-controller command, recorded in memory.
 using System;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.ControllerChange
 {
     public class ControllerChangeManager
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.ControllerChange.ControllerChangeManager Instance { get; set; }
-        public void ExecuteChangeControllerCommand() { }
+        public static ControllerChangeManager Instance { get; } = new ControllerChangeManager();
+
+        // True while the project is switched to another controller.
         public bool IsMorphingController { get; set; }
+
+        public int ChangeControllerCommandCount { get; private set; }
+
+        public void ExecuteChangeControllerCommand()
+        {
+            this.ChangeControllerCommandCount++;
+        }
     }
 }

@@ -1,3 +1,4 @@
+// Stand-in for the device view models (FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.DeviceView): the connection path the user picks.
 using System;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.DeviceView

@@ -1,54 +1,269 @@
+// Stand-in for the workbench's device-configuration view models (FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface): presenter singletons holding property values and actions in memory.
 using System;
+using System.Collections.Generic;
+using SELDALOR.Micro800Controller;
+using SELDALOR.UI.Framework;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface
 {
-    public class ConnectionPresenter
+    // A presenter command: it runs only while IsAvailable is true.
+    public class PresenterAction
     {
-        public FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.PresenterBase Instance { get; set; }
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.MajorFaultState FAULT { get; set; }
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.MajorFaultState FAULT { get; set; }
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.MajorFaultState FAULT { get; set; }
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.MajorFaultState FAULT { get; set; }
-        public class MajorFaultState { }
-        public object/*?*/ UserActionProp { get; set; } // DeviceDetailsCtrl.cs:87
+        public PresenterAction(string name)
+        {
+            this.Name = name;
+        }
+
+        public string Name { get; }
+
+        public bool IsAvailable { get; set; }
+
+        public int ExecutionCount { get; private set; }
+
+        public event EventHandler Executed;
+
+        public void Execute()
+        {
+            this.ExecutionCount++;
+            this.Executed?.Invoke(this, EventArgs.Empty);
+        }
+
+        // Returns whether the action ran.
+        public bool ExecuteIfAvailable()
+        {
+            if (!this.IsAvailable)
+            {
+                return false;
+            }
+
+            this.Execute();
+            return true;
+        }
     }
 
+    // ValueChanged arguments that also carry the value the property had before.
+    public class PresenterValueChangedEventArgs : ValueChangedEventArgs
+    {
+        public PresenterValueChangedEventArgs(IdentifiedValue newValue, IdentifiedValue oldValue, object initiator)
+            : base(newValue, initiator)
+        {
+            this.OldValue = oldValue;
+        }
+
+        public IdentifiedValue OldValue { get; }
+    }
+
+    // Holds the presenter's properties; ChangeValue sets a property and raises ValueChanged.
     public class PresenterBase
     {
-    }
-    public class ControllerPresenter
-    {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ControllerPresenter Instance { get; set; }
-        public void ChangeValue(SELDALOR.UI.Framework.IdentifiedValue arg0, SELDALOR.Vsx.OptimusControllerNode arg1) { }
-        public object/*?*/ UserDefinedNameProp { get; set; } // OptimusControllerNode.cs:119
-        public event System.EventHandler InterrputChanged;
-        public event System.EventHandler<SELDALOR.UI.Framework.ValueChangedEventArgs> ValueChanged;
+        private readonly Dictionary<PropDesc, Func<object>> getters = new Dictionary<PropDesc, Func<object>>();
+        private readonly Dictionary<PropDesc, Action<object, object>> setters = new Dictionary<PropDesc, Action<object, object>>();
+
+        public event EventHandler<ValueChangedEventArgs> ValueChanged;
+
+        public IdentifiedValue GetValue(PropDesc propDesc)
+        {
+            Func<object> getter;
+            return propDesc != null && this.getters.TryGetValue(propDesc, out getter) ? new IdentifiedValue(propDesc, getter()) : null;
+        }
+
+        public void ChangeValue(IdentifiedValue newValue, object initiator)
+        {
+            if (newValue == null)
+            {
+                throw new ArgumentNullException(nameof(newValue));
+            }
+
+            this.ChangeValue(newValue.PropDesc, newValue.Value, initiator);
+        }
+
+        public void ChangeValue(PropDesc propDesc, object value, object initiator = null)
+        {
+            Action<object, object> setter;
+            if (propDesc == null || !this.setters.TryGetValue(propDesc, out setter))
+            {
+                throw new ArgumentException("The property does not belong to this presenter.", nameof(propDesc));
+            }
+
+            object oldValue = this.getters[propDesc]();
+            if (Equals(oldValue, value))
+            {
+                return;
+            }
+
+            setter(value, initiator);
+            this.ValueChanged?.Invoke(
+                this,
+                new PresenterValueChangedEventArgs(new IdentifiedValue(propDesc, value), new IdentifiedValue(propDesc, oldValue), initiator));
+        }
+
+        protected PropDesc<T> AddProperty<T>(string name, T initialValue, params T[] valueRange)
+        {
+            var propDesc = new PropDesc<T>(name, valueRange);
+            propDesc.SetCurrValue(initialValue);
+            this.getters[propDesc] = () => propDesc.GetCurrValue();
+            this.setters[propDesc] = (value, initiator) => propDesc.SetCurrValue((T)value, initiator);
+            return propDesc;
+        }
     }
 
-    public class ExpansionIOPresenter
+    public class ConnectionPresenter : PresenterBase
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ExpansionIOPresenter Instance { get; set; }
+        public ConnectionPresenter()
+        {
+            this.MajorFaultStatusProp = this.AddProperty("MajorFaultStatus", MajorFaultState.NO_FAULT, MajorFaultState.NO_FAULT, MajorFaultState.FAULT);
+            this.SoftSwitchProp = this.AddProperty("SoftSwitch", SoftSwitchState.Program, SoftSwitchState.Program, SoftSwitchState.Run);
+            this.IsBusyProp = this.AddProperty("IsBusy", false, false, true);
+            this.UserActionProp = this.AddProperty("UserAction", default(UserAction), (UserAction[])Enum.GetValues(typeof(UserAction)));
+        }
+
+        public enum MajorFaultState
+        {
+            NO_FAULT,
+            FAULT,
+        }
+
+        // Program mode comes first in the value range, run mode second.
+        public enum SoftSwitchState
+        {
+            Program,
+            Run,
+        }
+
+        public static ConnectionPresenter Instance { get; } = new ConnectionPresenter();
+
+        public PropDesc<MajorFaultState> MajorFaultStatusProp { get; }
+
+        public PropDesc<SoftSwitchState> SoftSwitchProp { get; }
+
+        public PropDesc<bool> IsBusyProp { get; }
+
+        public PropDesc<UserAction> UserActionProp { get; }
+
+        public PresenterAction ToggleOnlineAction { get; } = new PresenterAction("ToggleOnline");
+
+        public PresenterAction DownloadAction { get; } = new PresenterAction("Download");
+
+        public PresenterAction UploadAction { get; } = new PresenterAction("Upload");
+
+        public PresenterAction SecureAction { get; } = new PresenterAction("Secure");
+
+        public PresenterAction SetPasswordAction { get; } = new PresenterAction("SetPassword");
+
+        public PresenterAction ChangePasswordAction { get; } = new PresenterAction("ChangePassword");
+
+        public PresenterAction ClearPasswordAction { get; } = new PresenterAction("ClearPassword");
+
+        public PresenterAction CommunicationAccessAction { get; } = new PresenterAction("CommunicationAccess");
+
+        public PresenterAction AxisMonitorAction { get; } = new PresenterAction("AxisMonitor");
+
+        public PresenterAction ControllerDiagnoseAction { get; } = new PresenterAction("ControllerDiagnose");
+
+        public PresenterAction FaultDiagnoseAction { get; } = new PresenterAction("FaultDiagnose");
+
+        public PresenterAction NetworkDiagnoseAction { get; } = new PresenterAction("NetworkDiagnose");
+
+        public bool IsAxisMonitorEnabled()
+        {
+            return this.AxisMonitorAction.IsAvailable;
+        }
+    }
+
+    public class ControllerPresenter : PresenterBase
+    {
+        private bool isInterrupted;
+
+        public ControllerPresenter()
+        {
+            this.UserDefinedNameProp = this.AddProperty<string>("UserDefinedName", null);
+        }
+
+        public static ControllerPresenter Instance { get; } = new ControllerPresenter();
+
+        public PropDesc<string> UserDefinedNameProp { get; }
+
+        // Raised when IsInterrupted changes.
+        public event EventHandler InterrputChanged;
+
+        public bool IsInterrupted
+        {
+            get
+            {
+                return this.isInterrupted;
+            }
+
+            set
+            {
+                if (this.isInterrupted == value)
+                {
+                    return;
+                }
+
+                this.isInterrupted = value;
+                this.InterrputChanged?.Invoke(this, EventArgs.Empty);
+            }
+        }
+    }
+
+    public class ExpansionIOPresenter : PresenterBase
+    {
+        public ExpansionIOPresenter()
+        {
+            this.NumSlotsProp = this.AddProperty("NumSlots", 0);
+        }
+
+        public static ExpansionIOPresenter Instance { get; } = new ExpansionIOPresenter();
+
         public bool IsAvailable { get; set; }
-        public object/*?*/ NumSlotsProp { get; set; } // ExpansionIODevice.cs:714
+
+        public PropDesc<int> NumSlotsProp { get; }
     }
 
-    public class UPConfigPresenter
+    public class UPConfigPresenter : PresenterBase
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.UPConfigPresenter Instance { get; set; }
-        public bool IsConfiguredUDFBMode(int slot) { return default; }
+        private readonly HashSet<int> udfbModeSlots = new HashSet<int>();
+
+        public static UPConfigPresenter Instance { get; } = new UPConfigPresenter();
+
         public bool IsAvailable { get; set; }
+
+        public void SetUDFBMode(int slot, bool isUDFBMode)
+        {
+            if (isUDFBMode)
+            {
+                this.udfbModeSlots.Add(slot);
+            }
+            else
+            {
+                this.udfbModeSlots.Remove(slot);
+            }
+        }
+
+        public bool IsConfiguredUDFBMode(int slot)
+        {
+            return this.udfbModeSlots.Contains(slot);
+        }
     }
 
-    public class SelectionPresenter
+    public class SelectionPresenter : PresenterBase
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.SelectionPresenter Instance { get; set; }
-        public void ChangeValue(object/*?*/ featureSelectionProp, string pageNum) { } // Micro800MenuCommandService.cs:1038
-        public void ChangeValue(object/*?*/ featureSelectionProp, object/*?*/ pageName, SELDALOR.Vsx.FeaturePageNavigationHandler arg2) { } // FeaturePageNavigationHandler.cs:69
-        public object/*?*/ FeatureSelectionProp { get; set; } // FeaturePageNavigationHandler.cs:69
+        public SelectionPresenter()
+        {
+            this.FeatureSelectionProp = this.AddProperty<string>("FeatureSelection", null);
+        }
+
+        public static SelectionPresenter Instance { get; } = new SelectionPresenter();
+
+        // The selected feature page name.
+        public PropDesc<string> FeatureSelectionProp { get; }
     }
 
     public class CommonDiagnoseFunction
     {
-        public static bool IsCommunicationDiagnoseAvailable() { return default; }
+        public static bool IsCommunicationDiagnoseAvailable()
+        {
+            return ConnectionPresenter.Instance != null && ConnectionPresenter.Instance.NetworkDiagnoseAction.IsAvailable;
+        }
     }
 }

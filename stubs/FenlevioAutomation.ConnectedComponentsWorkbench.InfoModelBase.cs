@@ -1,79 +1,120 @@
+// Stand-in for the workbench's device information contracts (FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase): product IDs, revisions, the device info and I/O module descriptions.
 using System;
+using System.Collections.Generic;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
+using SELDALOR.Micro800Controller;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase
 {
-    public enum CIPProductID
+    // Identifies a controller product: CIP identity plus the catalog names of the product.
+    public class CIPProductID
     {
-        DeviceType,
-        DisplayName,
-        Name,
-        ProductCode,
-        Revision,
-        UniqueKey,
-        VendorID,
+        public ushort VendorID { get; set; }
+
+        public ushort DeviceType { get; set; }
+
+        public ushort ProductCode { get; set; }
+
+        public MajorMinorRevision Revision { get; set; } = new MajorMinorRevision();
+
+        public string Name { get; set; }
+
+        public string DisplayName { get; set; }
+
+        public string UniqueKey { get; set; }
+    }
+
+    public class MajorMinorRevision
+    {
+        public MajorMinorRevision()
+        {
+        }
+
+        public MajorMinorRevision(ushort majorRev, ushort minorRev)
+        {
+            MajorRev = majorRev;
+            MinorRev = minorRev;
+        }
+
+        public ushort MajorRev { get; set; }
+
+        public ushort MinorRev { get; set; }
+
+        // Orders by major, then minor revision; a null revision sorts first.
+        public static int Compare(MajorMinorRevision revision1, MajorMinorRevision revision2)
+        {
+            if (ReferenceEquals(revision1, revision2))
+            {
+                return 0;
+            }
+
+            if (revision1 == null)
+            {
+                return -1;
+            }
+
+            if (revision2 == null)
+            {
+                return 1;
+            }
+
+            int result = revision1.MajorRev.CompareTo(revision2.MajorRev);
+            return result != 0 ? result : revision1.MinorRev.CompareTo(revision2.MinorRev);
+        }
+    }
+
+    public interface ICIPConfigObject
+    {
+        Guid GetGuid();
     }
 
     public interface IDeviceInfo
     {
+        event EventHandler<CIPObjectChangedEventArgs> CIPObjectDataChanged;
+
+        event EventHandler CIPObjectsRefreshed;
+
+        event EventHandler ConfigurationRefreshing;
+
+        event EventHandler ConfigurationRefreshed;
+
+        event EventHandler IsWorkingConfigDirtyChanged;
+
+        event EventHandler ModuleAutoDiscovered;
+
+        event EventHandler UnInitialized;
+
+        IMicro800Controller Controller { get; }
+
         bool IsWorkingConfigDirty { get; set; }
-        event System.EventHandler<FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel.CIPObjectChangedEventArgs> CIPObjectDataChanged;
-        event System.EventHandler ConfigurationRefreshed;
-        FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel.MB_Server FindObject<T>(System.Guid gUID_MODBUSMAP);
-        object/*?*/ Controller { get; set; } // AnnexedFilePort.cs:355
-        void AfterImport(string importFile);
-        void Initialize(FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID id, string name, string persistenceFileName);
-        void Read();
-        void Uninitialize();
-        void Write();
-        void Write(string temp);
-        FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.DeviceInfoState CurrentDeviceInfoState { get; set; }
+
+        DeviceInfoState CurrentDeviceInfoState { get; set; }
+
         string UserDefinedConfigName { get; set; }
-        event System.EventHandler CIPObjectsRefreshed;
-        event System.EventHandler ConfigurationRefreshing;
-        event System.EventHandler IsWorkingConfigDirtyChanged;
-        event System.EventHandler ModuleAutoDiscovered;
-        event System.EventHandler UnInitialized;
+
+        T FindObject<T>(Func<T, bool> predicate) where T : class, ICIPConfigObject;
+
+        T FindObject<T>(Guid guid) where T : class, ICIPConfigObject;
+
+        void Initialize(CIPProductID id, string name, string persistenceFileName);
+
+        void Uninitialize();
+
+        void Read();
+
+        void Write();
+
+        void Write(string fileName);
+
+        void AfterImport(string importFile);
     }
 
-    public interface IExpansionIOModule
+    public enum DeviceInfoState
     {
-        int NumInputChan { get; set; }
-        int NumOutputChan { get; set; }
-        ushort ProductType { get; set; }
-        FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.eExpansionIOAnalogDigital Type { get; set; }
+        None,
+        FirmwareFlashCompleted,
     }
 
-    public interface IIOModule
-    {
-        int ControlOffset { get; set; }
-        int InputsOffset { get; set; }
-        int NumOfControls { get; set; }
-        int NumOfInputs { get; set; }
-        int NumOfOutputs { get; set; }
-        int NumOfStatus { get; set; }
-        int OutputsOffset { get; set; }
-        int StatusOffset { get; set; }
-    }
-
-    public interface IUPIOModule
-    {
-        int NumInputChan { get; set; }
-        int NumOutputChan { get; set; }
-        ushort PhysicalID { get; set; }
-        int ProductCode { get; set; }
-        int ProductType { get; set; }
-        FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.eUPIOAnalogDigital Type { get; set; }
-    }
-
-    public enum eUPIOAnalogDigital
-    {
-        Analog,
-    }
-
-    public enum eExpansionIOAnalogDigital
-    {
-        Analog,
-    }
     public enum ControllerMode
     {
         PROGRAM,
@@ -82,20 +123,65 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase
 
     public enum MechSwitchPosition
     {
+        PROGRAM,
         RUN,
     }
 
-    public class MajorMinorRevision
+    public enum eUPIOAnalogDigital
     {
-        public static object/*?*/ Compare(FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID revision, FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID revision1) { return default; } // ControllerRevisionSelector.cs:50
+        Analog,
+        Digital,
     }
 
-    public interface ICIPConfigObject
+    public enum eExpansionIOAnalogDigital
     {
-        System.Guid GetGuid();
+        Analog,
+        Digital,
     }
-    public enum DeviceInfoState
+
+    // Point layout of an I/O module: where its inputs, outputs, status and control points start.
+    public interface IIOModule
     {
-        FirmwareFlashCompleted,
+        int InputsOffset { get; }
+
+        int NumOfInputs { get; }
+
+        int OutputsOffset { get; }
+
+        int NumOfOutputs { get; }
+
+        int StatusOffset { get; }
+
+        int NumOfStatus { get; }
+
+        int ControlOffset { get; }
+
+        int NumOfControls { get; }
+    }
+
+    public interface IExpansionIOModule
+    {
+        int NumInputChan { get; }
+
+        int NumOutputChan { get; }
+
+        ushort ProductType { get; }
+
+        eExpansionIOAnalogDigital Type { get; }
+    }
+
+    public interface IUPIOModule
+    {
+        ushort PhysicalID { get; }
+
+        int ProductType { get; }
+
+        int ProductCode { get; }
+
+        int NumInputChan { get; }
+
+        int NumOutputChan { get; }
+
+        eUPIOAnalogDigital Type { get; }
     }
 }

@@ -1,18 +1,34 @@
+// Stand-in for the data protection feature page (FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.DataProtectionUI): navigation contexts and a window opener that only records its calls.
 using System;
+using SELDALOR.Framework.Types;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.DataProtectionUI
 {
-    public class DataProtectionPageControlNavigationContext
+    public class DataProtectionPageNavigationContext : INavigationContext
     {
     }
 
+    // Navigation to a control inside the data protection page.
+    public class DataProtectionPageControlNavigationContext : DataProtectionPageNavigationContext
+    {
+    }
+
+    // Nothing is shown: each call is counted and the last context is kept.
     public class DataProtectionPageCreator
     {
-        public void ShowDataProtectionWindow() { }
-        public void ShowDataProtectionWindow(FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.DataProtectionUI.DataProtectionPageControlNavigationContext navContext) { }
-    }
+        public static int ShowCount { get; private set; }
 
-    public class DataProtectionPageNavigationContext
-    {
+        public static DataProtectionPageControlNavigationContext LastNavigationContext { get; private set; }
+
+        public void ShowDataProtectionWindow()
+        {
+            this.ShowDataProtectionWindow(null);
+        }
+
+        public void ShowDataProtectionWindow(DataProtectionPageControlNavigationContext navContext)
+        {
+            ShowCount++;
+            LastNavigationContext = navContext;
+        }
     }
 }

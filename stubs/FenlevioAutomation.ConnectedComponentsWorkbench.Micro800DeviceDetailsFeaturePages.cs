@@ -1,57 +1,137 @@
+// Stand-in for the Micro800 feature pages UI (FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages): page hosts, navigation contexts and tool windows that only keep state.
 using System;
+using System.Windows.Forms;
+using ISaGRAF.Acf.Core.Authoring;
+using Microsoft.VisualStudio.Shell.Interop;
+using SELDALOR.Framework.Types;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages
 {
-    public class DiagnoseControlContainer
+    // WPF content of the diagnostic tool window; its size is what the window is fitted to.
+    public class DiagnoseControlContainer : System.Windows.Controls.UserControl
     {
-        public int GetContainerHeight() { return default; }
-        public int GetContainerWidth() { return default; }
+        public double ContainerWidth { get; set; }
+
+        public double ContainerHeight { get; set; }
+
+        public double GetContainerWidth()
+        {
+            return this.ContainerWidth;
+        }
+
+        public double GetContainerHeight()
+        {
+            return this.ContainerHeight;
+        }
     }
 
     public class DiagnosePageCreatorFactory
     {
-        public void ChangedVisibility(bool visibility) { }
-        public FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.DiagnoseControlContainer GetDiagnoseControl() { return default; }
-        public string GetToolWindowFeatureCaption() { return default; }
+        private DiagnoseControlContainer diagnoseControl;
+
+        public bool IsVisible { get; private set; }
+
+        public string FeatureCaption { get; set; }
+
+        public void ChangedVisibility(bool visibility)
+        {
+            this.IsVisible = visibility;
+        }
+
+        // Created on the first call and reused after that.
+        public DiagnoseControlContainer GetDiagnoseControl()
+        {
+            if (this.diagnoseControl == null)
+            {
+                this.diagnoseControl = new DiagnoseControlContainer();
+            }
+
+            return this.diagnoseControl;
+        }
+
+        public string GetToolWindowFeatureCaption()
+        {
+            return this.FeatureCaption;
+        }
     }
 
-    public class WPFControlContainer
+    // WinForms host of a WPF feature page.
+    public class WPFControlContainer : UserControl
     {
-        public void Refresh() { }
-        public void VisibilityChanged(bool newShowValue) { }
-        public System.Windows.Forms.AnchorStyles Anchor { get; set; }
-        public object/*?*/ GetCurrentControl() { return default; } // FeaturePageNavigationHandler.cs:101
-        public object/*?*/ AutoScrollMinSize { get; set; } // _Micro800ToolWindow.cs:161
+        public WPFControlContainer()
+        {
+        }
+
+        public WPFControlContainer(System.Windows.UIElement hostedControl)
+        {
+            this.HostedControl = hostedControl;
+        }
+
+        public System.Windows.UIElement HostedControl { get; set; }
+
+        public bool IsShownInFrame { get; private set; }
+
+        public object GetCurrentControl()
+        {
+            return this.HostedControl;
+        }
+
+        public void VisibilityChanged(bool newShowValue)
+        {
+            this.IsShownInFrame = newShowValue;
+        }
     }
 
     public class FeaturePagesUIFactory
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.FeaturePagesUIFactory Instance { get; set; }
+        public static FeaturePagesUIFactory Instance { get; } = new FeaturePagesUIFactory();
     }
 
+    // Records the node last put in the shell's selection; the shell itself is not called.
     public class ToolWindowTrack
     {
-        public static void SelectAndTrack(Microsoft.VisualStudio.Shell.Interop.IVsTrackSelectionEx trackSelection, ISaGRAF.Acf.Core.Authoring.AcfTreeNode projectNode) { }
+        public static AcfTreeNode LastTrackedNode { get; private set; }
+
+        public static IVsTrackSelectionEx LastTrackSelection { get; private set; }
+
+        public static void SelectAndTrack(IVsTrackSelectionEx trackSelection, AcfTreeNode projectNode)
+        {
+            LastTrackSelection = trackSelection;
+            LastTrackedNode = projectNode;
+        }
     }
 
-    public class Micro800FeaturePageControlNavigationContext
+    public class Micro800FeaturePageNavigationContext : INavigationContext
     {
+        public string PageName { get; set; }
     }
 
-    public class Micro800FeaturePageNavigationContext
+    // Navigation to a control inside a feature page.
+    public class Micro800FeaturePageControlNavigationContext : Micro800FeaturePageNavigationContext
     {
-        public object/*?*/ PageName { get; set; } // FeaturePageNavigationHandler.cs:69
     }
 
     public class ExpansionAdvancedSettingsWindow
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.ExpansionAdvancedSettingsWindow Instance { get; set; }
-        public void CloseWindow() { }
+        public static ExpansionAdvancedSettingsWindow Instance { get; } = new ExpansionAdvancedSettingsWindow();
+
+        public bool IsOpen { get; set; }
+
+        public void CloseWindow()
+        {
+            this.IsOpen = false;
+        }
     }
 
     public class ScanCycleChartWindow
     {
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.ScanCycleChartWindow Instance { get; set; }
-        public void CloseWindow() { }
+        public static ScanCycleChartWindow Instance { get; } = new ScanCycleChartWindow();
+
+        public bool IsOpen { get; set; }
+
+        public void CloseWindow()
+        {
+            this.IsOpen = false;
+        }
     }
 }

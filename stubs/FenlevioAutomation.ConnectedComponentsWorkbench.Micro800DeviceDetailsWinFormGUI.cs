@@ -1,50 +1,61 @@
+// Stand-in for the Micro800 device details WinForms controls (FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUI): plain UserControls whose members hold what is set.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUI
 {
-    public class CCWUserControl
+    // Base of the device detail controls: a derived control lists its presenters in GetPresenters
+    // and refreshes from them in UpdatePresenterInfo (called when the control loads).
+    public class CCWUserControl : UserControl
     {
-        protected virtual void Dispose(bool disposing) { }
-        protected virtual System.Collections.Generic.IEnumerable<FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.PresenterBase> GetPresenters() { return default; }
-        protected virtual void UpdatePresenterInfo() { }
+        protected virtual IEnumerable<PresenterBase> GetPresenters()
+        {
+            return new List<PresenterBase>();
+        }
+
+        protected T GetPresenter<T>() where T : PresenterBase
+        {
+            return this.GetPresenters().OfType<T>().FirstOrDefault();
+        }
+
+        protected virtual void UpdatePresenterInfo()
+        {
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            this.UpdatePresenterInfo();
+        }
     }
 
-    public class Micro800ConfigOverview
+    public class Micro800ConfigOverview : UserControl
     {
-        public bool AutoScroll { get; set; }
-        public System.Drawing.Color BackColor { get; set; }
-        public System.Windows.Forms.DockStyle Dock { get; set; }
-        public System.Drawing.Point Location { get; set; }
-        public string Name { get; set; }
-        public System.Drawing.Size Size { get; set; }
-        public int TabIndex { get; set; }
     }
 
-    public class Micro800ConfigPropertiesCtrl
+    public class Micro800ConfigPropertiesCtrl : UserControl
     {
-        public void ChangeConnectBtnFocus() { }
-        public System.Drawing.Color BackColor { get; set; }
-        public System.Windows.Forms.DockStyle Dock { get; set; }
         public bool IsAdvSettingsOpen { get; set; }
-        public System.Drawing.Point Location { get; set; }
-        public string Name { get; set; }
-        public System.Drawing.Size Size { get; set; }
-        public int TabIndex { get; set; }
-        public object/*?*/ AdvSettingsCtrl { get; set; } // DeviceDetailsCtrl.cs:232
-        public object/*?*/ FeaturePageCtrl { get; set; } // DeviceDetailsCtrl.cs:235
+
+        public Control AdvSettingsCtrl { get; set; }
+
+        public Control FeaturePageCtrl { get; set; }
+
+        public bool IsConnectButtonFocused { get; private set; }
+
+        public void ChangeConnectBtnFocus()
+        {
+            this.IsConnectButtonFocused = true;
+        }
     }
 
-    public class Micro800ConfigToolbar
+    public class Micro800ConfigToolbar : UserControl
     {
-        public bool AutoScroll { get; set; }
-        public System.Drawing.Color BackColor { get; set; }
         public string ControllerUserName { get; set; }
-        public System.Windows.Forms.DockStyle Dock { get; set; }
-        public System.Drawing.Point Location { get; set; }
-        public System.Windows.Forms.Padding Margin { get; set; }
-        public string Name { get; set; }
+
         public string ProductFamilyName { get; set; }
-        public System.Drawing.Size Size { get; set; }
-        public int TabIndex { get; set; }
     }
 }

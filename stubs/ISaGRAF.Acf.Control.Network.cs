@@ -1,15 +1,21 @@
+// Stand-in for the device network model (ISaGRAF.Acf.Control.Network): device nodes and the device (target) descriptions they use.
 using System;
+using ISaGRAF.Acf.Core.Authoring;
 
 namespace ISaGRAF.Acf.Control.Network
 {
-    public interface IAcfDeviceNode
+    public interface IAcfDeviceInfo : IAcfNamedPart
     {
-        object/*?*/ Info { get; set; } // ExpansionIODevice.cs:493
-        object/*?*/ Name { get; set; } // OptimusControllerNodeType.cs:123
     }
 
-    public interface IAcfDeviceInfo
+    public class AcfDeviceInfo : IAcfDeviceInfo
     {
-        object/*?*/ Name { get; set; } // Isa5DocumentManagerExpress.cs:211
+        public string Name { get; set; }
+    }
+
+    public interface IAcfDeviceNode : IAcfNamedPart
+    {
+        // The device description (target) of the node.
+        IAcfDeviceInfo Info { get; set; }
     }
 }

@@ -1,4 +1,7 @@
+// Stand-in for the control-model contracts of the workbench (ISaGRAF.Acf.Control): configurations, resources, POUs, variables and their collection providers.
 using System;
+using System.ComponentModel;
+using ISaGRAF.Acf.Core.Authoring;
 
 namespace ISaGRAF.Acf.Control
 {
@@ -45,52 +48,70 @@ namespace ISaGRAF.Acf.Control
         Word,
     }
 
-    public interface IAcfConfiguration
-    {
-        System.Collections.Generic.IEnumerable<ISaGRAF.Acf.Control.IAcfResource> Resources { get; set; }
-        string Name { get; set; }
-    }
-
-    public interface IAcfResource
-    {
-        string Name { get; set; }
-        object/*?*/ Parent { get; set; } // ControllerConnectionEventHandler.cs:861
-    }
-
-    public interface IAcfPou
-    {
-        ISaGRAF.Acf.Core.Authoring.IAcfNotifyChange Variables { get; set; }
-    }
-
-    public interface IAcfVariable
-    {
-        object/*?*/ Name { get; set; } // Micro800CamLibrary.cs:290
-    }
     public enum AcfVariableKind
     {
         Channel,
         HighSpeedCounter,
     }
 
+    public interface IAcfResourceCollectionProvider
+    {
+        IAcfCollection<IAcfResource> Resources { get; }
+
+        IAcfResource CreateResource();
+    }
+
     public interface IAcfConfigurationCollectionProvider
     {
-        System.Collections.Generic.IEnumerable<ISaGRAF.Acf.Control.IAcfConfiguration> Configurations { get; set; }
-        object/*?*/ CreateConfiguration(); // OptimusControllerNodeType.cs:181
+        IAcfCollection<IAcfConfiguration> Configurations { get; }
+
+        IAcfConfiguration CreateConfiguration();
     }
 
     public interface IAcfPouCollectionProvider
     {
-        object/*?*/ Pous { get; set; } // OptimusControllerNode.cs:269
-    }
-
-    public interface IAcfResourceCollectionProvider
-    {
-        System.Collections.Generic.IEnumerable<ISaGRAF.Acf.Control.IAcfResource> Resources { get; set; }
-        object/*?*/ CreateResource(); // OptimusControllerNodeType.cs:226
+        IAcfCollection<IAcfPou> Pous { get; }
     }
 
     public interface IAcfVariableCollectionProvider
     {
-        System.Collections.Specialized.INotifyCollectionChanged Variables { get; set; }
+        IAcfCollection<IAcfVariable> Variables { get; }
+    }
+
+    public interface IAcfConfiguration : IAcfElement, IAcfNamedPart, IAcfResourceCollectionProvider, INotifyPropertyChanged
+    {
+        // The document the configuration is stored in, if any.
+        IAcfDocument Document { get; }
+    }
+
+    public interface IAcfResource : IAcfElement, IAcfNamedPart
+    {
+    }
+
+    public interface IAcfPou : IAcfElement, IAcfNamedPart, IAcfVariableCollectionProvider
+    {
+    }
+
+    // An I/O point a variable can be wired to.
+    public interface IAcfChannel : IAcfNamedPart
+    {
+    }
+
+    public interface IAcfVariable : IAcfElement, IAcfNamedPart
+    {
+        IAcfChannel Channel { get; set; }
+
+        AcfVariableKind Kind { get; set; }
+    }
+
+    public interface IAcfRmdStatusQuerier
+    {
+        bool IsInRmd();
+
+        bool IsExecuteUploadDownloadByEnterRmc();
+
+        bool IsRmcSupported();
+
+        bool IsRmcAvailable();
     }
 }

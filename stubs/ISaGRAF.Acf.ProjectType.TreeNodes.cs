@@ -1,19 +1,30 @@
+// Stand-in for the project-type tree nodes (ISaGRAF.Acf.ProjectType.TreeNodes): the configuration node and the ids of the node types.
 using System;
+using ISaGRAF.Acf.Core.Authoring;
 
 namespace ISaGRAF.Acf.ProjectType.TreeNodes
 {
-    public class NodeConfig
+    // Node type ids: the Guid of each node type class.
+    public static class NodeTypes
     {
-        public virtual bool CanDeleteItem() { return default; }
-        protected virtual void CopyInvoke(ISaGRAF.Acf.Core.DistributedComponents.IAcfExportSession envelope) { }
-        protected virtual bool CopyQuery() { return default; }
-        public virtual void Delete() { }
-        public virtual string GetEditLabel() { return default; }
-        protected virtual void PasteInvoke(ISaGRAF.Acf.Core.DistributedComponents.IAcfPortFactory host, ISaGRAF.Acf.Core.DistributedComponents.IAcfEnvelope envelope) { }
-        protected virtual bool PasteQuery(ISaGRAF.Acf.Core.DistributedComponents.IAcfPortFactory host, ISaGRAF.Acf.Core.DistributedComponents.IAcfEnvelope envelope) { return default; }
-        public virtual void PostInit() { }
-        public virtual void SetEditLabel(string label) { }
-        public virtual string Caption { get { return default; } }
-        public virtual int ImageIndex { get { return default; } }
+        public static Guid Project
+        {
+            get { return typeof(ISaGRAF.ISaGRAF5.Nodes.ProjectNodeType).GUID; }
+        }
+
+        public static Guid Configuration
+        {
+            get { return typeof(ISaGRAF.ISaGRAF5.Nodes.ConfigNodeType).GUID; }
+        }
+
+        public static Guid Resource
+        {
+            get { return typeof(ISaGRAF.ISaGRAF5.Nodes.ResourceNodeType).GUID; }
+        }
+    }
+
+    // Tree node of a configuration (controller).
+    public class NodeConfig : AcfTreeNode
+    {
     }
 }

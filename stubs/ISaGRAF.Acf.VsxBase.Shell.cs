@@ -1,15 +1,21 @@
+// Stand-in for the Visual Studio shell integration base (ISaGRAF.Acf.VsxBase.Shell): project menu commands and the arguments of their events.
 using System;
+using System.Collections.Generic;
 
 namespace ISaGRAF.Acf.VsxBase.Shell
 {
     public class AcfCamProjectMenuCommand
     {
-        public object/*?*/ Enabled { get; set; } // DownloadQueryAction.cs:33
+        public bool Enabled { get; set; }
     }
+
     public class AcfCamProjectMenuCommandEventArgs : EventArgs
     {
+        // Value passed in with the command, if any.
+        public object InValue { get; set; }
+
         public bool Failed { get; set; }
-        public object/*?*/ FailureReasons { get; set; } // ControllerConnectionEventHandler.cs:379
-        public object/*?*/ InValue { get; set; } // ControllerConnectionEventHandler.cs:386
+
+        public IList<Exception> FailureReasons { get; } = new List<Exception>();
     }
 }

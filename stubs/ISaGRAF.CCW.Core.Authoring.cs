@@ -1,11 +1,30 @@
+// Stand-in for the workbench document manager (ISaGRAF.CCW.Core.Authoring): creates project libraries and opens project files into them.
 using System;
+using System.IO;
+using ISaGRAF.ISaGRAF5.Control.Iec61131;
 
 namespace ISaGRAF.CCW.Core.Authoring
 {
     public class CcwDocumentManager
     {
-        public CcwDocumentManager(System.IServiceProvider host) { }
-        public virtual ISaGRAF.ISaGRAF5.Control.Iec61131.Isa5Library CreateLibrary(System.IServiceProvider provider) { return default; }
-        public virtual ISaGRAF.ISaGRAF5.Control.Iec61131.Isa5Library GetProject(System.IO.FileInfo file) { return default; }
+        public CcwDocumentManager(IServiceProvider host)
+        {
+            Host = host;
+        }
+
+        public IServiceProvider Host { get; }
+
+        public virtual Isa5Library CreateLibrary(IServiceProvider provider)
+        {
+            return new Isa5Library(provider);
+        }
+
+        // Creates a library for the project file; nothing is read from the file.
+        public virtual Isa5Library GetProject(FileInfo file)
+        {
+            Isa5Library library = CreateLibrary(Host);
+            library.ProjectFile = file;
+            return library;
+        }
     }
 }

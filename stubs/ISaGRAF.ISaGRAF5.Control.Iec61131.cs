@@ -1,53 +1,241 @@
+// Stand-in for the ISaGRAF 5 IEC 61131 project model (ISaGRAF.ISaGRAF5.Control.Iec61131): the project library, configurations, resources and wiring names, kept in memory.
 using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Text.RegularExpressions;
+using ISaGRAF.Acf.Control;
+using ISaGRAF.Acf.Control.Network;
+using ISaGRAF.Acf.Core.Authoring;
+using ISaGRAF.ISaGRAF5.DeviceManagement;
 
 namespace ISaGRAF.ISaGRAF5.Control.Iec61131
 {
-    public interface IIsa5Library
+    public interface IIsa5Library : IAcfCamProject, IAcfConfigurationCollectionProvider
     {
-        System.Collections.Generic.IEnumerable<ISaGRAF.Acf.Control.IAcfConfiguration> Configurations { get; set; }
     }
 
-    public class Isa5Library
+    public interface IIsa5Configuration : IAcfConfiguration, IAcfDeviceNode
     {
-        public Isa5Library(System.IServiceProvider host) { }
-        protected virtual void Dispose(bool disposing) { }
-        protected virtual string GetOpcdaUri() { return default; }
-        protected virtual object GetServiceCustomCore(System.Type serviceType) { return default; }
-        public virtual string MakeNameFromWiringProtocol(string wiring) { return default; }
-        public static void NotifyPropertyChanged(string arg0) { }
-        protected virtual void OnBeforeDebugLaunchCore() { }
-        protected virtual void SaveProject(System.IO.FileInfo projectFile, bool isChangeFile) { }
-        public System.Collections.Generic.IEnumerable<ISaGRAF.Acf.Control.Network.IAcfDeviceInfo> DeviceInfos { get; set; }
     }
 
-    public class Isa5Configuration
+    public interface IIsa5Resource : IAcfResource, IAcfVariableCollectionProvider, IIsa5ComplexInstanceListCollectionProvider
     {
-    }
-    public interface IIsa5Configuration
-    {
-        string Name { get; set; }
-        ISaGRAF.Acf.Core.Authoring.IAcfElement Parent { get; set; }
-        object/*?*/ Info { get; set; } // UPIODevice.cs:417
     }
 
-    public interface IIsa5Resource
+    public interface IIsa5Variable : IAcfVariable
     {
-        object/*?*/ Variables { get; set; } // ExpansionIODevice.cs:405
+        void SetUserAddressFlag(int index, bool isSet);
     }
 
-    public interface IIsa5Variable
+    // The project library (the CAM project and its document).
+    public class Isa5Library : IIsa5Library, IAcfDocument, INotifyPropertyChanged, IDisposable
     {
-        void SetUserAddressFlag(int arg0, bool arg1);
+        private readonly IServiceProvider host;
+
+        public Isa5Library(IServiceProvider host)
+        {
+            this.host = host;
+            Configurations = new AcfCollection<IAcfConfiguration>(this);
+        }
+
+        public event EventHandler<AcfDocumentSavedEventArgs> DocumentSaved;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public IAcfCollection<IAcfConfiguration> Configurations { get; }
+
+        public List<IAcfDeviceInfo> DeviceInfos { get; } = new List<IAcfDeviceInfo>();
+
+        public FileInfo ProjectFile { get; set; }
+
+        public bool IsDirty { get; set; }
+
+        public IAcfElement Parent { get; set; }
+
+        public IAcfElement Root
+        {
+            get { return Parent != null ? Parent.Root : this; }
+        }
+
+        public bool IsDisposed { get; private set; }
+
+        public string OpcdaUri
+        {
+            get { return GetOpcdaUri(); }
+        }
+
+        public IAcfConfiguration CreateConfiguration()
+        {
+            return new Isa5Configuration();
+        }
+
+        public object GetService(Type serviceType)
+        {
+            return GetServiceCustomCore(serviceType);
+        }
+
+        // Builds the variable name of a simple I/O point, for example "%IX1.3" gives
+        // "_IO_IX_1_03".
+        public virtual string MakeNameFromWiringProtocol(string wiring)
+        {
+            Isa5DirectVariable.ValidateWiringProtocol(wiring);
+            Match match = Isa5DirectVariable.WiringPattern.Match(wiring);
+            string[] numbers = match.Groups["Numbers"].Value.Split('.');
+            string simple = numbers.Length > 1 ? numbers[numbers.Length - 2] : "0";
+            int channel = int.Parse(numbers[numbers.Length - 1]);
+            return string.Format("_IO_{0}{1}_{2}_{3:00}", match.Groups["Direction"].Value, match.Groups["DataType"].Value, simple, channel);
+        }
+
+        public void OnBeforeDebugLaunch()
+        {
+            OnBeforeDebugLaunchCore();
+        }
+
+        public void Save(FileInfo projectFile)
+        {
+            SaveProject(projectFile, false);
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            IsDisposed = true;
+        }
+
+        protected virtual string GetOpcdaUri()
+        {
+            return string.Empty;
+        }
+
+        // The library answers for the interfaces it implements; other services come from the host.
+        protected virtual object GetServiceCustomCore(Type serviceType)
+        {
+            if (serviceType != null && serviceType.IsInstanceOfType(this))
+            {
+                return this;
+            }
+
+            return host?.GetService(serviceType);
+        }
+
+        protected void NotifyPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected virtual void OnBeforeDebugLaunchCore()
+        {
+        }
+
+        // Saving clears the dirty flag and raises DocumentSaved; isChangeFile moves the project
+        // to the given file.
+        protected virtual void SaveProject(FileInfo projectFile, bool isChangeFile)
+        {
+            if (isChangeFile || ProjectFile == null)
+            {
+                ProjectFile = projectFile;
+            }
+
+            IsDirty = false;
+            DocumentSaved?.Invoke(this, new AcfDocumentSavedEventArgs());
+        }
     }
 
-    public class Isa5Resource
+    public class Isa5Configuration : IIsa5Configuration
     {
+        private string name;
+
+        public Isa5Configuration()
+        {
+            Resources = new AcfCollection<IAcfResource>(this);
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Name
+        {
+            get
+            {
+                return name;
+            }
+
+            set
+            {
+                if (name != value)
+                {
+                    name = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name"));
+                }
+            }
+        }
+
+        public IAcfElement Parent { get; set; }
+
+        public IAcfElement Root
+        {
+            get { return Parent != null ? Parent.Root : this; }
+        }
+
+        // The configuration is stored in the document at the top of its element tree.
+        public IAcfDocument Document
+        {
+            get { return Root as IAcfDocument; }
+        }
+
+        public IAcfDeviceInfo Info { get; set; }
+
+        public IAcfCollection<IAcfResource> Resources { get; }
+
+        public IAcfResource CreateResource()
+        {
+            return new Isa5Resource();
+        }
+    }
+
+    public class Isa5Resource : IAcfResource, IAcfVariableCollectionProvider, IAcfPouCollectionProvider
+    {
+        public Isa5Resource()
+        {
+            Variables = new AcfCollection<IAcfVariable>(this);
+            Pous = new AcfCollection<IAcfPou>(this);
+        }
+
         public string Name { get; set; }
-        public ISaGRAF.Acf.Core.Authoring.IAcfElement Parent { get; set; }
+
+        public IAcfElement Parent { get; set; }
+
+        public IAcfElement Root
+        {
+            get { return Parent != null ? Parent.Root : this; }
+        }
+
+        public IAcfCollection<IAcfVariable> Variables { get; }
+
+        public IAcfCollection<IAcfPou> Pous { get; }
     }
 
-    public class Isa5DirectVariable
+    public static class Isa5DirectVariable
     {
-        public static void ValidateWiringProtocol(string wiring) { }
+        // %<I|Q|M><data type letter><n>[.<n>...], for example %IX0.3 or %QW102.1.2.
+        internal static readonly Regex WiringPattern = new Regex(@"\A%(?<Direction>[IQM])(?<DataType>[A-Z])(?<Numbers>\d+(?:\.\d+)*)\z");
+
+        public static void ValidateWiringProtocol(string wiring)
+        {
+            if (wiring == null)
+            {
+                throw new ArgumentNullException("wiring");
+            }
+
+            if (!WiringPattern.IsMatch(wiring))
+            {
+                throw new ArgumentException("Invalid wiring: " + wiring, "wiring");
+            }
+        }
     }
 }

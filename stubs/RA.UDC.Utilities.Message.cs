@@ -1,21 +1,71 @@
+// Stand-in for the CIP message types (RA.UDC.Utilities.Message): explicit requests and the responses read back from a connection.
 using System;
 
 namespace RA.UDC.Utilities.Message
 {
-    public class OnlineResponseMessage
+    public enum ObjectClass : uint
     {
-        public object/*?*/ Data { get; set; } // CcwDeviceCatalog.cs:811
-        public object/*?*/ Result { get; set; } // CcwDeviceCatalog.cs:806
+        Identity = 1,
     }
+
+    // The object a request is addressed to: class, instance, and whether the path uses logical segments.
+    public sealed class Ioi
+    {
+        public Ioi(uint classId, int instance, bool logicalSegments)
+        {
+            this.ClassId = classId;
+            this.Instance = instance;
+            this.LogicalSegments = logicalSegments;
+        }
+
+        public uint ClassId { get; }
+
+        public int Instance { get; }
+
+        public bool LogicalSegments { get; }
+    }
+
     public class CipMessage
     {
         public byte ServiceNumber { get; set; }
-        public static object/*?*/ CreateIoi(uint arg0, int arg1, bool arg2) { return default; } // CcwDeviceCatalog.cs:659
-        public object/*?*/ IOI { get; set; }
+
+        public Ioi IOI { get; set; }
+
+        public static Ioi CreateIoi(uint classId, int instance, bool logicalSegments)
+        {
+            return new Ioi(classId, instance, logicalSegments);
+        }
     }
 
-    public enum ObjectClass
+    // Status of a response: general status 0 is success; Header describes it for logging.
+    public class ResponseResult
     {
-        Identity,
+        public ResponseResult(byte generalStatus, string header)
+        {
+            this.GeneralStatus = generalStatus;
+            this.Header = header;
+        }
+
+        public byte GeneralStatus { get; }
+
+        public string Header { get; }
+
+        public bool IsSuccess()
+        {
+            return this.GeneralStatus == 0;
+        }
+    }
+
+    public class OnlineResponseMessage
+    {
+        public OnlineResponseMessage(ResponseResult result, byte[] data)
+        {
+            this.Result = result;
+            this.Data = data;
+        }
+
+        public ResponseResult Result { get; }
+
+        public byte[] Data { get; }
     }
 }

@@ -1,33 +1,127 @@
+// Stand-in for the CCW shell helpers (SELDALOR.CCWShellUtilities): finds the Micro800 project, device and paths from state a host sets.
 using System;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
+using ISaGRAF.Acf.Control;
+using ISaGRAF.Acf.Core.Authoring;
+using ISaGRAF.ISaGRAF5.Internal.Control;
+using SELDALOR.Framework.AutoRenamePackage;
+using SELDALOR.Micro800Controller;
 
 namespace SELDALOR.CCWShellUtilities
 {
+    // The Micro800 project of the open solution. A host (test, example program) sets the
+    // properties; the Get methods hand them back.
     public static class Micro800Utility
     {
-        public static void BuildMicro800Project(bool arg0) { }
-        public static void CleanMicro800Project(bool arg0) { }
-        public static void ExecuteDownload() { }
-        public static void ExecuteUpload(bool arg0) { }
-        public static SELDALOR.Framework.AutoRenamePackage.IAutoRenameService GetAutoRenameService() { return default; }
-        public static ISaGRAF.ISaGRAF5.Internal.Control.IIsa5ResourceImageInfo GetCompiledImageInfo() { return default; }
-        public static ISaGRAF.Acf.Control.IAcfConfiguration GetMicro800Device() { return default; }
-        public static ISaGRAF.Acf.Control.IAcfResource GetMicro800Resource() { return default; }
-        public static ISaGRAF.ISaGRAF5.Internal.Control.IIsa5ResourceImageInfo GetPreviousCompiledImageInfo() { return default; }
-        public static void SelectMicro800DeviceInTreeview() { }
-        public static void UpdateCommandUI(bool arg0) { }
-        public static object Micro800ProjectPath { get; set; }
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities.DeviceContext GetCurrentDeviceContext() { return default; }
-        public static object/*?*/ GetMicro800CamProject() { return default; } // CcwVsxPackage.cs:372
-        public static FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID GetProductID(object/*?*/ arg0) { return default; } // CcwVsxPackage.cs:843
-    }
-    public class CCWShellUtilities
-    {
-        public static SELDALOR.CCWShellUtilities.CCWShellUtilities Instance { get; set; }
-        public static object/*?*/ Micro800ToolWindowGuid { get; set; } // FeaturePageNavigationHandler.cs:60
+        public static IAcfCamProject Micro800CamProject { get; set; }
+        public static IAcfConfiguration Micro800Device { get; set; }
+        public static IAcfResource Micro800Resource { get; set; }
+        public static string Micro800ProjectPath { get; set; }
+        public static DeviceContext CurrentDeviceContext { get; set; }
+        public static CIPProductID ProductID { get; set; }
+        public static IAutoRenameService AutoRenameService { get; set; }
+        public static IIsa5ResourceImageInfo CompiledImageInfo { get; set; }
+        public static IIsa5ResourceImageInfo PreviousCompiledImageInfo { get; set; }
+        public static bool CommandUIUpdated { get; private set; }
+        public static bool DeviceSelectedInTreeview { get; private set; }
+
+        public static IAcfCamProject GetMicro800CamProject()
+        {
+            return Micro800CamProject;
+        }
+
+        public static IAcfConfiguration GetMicro800Device()
+        {
+            return Micro800Device;
+        }
+
+        public static IAcfResource GetMicro800Resource()
+        {
+            return Micro800Resource;
+        }
+
+        public static DeviceContext GetCurrentDeviceContext()
+        {
+            return CurrentDeviceContext;
+        }
+
+        // A null device means the Micro800 device of the solution.
+        public static CIPProductID GetProductID(IAcfConfiguration device)
+        {
+            if (device == null || device == Micro800Device)
+            {
+                return ProductID;
+            }
+
+            return default(CIPProductID);
+        }
+
+        public static IAutoRenameService GetAutoRenameService()
+        {
+            return AutoRenameService;
+        }
+
+        public static IIsa5ResourceImageInfo GetCompiledImageInfo()
+        {
+            return CompiledImageInfo;
+        }
+
+        public static IIsa5ResourceImageInfo GetPreviousCompiledImageInfo()
+        {
+            return PreviousCompiledImageInfo;
+        }
+
+        // A build runs in memory: the controller sees it as building, then up to date.
+        public static void BuildMicro800Project(bool waitForCompletion)
+        {
+            ConnectedController controller = ConnectedController.Instance;
+            controller.Building = true;
+            controller.IsCompilationUpToDate = true;
+            controller.WasBuiltAfterOpen = true;
+            controller.Building = false;
+        }
+
+        public static void CleanMicro800Project(bool waitForCompletion)
+        {
+            ConnectedController.Instance.IsCompilationUpToDate = false;
+        }
+
+        public static void ExecuteDownload()
+        {
+            ConnectedController controller = ConnectedController.Instance;
+            controller.Download();
+            controller.FinishDownload();
+        }
+
+        public static void ExecuteUpload(bool isDiscoverOperation)
+        {
+            ConnectedController controller = ConnectedController.Instance;
+            controller.Upload();
+            controller.FinishUpload(!controller.IsOnline, isDiscoverOperation);
+        }
+
+        public static void SelectMicro800DeviceInTreeview()
+        {
+            DeviceSelectedInTreeview = Micro800Device != null;
+        }
+
+        public static void UpdateCommandUI(bool immediate)
+        {
+            CommandUIUpdated = true;
+        }
     }
 
-    public class CommandCode
+    public class CCWShellUtilities
     {
-        public static byte GetAttributesAll { get; set; }
+        public static CCWShellUtilities Instance { get; } = new CCWShellUtilities();
+
+        public static Guid Micro800ToolWindowGuid { get; set; }
+    }
+
+    // CIP service codes.
+    public enum CommandCode : byte
+    {
+        GetAttributesAll = 0x01,
     }
 }

@@ -1,16 +1,18 @@
+// Stand-in for ControlFlash firmware update (SELDALOR.ControlFlash): the firmware service contract and the flashable-device interfaces.
 using System;
 
 namespace SELDALOR.ControlFlash
 {
+    // Service type under which IFirmwareUpdateService is registered.
     public class SFirmwareUpdateService
     {
     }
 
     public interface IFirmwareUpdateService
     {
-        SELDALOR.ControlFlash.IControlFlashWrapper ControlFlashWrapper { get; set; }
-        void OpenFirmwareResetWindow(object/*?*/ micro800ConnectionPath, SELDALOR.ControlFlash.IFactoryResettableDevice factoryResettableController, bool arg2); // Micro800MenuCommandService.cs:1410
-        void OpenFirmwareUpdateWindow(object/*?*/ micro800ConnectionPath, SELDALOR.ControlFlash.IFlashableDevice flashableController, bool arg2); // Micro800MenuCommandService.cs:1378
+        IControlFlashWrapper ControlFlashWrapper { get; set; }
+        void OpenFirmwareUpdateWindow(string connectionPath, IFlashableDevice flashableDevice, bool isModal);
+        void OpenFirmwareResetWindow(string connectionPath, IFactoryResettableDevice factoryResettableDevice, bool isModal);
     }
 
     public interface IFlashableDevice

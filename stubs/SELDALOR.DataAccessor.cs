@@ -1,13 +1,21 @@
+// Stand-in for the workbench configuration data access contract (SELDALOR.DataAccessor): named configuration items read and written by name.
 using System;
+using System.Collections.Generic;
 
 namespace SELDALOR.DataAccessor
 {
     public interface IConfigDataAccessor
     {
-        System.Collections.Generic.SortedList<int, string> GetConfigItemNameList();
-        System.Func<string, System.Type> GetConfigItemType { get; set; }
-        System.Func<string, object> GetConfigItemValue { get; set; }
-        System.Func<string, object, int> SetConfigItemValue { get; set; }
-        object/*?*/ ConfigObjectName { get; set; } // ConfigDataAccessor.cs:66
+        string ConfigObjectName { get; }
+
+        // Item names keyed 0 to Count-1.
+        SortedList<int, string> GetConfigItemNameList();
+
+        Type GetConfigItemType(string name);
+
+        object GetConfigItemValue(string name);
+
+        // Returns 0 on success, otherwise an error code.
+        int SetConfigItemValue(string name, object newData);
     }
 }

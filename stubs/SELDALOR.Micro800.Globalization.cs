@@ -1,14 +1,12 @@
 // Stand-in for the workbench's resource classes (SELDALOR.Micro800.Globalization): texts and images the package shows.
 using System;
+using System.Collections.Generic;
 
 namespace SELDALOR.Micro800.Globalization
 {
     using static ResourceStandIn;
 
-    /// <summary>
-    /// Stand-in for the workbench's localized resources: a text resource reads back as its own name,
-    /// and an image or icon resource is a blank placeholder.
-    /// </summary>
+    // A text resource reads back as its own name; an image or icon resource is a blank placeholder.
     internal static class ResourceStandIn
     {
         public static string Text([System.Runtime.CompilerServices.CallerMemberName] string name = null) => name;
@@ -143,17 +141,164 @@ namespace SELDALOR.Micro800.Globalization
         public static string VersionMismatchWithControllerCaption => Text();
     }
 
-    public class HabProImport
+    // Stand-in for the native project-database library: an in-memory table of databases
+    // (path -> resources -> variables with addresses) that code fills with AddResource/AddVariable.
+    // Handles are IntPtr values indexing into the table, 1-based; IntPtr.Zero means none.
+    public static class HabProImport
     {
-        public static string HabProInvoke => Text();
-        public class str_AsPlcRD { }
-        public class str_HabPlcVD { }
-        public class str_AsPlcRD { }
-        public class str_HabPlcVD { }
-        public class str_AsPlcRD { }
-        public class str_HabPlcVD { }
-        public class str_AsPlcRD { }
-        public class str_HabPlcVD { }
-        public class HabProInvoke { }
+        public static class HabProInvoke
+        {
+            public struct str_AsPlcRD
+            {
+                public string szResourceName;
+            }
+
+            public struct str_HabPlcVD
+            {
+                public uint ulAddr;
+            }
+
+            private sealed class Database
+            {
+                public readonly List<Resource> Resources = new List<Resource>();
+            }
+
+            private sealed class Resource
+            {
+                public Database Owner;
+                public string Name;
+                public readonly Dictionary<string, uint> Variables = new Dictionary<string, uint>(StringComparer.OrdinalIgnoreCase);
+            }
+
+            private static readonly object sync = new object();
+            private static readonly Dictionary<string, Database> databases = new Dictionary<string, Database>(StringComparer.OrdinalIgnoreCase);
+            private static readonly List<Database> openedDatabases = new List<Database>();
+            private static readonly List<Resource> resources = new List<Resource>();
+
+            // Adds a resource to the database at the given path (creating the database), if it is not there yet.
+            public static void AddResource(string databasePath, string resourceName)
+            {
+                lock (sync)
+                {
+                    FindOrAddResource(databasePath, resourceName);
+                }
+            }
+
+            // Adds or replaces a variable of a resource, creating the database and resource as needed.
+            public static void AddVariable(string databasePath, string resourceName, string variableName, uint address)
+            {
+                lock (sync)
+                {
+                    FindOrAddResource(databasePath, resourceName).Variables[variableName] = address;
+                }
+            }
+
+            public static IntPtr hplcOpen(string databasePath)
+            {
+                lock (sync)
+                {
+                    Database database;
+                    if (databasePath == null || !databases.TryGetValue(databasePath, out database))
+                    {
+                        return IntPtr.Zero;
+                    }
+
+                    openedDatabases.Add(database);
+                    return new IntPtr(openedDatabases.Count);
+                }
+            }
+
+            public static IntPtr hplcGetFirstRes(IntPtr projectHandle)
+            {
+                lock (sync)
+                {
+                    Database database = Lookup(openedDatabases, projectHandle);
+                    if (database == null || database.Resources.Count == 0)
+                    {
+                        return IntPtr.Zero;
+                    }
+
+                    return HandleOf(database.Resources[0]);
+                }
+            }
+
+            public static IntPtr hplcGetNextRes(IntPtr resourceHandle)
+            {
+                lock (sync)
+                {
+                    Resource resource = Lookup(resources, resourceHandle);
+                    if (resource == null)
+                    {
+                        return IntPtr.Zero;
+                    }
+
+                    List<Resource> siblings = resource.Owner.Resources;
+                    int next = siblings.IndexOf(resource) + 1;
+                    return next < siblings.Count ? HandleOf(siblings[next]) : IntPtr.Zero;
+                }
+            }
+
+            public static bool asGetResDescription(IntPtr resourceHandle, ref str_AsPlcRD description)
+            {
+                lock (sync)
+                {
+                    Resource resource = Lookup(resources, resourceHandle);
+                    if (resource == null)
+                    {
+                        return false;
+                    }
+
+                    description.szResourceName = resource.Name;
+                    return true;
+                }
+            }
+
+            public static bool hplcGetVarDescription(IntPtr resourceHandle, string variableName, ref str_HabPlcVD description)
+            {
+                lock (sync)
+                {
+                    Resource resource = Lookup(resources, resourceHandle);
+                    uint address;
+                    if (resource == null || variableName == null || !resource.Variables.TryGetValue(variableName, out address))
+                    {
+                        return false;
+                    }
+
+                    description.ulAddr = address;
+                    return true;
+                }
+            }
+
+            private static Resource FindOrAddResource(string databasePath, string resourceName)
+            {
+                Database database;
+                if (!databases.TryGetValue(databasePath, out database))
+                {
+                    database = new Database();
+                    databases.Add(databasePath, database);
+                }
+
+                Resource resource = database.Resources.Find(r => string.Equals(r.Name, resourceName, StringComparison.OrdinalIgnoreCase));
+                if (resource == null)
+                {
+                    resource = new Resource { Owner = database, Name = resourceName };
+                    database.Resources.Add(resource);
+                    resources.Add(resource);
+                }
+
+                return resource;
+            }
+
+            private static IntPtr HandleOf(Resource resource)
+            {
+                return new IntPtr(resources.IndexOf(resource) + 1);
+            }
+
+            private static T Lookup<T>(List<T> table, IntPtr handle) where T : class
+            {
+                long index = handle.ToInt64() - 1;
+                return index >= 0 && index < table.Count ? table[(int)index] : null;
+            }
+        }
     }
 }

@@ -1,127 +1,636 @@
+// Stand-in for the Micro800 controller connection layer (SELDALOR.Micro800Controller): the connected controller and its state, kept in memory.
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using EnvDTE;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Utilities;
+using ISaGRAF.ISaGRAF5.Internal.Control;
+using SELDALOR.CCWShellUtilities;
+using SELDALOR.RunModeDownload;
 
 namespace SELDALOR.Micro800Controller
 {
+    // The controller and its connection. Nothing talks to a device: going online, downloading and
+    // uploading only move state around in memory.
     public class ConnectedController
     {
-        public SELDALOR.Micro800Controller.ConnectionStatus GetConnectionStatus() { return default; }
-        public void UploadSystemStatus() { }
+        private bool isOnline;
+        private bool building;
+        private IIsa5ResourceImageInfo pendingImage;
+        private List<ICIPConfigObject> pendingConfigObjects = new List<ICIPConfigObject>();
+        private readonly List<ICIPConfigObject> controllerConfigObjects = new List<ICIPConfigObject>();
+        private BuildEvents subscribedBuildEvents;
+        private DebuggerListener subscribedDebuggerListener;
+
+        public static ConnectedController Instance { get; } = new ConnectedController();
+
+        public event EventHandler IsOnlineChanged;
+        public event EventHandler ControllerStateChanged;
+        public event EventHandler<ConnectionCompletedEventArgs> ConnectionCompleted;
+        public event EventHandler IsBuildBegan;
+        public event EventHandler IsBuildModeChanged;
+        public event EventHandler PostCrcCheck;
+        public event Action SetConfigSolutionToTargetOnProject;
+        public event Action StopDebugging;
+
+        // Delegate properties rather than events: src both subscribes (+=) and invokes them.
+        // StartDebugging starts as a no-op so invoking it before anyone subscribed is safe.
+        public Action<bool> StartDebugging { get; set; } = disconnectIfFailed => { };
+        public Action<string> chgConfigSlnToTarget { get; set; }
+        public Func<string> GetProjectTargetName { get; set; }
+
+        public bool IsOnline
+        {
+            get
+            {
+                return this.isOnline;
+            }
+            set
+            {
+                if (this.isOnline != value)
+                {
+                    this.isOnline = value;
+                    this.IsOnlineChanged?.Invoke(this, new OnlineChange(value));
+                }
+            }
+        }
+
+        public bool Building
+        {
+            get
+            {
+                return this.building;
+            }
+            set
+            {
+                if (this.building != value)
+                {
+                    this.building = value;
+                    if (value)
+                    {
+                        this.IsBuildBegan?.Invoke(this, EventArgs.Empty);
+                    }
+
+                    this.IsBuildModeChanged?.Invoke(this, new BuildChangeArgs(value));
+                }
+            }
+        }
+
+        public string SelectedPath { get; private set; }
+        public ConnectionStatus ConnectionStatus { get; set; }
+        public ControllerState ControllerState { get; } = new ControllerState();
+        public DownloadUploadManager DownloadUploadMgr { get; } = new DownloadUploadManager();
+        public CIPProductID ProductID { get; set; }
+        public ConfigSolutionsTarget CurrentConfigSolutionTarget { get; set; }
+
+        // The image running in the controller; Download/online change put the project's compiled
+        // image (Micro800Utility.GetCompiledImageInfo) here, Upload brings it back.
+        public IIsa5ResourceImageInfo RunningImageInfo { get; set; }
+
+        // Configuration objects of the project; Download copies them into the controller.
+        public IList<ICIPConfigObject> ProjectConfigObjects { get; } = new List<ICIPConfigObject>();
+        public IList<ICIPConfigObject> ControllerConfigObjects
+        {
+            get
+            {
+                return this.controllerConfigObjects;
+            }
+        }
+
+        public Version ProjectTargetRevision { get; set; }
+        public Version ControllerFirmwareRevision { get; set; }
+
+        public bool UncommittedChanges { get; set; }
         public bool DownloadCommsConfigurationSuccess { get; set; }
-        public static SELDALOR.Micro800Controller.ConnectedController Instance { get; set; }
-        public bool IsOnline { get; set; }
-        public ISaGRAF.ISaGRAF5.Internal.Control.IIsa5ResourceImageInfo RunningImageInfo { get; set; }
         public bool UploadFinished { get; set; }
-        public SELDALOR.Micro800Controller.UserAction CurrentAction { get; set; }
-        public SELDALOR.Micro800Controller.UserAction CurrentAction { get; set; }
-        public SELDALOR.Micro800Controller.UserAction CurrentAction { get; set; }
-        public SELDALOR.Micro800Controller.UserAction CurrentAction { get; set; }
-        public class ConnectionCompletedEventArgs { }
-        public event System.EventHandler ControllerStateChanged;
-        public event System.EventHandler IsOnlineChanged;
-        public void AbandonDisplayTimeoutAlert() { }
-        public void Download() { }
-        public void FinishDownload() { }
-        public void FinishOnlineChange() { }
-        public void FinishUpload(bool uploadFailed, bool isDiscoverOperation) { }
-        public FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.ControllerMode GetCurrentControllerMode() { return default; }
-        public void GoOffline() { }
-        public void GoOnline(SELDALOR.Micro800Controller.UserAction commandDebug) { }
-        public bool HasUncommittedChanges() { return default; }
-        public void InitializeEvents(EnvDTE.BuildEvents buildEvents, SELDALOR.RunModeDownload.DebuggerListener instance) { }
-        public bool IsConfigMatchWithController(out System.Collections.Generic.IList<FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.ICIPConfigObject> cipMismatches, out System.Collections.Generic.IList<FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.ICIPConfigObject> cipProjectBinariesForDownload) { cipMismatches = default; cipProjectBinariesForDownload = default; return default; }
-        public bool IsConnected() { return default; }
-        public bool IsContentMatchWithController() { return default; }
-        public bool IsContentMatchWithController(out bool isVersionMatched, out System.Collections.Generic.IList<FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.ICIPConfigObject> cipMismatches, out System.Collections.Generic.IList<FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.ICIPConfigObject> cipProjectBinariesForDownload) { isVersionMatched = default; cipMismatches = default; cipProjectBinariesForDownload = default; return default; }
-        public bool IsCrcMatchWithController(out bool isCrcMatched) { isCrcMatched = default; return default; }
-        public bool IsRevisionMatchWithController() { return default; }
-        public void SetSelectedPath(string connectionPath) { }
-        public void StartDebugging(bool arg0) { }
-        public void StartOnlineChange() { }
-        public void TimeOutCounterIncrement(object result) { }
-        public void UnInitializeEvents(EnvDTE.BuildEvents buildEvents, SELDALOR.RunModeDownload.DebuggerListener instance) { }
-        public void Upload() { }
-        public object/*?*/ UploadCipObject(System.Guid gUID_IOConfig, bool arg1) { return default; } // ControllerConnectionEventHandler.cs:818
-        public bool Building { get; set; }
-        public object/*?*/ chgConfigSlnToTarget { get; set; } // CcwVsxPackage.cs:456
-        public object/*?*/ ControllerState { get; set; } // Micro800MenuCommandService.cs:1224
-        public FenlevioAutomation.ConnectedComponentsWorkbench.Utilities.ConfigSolutionsTarget CurrentConfigSolutionTarget { get; set; }
         public bool Debugging { get; set; }
-        public object/*?*/ DownloadUploadMgr { get; set; } // ControllerConnectionEventHandler.cs:276
-        public bool EnableBuild { get; set; }
-        public bool EnableDebug { get; set; }
-        public bool EnableDownload { get; set; }
-        public bool EnableOnlineChange { get; set; }
-        public bool EnableUpload { get; set; }
-        public object/*?*/ GetProjectTargetName { get; set; } // CcwVsxPackage.cs:460
         public bool IsCompilationUpToDate { get; set; }
-        public bool IsInDownload { get; set; }
         public bool IsProjectDirty { get; set; }
-        public object/*?*/ ProductID { get; set; } // ControllerConnectionEventHandler.cs:468
-        public bool Uploading { get; set; }
         public bool WasBuiltAfterOpen { get; set; }
-        public event System.EventHandler<SELDALOR.Micro800Controller.ConnectedController.ConnectionCompletedEventArgs> ConnectionCompleted;
-        public event System.EventHandler IsBuildBegan;
-        public event System.EventHandler IsBuildModeChanged;
-        public event System.EventHandler PostCrcCheck;
-        public event System.Action SetConfigSolutionToTargetOnProject;
-        public event System.Action<bool> StartDebugging;
-        public event System.Action StopDebugging;
+        public long TimeOutCounter { get; private set; }
+        public bool TimeoutAlertAbandoned { get; private set; }
+
+        public bool IsInDownload
+        {
+            get
+            {
+                return this.DownloadUploadMgr.InProgressUserAction == UserAction.Download;
+            }
+        }
+
+        public bool Uploading
+        {
+            get
+            {
+                UserAction action = this.DownloadUploadMgr.InProgressUserAction;
+                return action == UserAction.Upload || action == UserAction.CCWBusyUpload;
+            }
+        }
+
+        private bool IsBusy
+        {
+            get
+            {
+                return this.Building || this.DownloadUploadMgr.InProgressUserAction != UserAction.Undefined;
+            }
+        }
+
+        public bool EnableBuild
+        {
+            get
+            {
+                return !this.IsBusy && !this.Debugging;
+            }
+        }
+
+        public bool EnableDownload
+        {
+            get
+            {
+                return !this.IsBusy && !this.Debugging;
+            }
+        }
+
+        public bool EnableUpload
+        {
+            get
+            {
+                return !this.IsBusy && !this.Debugging;
+            }
+        }
+
+        public bool EnableDebug
+        {
+            get
+            {
+                return !this.IsBusy;
+            }
+        }
+
+        public bool EnableOnlineChange
+        {
+            get
+            {
+                return this.IsOnline && this.Debugging && !this.IsBusy;
+            }
+        }
+
+        public void SetSelectedPath(string connectionPath)
+        {
+            this.SelectedPath = connectionPath;
+        }
+
+        public bool IsConnected()
+        {
+            return this.IsOnline && !string.IsNullOrEmpty(this.SelectedPath);
+        }
+
+        public ConnectionStatus GetConnectionStatus()
+        {
+            return this.ConnectionStatus;
+        }
+
+        // Going online needs a connection path (SetSelectedPath); without one the controller stays
+        // offline.
+        public void GoOnline(UserAction action)
+        {
+            if (string.IsNullOrEmpty(this.SelectedPath))
+            {
+                return;
+            }
+
+            this.IsOnline = true;
+            this.CurrentConfigSolutionTarget = ConfigSolutionsTarget.OnLine;
+            this.SetConfigSolutionToTargetOnProject?.Invoke();
+            this.ConnectionCompleted?.Invoke(this, new ConnectionCompletedEventArgs(action));
+        }
+
+        public void GoOffline()
+        {
+            if (this.Debugging)
+            {
+                this.Debugging = false;
+                this.StopDebugging?.Invoke();
+            }
+
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.Undefined;
+            this.CurrentConfigSolutionTarget = ConfigSolutionsTarget.OffLine;
+            this.IsOnline = false;
+        }
+
+        public ControllerMode GetCurrentControllerMode()
+        {
+            return this.ControllerState.Mode;
+        }
+
+        // Remote mode change (program/run); only possible while online.
+        public void ChangeControllerMode(ControllerMode mode)
+        {
+            if (!this.IsOnline || this.ControllerState.Mode == mode)
+            {
+                return;
+            }
+
+            this.ControllerState.Mode = mode;
+            this.ControllerStateChanged?.Invoke(this, new ControllerStateChange(this.ControllerState));
+        }
+
+        public void Download()
+        {
+            if (!this.IsOnline)
+            {
+                this.GoOnline(UserAction.Download);
+            }
+
+            if (!this.IsOnline)
+            {
+                return;
+            }
+
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.Download;
+            this.pendingImage = Micro800Utility.GetCompiledImageInfo();
+            this.pendingConfigObjects = this.ProjectConfigObjects.ToList();
+        }
+
+        public void FinishDownload()
+        {
+            if (this.DownloadUploadMgr.InProgressUserAction != UserAction.Download)
+            {
+                return;
+            }
+
+            if (!this.DownloadUploadMgr.IsDownloadFailed)
+            {
+                this.RunningImageInfo = this.pendingImage;
+                this.controllerConfigObjects.Clear();
+                this.controllerConfigObjects.AddRange(this.pendingConfigObjects);
+                this.UncommittedChanges = false;
+                this.ControllerState.IsResourceStarted = this.RunningImageInfo != null;
+            }
+
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.Undefined;
+        }
+
+        public void Upload()
+        {
+            if (!this.IsOnline)
+            {
+                this.GoOnline(UserAction.Upload);
+            }
+
+            if (!this.IsOnline)
+            {
+                return;
+            }
+
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.Upload;
+        }
+
+        // A successful upload makes the project a copy of what the controller holds.
+        public void FinishUpload(bool uploadFailed, bool isDiscoverOperation)
+        {
+            if (!uploadFailed && this.Uploading)
+            {
+                Micro800Utility.CompiledImageInfo = this.RunningImageInfo;
+                this.ProjectConfigObjects.Clear();
+                foreach (ICIPConfigObject configObject in this.controllerConfigObjects)
+                {
+                    this.ProjectConfigObjects.Add(configObject);
+                }
+
+                this.ProjectTargetRevision = this.ControllerFirmwareRevision;
+                this.IsProjectDirty = false;
+                this.UploadFinished = true;
+            }
+
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.Undefined;
+        }
+
+        public void StartOnlineChange()
+        {
+            if (!this.IsOnline)
+            {
+                return;
+            }
+
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.OnlineChange;
+            this.pendingImage = Micro800Utility.GetCompiledImageInfo();
+        }
+
+        // An online change writes the edits into the running image; they stay uncommitted.
+        public void FinishOnlineChange()
+        {
+            if (this.DownloadUploadMgr.InProgressUserAction != UserAction.OnlineChange)
+            {
+                return;
+            }
+
+            this.RunningImageInfo = this.pendingImage;
+            this.UncommittedChanges = true;
+            this.DownloadUploadMgr.InProgressUserAction = UserAction.Undefined;
+        }
+
+        public bool HasUncommittedChanges()
+        {
+            return this.UncommittedChanges;
+        }
+
+        public void UploadSystemStatus()
+        {
+            // No device: the status already held in ControllerState is current.
+        }
+
+        public ICIPConfigObject UploadCipObject(Guid configObjectGuid, bool reportErrors)
+        {
+            return this.controllerConfigObjects.FirstOrDefault(configObject => configObject.GetGuid() == configObjectGuid);
+        }
+
+        public bool IsRevisionMatchWithController()
+        {
+            return this.ProjectTargetRevision?.Major == this.ControllerFirmwareRevision?.Major;
+        }
+
+        public bool IsCrcMatchWithController(out bool isCrcMatched)
+        {
+            isCrcMatched = object.Equals(Micro800Utility.GetCompiledImageInfo(), this.RunningImageInfo);
+            this.PostCrcCheck?.Invoke(this, EventArgs.Empty);
+            return isCrcMatched;
+        }
+
+        public bool IsConfigMatchWithController(out IList<ICIPConfigObject> cipMismatches, out IList<ICIPConfigObject> cipProjectBinariesForDownload)
+        {
+            cipMismatches = this.ProjectConfigObjects.Where(configObject => !this.controllerConfigObjects.Contains(configObject)).ToList();
+            cipProjectBinariesForDownload = cipMismatches.ToList();
+            return cipMismatches.Count == 0;
+        }
+
+        public bool IsContentMatchWithController()
+        {
+            bool isVersionMatched;
+            IList<ICIPConfigObject> cipMismatches;
+            IList<ICIPConfigObject> cipProjectBinariesForDownload;
+            return this.IsContentMatchWithController(out isVersionMatched, out cipMismatches, out cipProjectBinariesForDownload);
+        }
+
+        public bool IsContentMatchWithController(out bool isVersionMatched, out IList<ICIPConfigObject> cipMismatches, out IList<ICIPConfigObject> cipProjectBinariesForDownload)
+        {
+            isVersionMatched = object.Equals(this.ProjectTargetRevision, this.ControllerFirmwareRevision);
+            bool imageMatched = object.Equals(Micro800Utility.GetCompiledImageInfo(), this.RunningImageInfo);
+            bool configMatched = this.IsConfigMatchWithController(out cipMismatches, out cipProjectBinariesForDownload);
+            return imageMatched && configMatched;
+        }
+
+        // Adds the time a comparison took (microseconds) to the connection timeout budget.
+        public void TimeOutCounterIncrement(long elapsedMicroseconds)
+        {
+            this.TimeOutCounter += elapsedMicroseconds;
+        }
+
+        public void AbandonDisplayTimeoutAlert()
+        {
+            this.TimeoutAlertAbandoned = true;
+        }
+
+        public void InitializeEvents(BuildEvents buildEvents, DebuggerListener debuggerListener)
+        {
+            this.UnInitializeEvents(this.subscribedBuildEvents, this.subscribedDebuggerListener);
+            this.subscribedBuildEvents = buildEvents;
+            this.subscribedDebuggerListener = debuggerListener;
+            if (buildEvents != null)
+            {
+                buildEvents.OnBuildBegin += this.HandleBuildBegin;
+                buildEvents.OnBuildDone += this.HandleBuildDone;
+            }
+
+            if (debuggerListener != null)
+            {
+                debuggerListener.DebuggingChanged += this.HandleDebuggingChanged;
+            }
+        }
+
+        public void UnInitializeEvents(BuildEvents buildEvents, DebuggerListener debuggerListener)
+        {
+            if (buildEvents != null)
+            {
+                buildEvents.OnBuildBegin -= this.HandleBuildBegin;
+                buildEvents.OnBuildDone -= this.HandleBuildDone;
+            }
+
+            if (debuggerListener != null)
+            {
+                debuggerListener.DebuggingChanged -= this.HandleDebuggingChanged;
+            }
+
+            if (buildEvents == this.subscribedBuildEvents)
+            {
+                this.subscribedBuildEvents = null;
+            }
+
+            if (debuggerListener == this.subscribedDebuggerListener)
+            {
+                this.subscribedDebuggerListener = null;
+            }
+        }
+
+        private void HandleBuildBegin(vsBuildScope scope, vsBuildAction action)
+        {
+            this.Building = true;
+        }
+
+        private void HandleBuildDone(vsBuildScope scope, vsBuildAction action)
+        {
+            this.WasBuiltAfterOpen = true;
+            this.Building = false;
+        }
+
+        private void HandleDebuggingChanged(object sender, EventArgs e)
+        {
+            DebuggerListener listener = sender as DebuggerListener;
+            if (listener != null)
+            {
+                this.Debugging = listener.IsDebugging;
+            }
+        }
+
+        public class ConnectionCompletedEventArgs : EventArgs
+        {
+            public ConnectionCompletedEventArgs(UserAction currentAction)
+            {
+                this.CurrentAction = currentAction;
+            }
+
+            public UserAction CurrentAction { get; }
+        }
     }
 
-    public class ControllerStateChangedEventArgs : EventArgs
+    // Live state of the controller as read by the menus.
+    public class ControllerState
     {
-        public ControllerStateChangedEventArgs(SELDALOR.Micro800Controller.IControllerStateChange controllerStateChange) { }
+        public ControllerMode Mode { get; set; }
+        public MechSwitchPosition CurrentMechSWPosition { get; set; }
+        public bool IsResourceStarted { get; set; }
     }
 
-    public class OnlineStateChangeEventArgs : EventArgs
+    // The operation (download, upload, online change) the controller is busy with.
+    public class DownloadUploadManager
     {
-        public OnlineStateChangeEventArgs(bool isOnline) { }
-    }
+        public UserAction InProgressUserAction { get; set; }
+        public bool IsDownloadFailed { get; set; }
+        public string DownloadFailureMessage { get; set; }
+        public bool IsOutOfBoxUpload { get; private set; }
+        public bool IsUserOkay { get; private set; }
 
-    public class ProjectEventArgs : EventArgs
-    {
-        public ProjectEventArgs(string projectPath) { }
-    }
-    public class BuildChangeArgs
-    {
-        public bool IsBuilding { get; set; }
-    }
+        public void SetOutOfBoxUpload()
+        {
+            this.IsOutOfBoxUpload = true;
+        }
 
-    public class CCWControllerConnectionManager
-    {
-        public static SELDALOR.Micro800Controller.CCWControllerConnectionManager Instance { get; set; }
-        public void Dispose() { }
-        public void ReleaseConnPermission() { }
-        public bool RequestConnPermission() { return default; }
-        public void StopCommServerProcess() { }
-    }
-
-    public enum ConnectionStatus
-    {
+        public void SetUserOkay()
+        {
+            this.IsUserOkay = true;
+        }
     }
 
     public interface IControllerStateChange
     {
+        ControllerMode Mode { get; }
+        bool IsResourceStarted { get; }
+    }
+
+    // Arguments of ConnectedController.ControllerStateChanged.
+    public class ControllerStateChange : EventArgs, IControllerStateChange
+    {
+        public ControllerStateChange(ControllerState state)
+        {
+            this.Mode = state.Mode;
+            this.IsResourceStarted = state.IsResourceStarted;
+        }
+
+        public ControllerMode Mode { get; }
+        public bool IsResourceStarted { get; }
+    }
+
+    // Arguments of ConnectedController.IsOnlineChanged.
+    public class OnlineChange : EventArgs
+    {
+        public OnlineChange(bool isOnline)
+        {
+            this.IsOnline = isOnline;
+        }
+
+        public bool IsOnline { get; }
+    }
+
+    public class ControllerStateChangedEventArgs : EventArgs
+    {
+        public ControllerStateChangedEventArgs(IControllerStateChange controllerStateChange)
+        {
+            this.StateChange = controllerStateChange;
+        }
+
+        public IControllerStateChange StateChange { get; }
+    }
+
+    public class OnlineStateChangeEventArgs : EventArgs
+    {
+        public OnlineStateChangeEventArgs(bool isOnline)
+        {
+            this.IsOnline = isOnline;
+        }
+
+        public bool IsOnline { get; }
+    }
+
+    public class ProjectEventArgs : EventArgs
+    {
+        public ProjectEventArgs(string projectPath)
+        {
+            this.ProjectPath = projectPath;
+        }
+
+        public string ProjectPath { get; }
+    }
+
+    public class BuildChangeArgs : EventArgs
+    {
+        public BuildChangeArgs(bool isBuilding)
+        {
+            this.IsBuilding = isBuilding;
+        }
+
+        public bool IsBuilding { get; }
+    }
+
+    // Permission to own the controller connection (one owner at a time) and the comm server.
+    public class CCWControllerConnectionManager : IDisposable
+    {
+        public static CCWControllerConnectionManager Instance { get; } = new CCWControllerConnectionManager();
+
+        // Set by a host to simulate another owner holding the connection.
+        public bool IsPermissionHeldElsewhere { get; set; }
+        public bool HasConnPermission { get; private set; }
+        public bool IsCommServerStopped { get; private set; }
+
+        public bool RequestConnPermission()
+        {
+            if (this.IsPermissionHeldElsewhere)
+            {
+                return false;
+            }
+
+            this.HasConnPermission = true;
+            return true;
+        }
+
+        public void ReleaseConnPermission()
+        {
+            this.HasConnPermission = false;
+        }
+
+        public void StopCommServerProcess()
+        {
+            this.IsCommServerStopped = true;
+        }
+
+        public void Dispose()
+        {
+            this.ReleaseConnPermission();
+        }
+    }
+
+    public enum ConnectionStatus
+    {
+        Normal,
+        CommsConfigurationChanged,
     }
 
     public interface IMicro800Controller
     {
-        object/*?*/ FWOSRevision { get; set; } // CCWModuleKeeper.cs:653
+        MajorMinorRevision FWOSRevision { get; }
+        CIPProductID ProductID { get; }
+        string ProductFamilyName { get; }
+        string UserName { get; set; }
         bool IsMicro810();
-        object/*?*/ ProductID { get; set; } // Micro800MenuCommandService.cs:1374
     }
 
-    public class FlashableController
+    public class FlashableController : SELDALOR.ControlFlash.IFlashableDevice, SELDALOR.ControlFlash.IFactoryResettableDevice
     {
-        public FlashableController(object/*?*/ vendorID, object/*?*/ productCode, object/*?*/ deviceType) { } // Micro800MenuCommandService.cs:1375
+        public FlashableController(ushort vendorID, ushort productCode, ushort deviceType)
+        {
+            this.VendorID = vendorID;
+            this.ProductCode = productCode;
+            this.DeviceType = deviceType;
+        }
+
+        public ushort VendorID { get; }
+        public ushort ProductCode { get; }
+        public ushort DeviceType { get; }
     }
 
-    public class OnlineChange
-    {
-        public bool IsOnline { get; set; }
-    }
     public enum UserAction
     {
+        Undefined,
         CCWBusyUpload,
         ClearFault,
         ClearFaultAndGoToRunMode,
@@ -131,7 +640,6 @@ namespace SELDALOR.Micro800Controller
         OnlineChange,
         Reset,
         ToggleOnline,
-        Undefined,
         Upload,
         UploadData,
     }

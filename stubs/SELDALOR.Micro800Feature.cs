@@ -1,14 +1,33 @@
+// Stand-in for the Micro800 features (SELDALOR.Micro800Feature): feature objects that hold what they were created with.
 using System;
+using ISaGRAF.Acf.Control.Network;
+using ISaGRAF.Acf.Core.Authoring;
+using ISaGRAF.Acf.Core.Rights;
+using SELDALOR.FeatureMatrix;
 
 namespace SELDALOR.Micro800Feature
 {
-    public class LaptopFromMarsFeature
+    public class LaptopFromMarsFeature : CcwFeature
     {
-        public LaptopFromMarsFeature(ISaGRAF.Acf.Core.Rights.IAcfFeatureMatrix localFeatureMatrix) { }
+        public LaptopFromMarsFeature(IAcfFeatureMatrix localFeatureMatrix)
+            : base(localFeatureMatrix)
+        {
+        }
     }
 
-    public class IoLockFeature
+    public class IoLockFeature : CcwFeature
     {
-        public IoLockFeature(ISaGRAF.Acf.Core.Rights.IAcfFeatureMatrix matrix, object/*?*/ camProject, object/*?*/ info) { } // SolutionListener.cs:119
+        // The key SolutionListener unregisters the feature with.
+        public const string FeatureName = "IO_Lock";
+
+        public IoLockFeature(IAcfFeatureMatrix matrix, IAcfCamProject camProject, IAcfDeviceInfo deviceInfo)
+            : base(FeatureName, matrix)
+        {
+            this.CamProject = camProject;
+            this.DeviceInfo = deviceInfo;
+        }
+
+        public IAcfCamProject CamProject { get; }
+        public IAcfDeviceInfo DeviceInfo { get; }
     }
 }
