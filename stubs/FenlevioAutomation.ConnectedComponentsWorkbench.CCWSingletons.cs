@@ -14,7 +14,8 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons
         public const string Provider_CCWShellUtilities = "Provider_CCWShellUtilities";
 
         private readonly Dictionary<string, object> serviceProviders = new Dictionary<string, object>();
-        private IDeviceInfo deviceInfo;
+        // The device info of the open project is the data model's one, until a host sets another.
+        private IDeviceInfo deviceInfo = FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel.DeviceInfo.Instance;
 
         public static CCWSingleton Instance { get; } = new CCWSingleton();
 

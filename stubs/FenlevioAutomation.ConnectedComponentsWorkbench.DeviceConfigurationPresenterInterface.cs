@@ -115,6 +115,20 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPre
             this.SoftSwitchProp = this.AddProperty("SoftSwitch", SoftSwitchState.Program, SoftSwitchState.Program, SoftSwitchState.Run);
             this.IsBusyProp = this.AddProperty("IsBusy", false, false, true);
             this.UserActionProp = this.AddProperty("UserAction", default(UserAction), (UserAction[])Enum.GetValues(typeof(UserAction)));
+
+            // The connection toggle takes the controller online or offline.
+            this.ToggleOnlineAction.IsAvailable = true;
+            this.ToggleOnlineAction.Executed += (sender, e) =>
+            {
+                if (ConnectedController.Instance.IsOnline)
+                {
+                    ConnectedController.Instance.GoOffline();
+                }
+                else
+                {
+                    ConnectedController.Instance.GoOnline(UserAction.ToggleOnline);
+                }
+            };
         }
 
         public enum MajorFaultState

@@ -268,6 +268,8 @@ namespace ISaGRAF.Acf.Core.Authoring
         }
     }
 
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("987B5E19-57F5-5261-BFA7-EBE1AD2A33A7")]
     public interface IAcfSolution
     {
         IAcfCollection<IAcfProject> Projects { get; }
@@ -702,6 +704,8 @@ namespace ISaGRAF.Acf.Core.Authoring
         }
     }
 
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("224DE0B4-3872-5FE6-B11E-B7F9D5A4EC74")]
     public interface IAcfTreeNodeService
     {
         event Action<IAcfTreeNode[]> SelectionChanged;
@@ -759,6 +763,8 @@ namespace ISaGRAF.Acf.Core.Authoring
         public Icon Icon { get; set; }
     }
 
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("3B3FE1E8-1A12-51E5-922B-C6A95ADE0F8D")]
     public interface IAcfStyleManager
     {
         IAcfStyle GetStyle(Guid styleGuid);

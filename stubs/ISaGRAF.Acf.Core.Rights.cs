@@ -11,6 +11,8 @@ namespace ISaGRAF.Acf.Core.Rights
     }
 
     // Service key of the feature matrix service.
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("F13AC6E4-1018-5DE0-984F-AADFA888F2CF")]
     public class SAcfFeatureMatrix
     {
     }

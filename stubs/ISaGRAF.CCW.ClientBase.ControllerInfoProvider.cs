@@ -25,11 +25,15 @@ namespace ISaGRAF.CCW.ClientBase.ControllerInfoProvider
     }
 
     // Service key of the import controller-info provider.
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("3E49716B-C981-5466-A196-3A6AE94F3CDA")]
     public class SCcwImportControllerInfoProvider
     {
     }
 
     // Service key of the local controller-info provider.
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("2B6C54B2-111C-5E42-902A-59903BB606AB")]
     public class SCcwLocalControllerInfoProvider
     {
     }

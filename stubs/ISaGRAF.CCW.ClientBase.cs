@@ -4,6 +4,8 @@ using ISaGRAF.Acf.Core.Authoring;
 
 namespace ISaGRAF.CCW.ClientBase
 {
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("10D5B809-7485-5CFD-9219-B23CEEDB7B40")]
     public interface IWbImportExportNotificationService
     {
         event Action<AcfImportExportStatus> StatusUpdated;

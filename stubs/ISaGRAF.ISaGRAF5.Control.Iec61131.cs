@@ -198,7 +198,8 @@ namespace ISaGRAF.ISaGRAF5.Control.Iec61131
         }
     }
 
-    public class Isa5Resource : IAcfResource, IAcfVariableCollectionProvider, IAcfPouCollectionProvider
+    // A resource holds its variables, its POUs and its I/O device instances.
+    public class Isa5Resource : Isa5ResourceDevices, IIsa5Resource, IIsa5IODeviceInstanceCollectionProvider, IAcfPouCollectionProvider
     {
         public Isa5Resource()
         {

@@ -156,6 +156,8 @@ namespace ISaGRAF.ISaGRAF5.DeviceManagement
         void Query(object sender, EventArgs args);
     }
 
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("7BEC2F2E-83D8-5E33-B7B1-EBC3C838C00C")]
     public interface IIsa5TargetExecution
     {
         Isa5TargetCommand Download { get; }

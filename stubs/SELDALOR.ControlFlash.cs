@@ -4,6 +4,8 @@ using System;
 namespace SELDALOR.ControlFlash
 {
     // Service type under which IFirmwareUpdateService is registered.
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("791BC26B-0407-5A4B-B5E5-33F897DDF58F")]
     public class SFirmwareUpdateService
     {
     }

@@ -23,6 +23,8 @@ namespace SELDALOR.NavigationService
     }
 
     // Service identity used to look the navigation service up.
+    // Service types are keyed by their Guid.
+    [System.Runtime.InteropServices.Guid("05813B6E-30CD-5C2B-BF8E-EBD974580936")]
     public interface SNavigationService
     {
     }

@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities.AddDevice
-{
-    public class NsPlaceholder__ { }
-}

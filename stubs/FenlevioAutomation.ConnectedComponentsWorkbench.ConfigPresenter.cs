@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.ConfigPresenter
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.DataAccessor
-{
-    public class NsPlaceholder__ { }
-}

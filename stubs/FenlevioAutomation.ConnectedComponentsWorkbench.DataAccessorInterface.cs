@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.DataAccessorInterface
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationServiceInterface
-{
-    public class NsPlaceholder__ { }
-}

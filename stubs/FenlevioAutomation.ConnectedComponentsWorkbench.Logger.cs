@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.Logger
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800Controller
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages.ArchiveManagerUI
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUI.ProjectSetting
-{
-    public class NsPlaceholder__ { }
-}

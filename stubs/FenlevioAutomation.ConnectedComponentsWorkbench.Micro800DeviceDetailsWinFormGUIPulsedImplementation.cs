@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsWinFormGUIPulsedImplementation
-{
-    public class NsPlaceholder__ { }
-}

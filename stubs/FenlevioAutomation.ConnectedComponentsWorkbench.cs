@@ -1,6 +1,0 @@
-using System;
-
-namespace FenlevioAutomation.ConnectedComponentsWorkbench
-{
-    public class NsPlaceholder__ { }
-}

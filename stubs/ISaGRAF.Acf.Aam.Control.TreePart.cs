@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Aam.Control.TreePart
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Aam.Resources
-{
-    public class NsPlaceholder__ { }
-}

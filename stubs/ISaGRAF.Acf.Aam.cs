@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Aam
-{
-    public class NsPlaceholder__ { }
-}

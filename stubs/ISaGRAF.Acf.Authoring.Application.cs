@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Authoring.Application
-{
-    public class NsPlaceholder__ { }
-}

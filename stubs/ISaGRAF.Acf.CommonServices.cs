@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.CommonServices
-{
-    public class NsPlaceholder__ { }
-}

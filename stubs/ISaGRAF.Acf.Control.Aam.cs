@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Control.Aam
-{
-    public class NsPlaceholder__ { }
-}

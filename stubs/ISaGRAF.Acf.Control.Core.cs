@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Control.Core
-{
-    public class NsPlaceholder__ { }
-}

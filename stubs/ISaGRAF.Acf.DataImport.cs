@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.DataImport
-{
-    public class NsPlaceholder__ { }
-}

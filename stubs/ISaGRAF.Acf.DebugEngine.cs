@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.DebugEngine
-{
-    public class NsPlaceholder__ { }
-}

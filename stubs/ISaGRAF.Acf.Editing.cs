@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Editing
-{
-    public class NsPlaceholder__ { }
-}

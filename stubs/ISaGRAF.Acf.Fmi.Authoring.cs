@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Fmi.Authoring
-{
-    public class NsPlaceholder__ { }
-}

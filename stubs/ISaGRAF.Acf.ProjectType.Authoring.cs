@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.ProjectType.Authoring
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.ProjectType.Nodes
-{
-    public class NsPlaceholder__ { }
-}

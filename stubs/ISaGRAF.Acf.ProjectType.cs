@@ -1,5 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.ProjectType
-{
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.Vsx.Base
-{
-    public class NsPlaceholder__ { }
-}

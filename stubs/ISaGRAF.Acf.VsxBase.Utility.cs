@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf.VsxBase.Utility
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Acf
-{
-    public class NsPlaceholder__ { }
-}

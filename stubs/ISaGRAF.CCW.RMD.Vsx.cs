@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.CCW.RMD.Vsx
-{
-    public class NsPlaceholder__ { }
-}

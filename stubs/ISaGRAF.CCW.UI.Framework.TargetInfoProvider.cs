@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.CCW.UI.Framework.TargetInfoProvider
-{
-    public class NsPlaceholder__ { }
-}

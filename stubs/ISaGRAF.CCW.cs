@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.CCW
-{
-    public class NsPlaceholder__ { }
-}

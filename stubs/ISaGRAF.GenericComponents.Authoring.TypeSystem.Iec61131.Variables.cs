@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.GenericComponents.Authoring.TypeSystem.Iec61131.Variables
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.ISaGRAF5.DeviceManagement.Internal
-{
-    public class NsPlaceholder__ { }
-}

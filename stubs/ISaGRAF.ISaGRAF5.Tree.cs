@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.ISaGRAF5.Tree
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.ISaGRAF5.Utility
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.ISaGRAF5.Vsx
-{
-    public class NsPlaceholder__ { }
-}

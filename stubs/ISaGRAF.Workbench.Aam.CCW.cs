@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Workbench.Aam.CCW
-{
-    public class NsPlaceholder__ { }
-}

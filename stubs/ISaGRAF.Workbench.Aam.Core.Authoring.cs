@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Workbench.Aam.Core.Authoring
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace ISaGRAF.Workbench.Aam
-{
-    public class NsPlaceholder__ { }
-}

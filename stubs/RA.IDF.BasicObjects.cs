@@ -1,6 +1,0 @@
-using System;
-
-namespace RA.IDF.BasicObjects
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace RA.IDF.Comm
-{
-    public class NsPlaceholder__ { }
-}

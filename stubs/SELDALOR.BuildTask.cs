@@ -1,6 +1,0 @@
-using System;
-
-namespace SELDALOR.BuildTask
-{
-    public class NsPlaceholder__ { }
-}

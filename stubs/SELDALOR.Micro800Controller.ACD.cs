@@ -1,6 +1,0 @@
-using System;
-
-namespace SELDALOR.Micro800Controller.ACD
-{
-    public class NsPlaceholder__ { }
-}

@@ -1,6 +1,0 @@
-using System;
-
-namespace SELDALOR.Micro800DeviceBrowserDependency
-{
-    public class NsPlaceholder__ { }
-}

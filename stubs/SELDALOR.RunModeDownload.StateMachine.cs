@@ -1,6 +1,0 @@
-using System;
-
-namespace SELDALOR.RunModeDownload.StateMachine
-{
-    public class NsPlaceholder__ { }
-}

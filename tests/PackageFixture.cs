@@ -1,0 +1,47 @@
+using System;
+using ISaGRAF.ISaGRAF5.Control.Iec61131;
+using WorkbenchHost;
+using Xunit;
+
+namespace SELDALOR.Vsx.Tests
+{
+    /// <summary>
+    /// The package exists once in a process, so every test shares the one the host created,
+    /// sited and initialized.
+    /// </summary>
+    public sealed class PackageFixture
+    {
+        public PackageFixture()
+        {
+            Package = new CcwVsxPackage();
+            Host = new Host(Package);
+            InitializeStop = Host.Initialize();
+        }
+
+        public CcwVsxPackage Package { get; }
+
+        public Host Host { get; }
+
+        public Exception InitializeStop { get; }
+
+        // A controller project as the workbench opens it: the CAM library with one configuration
+        // holding one resource.
+        public Micro800CamLibrary.Micro800CamLibrary OpenControllerProject(string name, out ISaGRAF.Acf.Core.Authoring.AcfProject project)
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Micro800Tests", Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(path);
+            var device = new Isa5Configuration { Name = name };
+            var resource = new Isa5Resource { Name = "Resource", Parent = device };
+            device.Resources.Add(resource);
+            var library = new Micro800CamLibrary.Micro800CamLibrary(Package);
+            var product = new FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID { Name = "2080-LC30-24QWB", UniqueKey = "2080-LC30-24QWB", VendorID = 1, DeviceType = 14, ProductCode = 200 };
+            project = Host.OpenProject(name, library, device, resource, path, product);
+            return library;
+        }
+    }
+
+    [CollectionDefinition("Package")]
+    public class PackageCollection : ICollectionFixture<PackageFixture>
+    {
+    }
+}
