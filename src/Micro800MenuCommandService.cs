@@ -585,10 +585,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            // ControlFlashMenuQuery uses this check with inverted logic: when validation passes it
-            // returns early, leaving the status untouched. It shows and enables the item only when
-            // validation fails.
-            if (ValidateAndCoereSecureMenuStatus(menu))
+            if (!ValidateAndCoereSecureMenuStatus(menu))
             {
                 return;
             }

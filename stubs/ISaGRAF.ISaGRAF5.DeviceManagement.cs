@@ -388,6 +388,13 @@ namespace ISaGRAF.ISaGRAF5.DeviceManagement
         public void RemoveDirectVariable(IIsa5IOSymbol channel)
         {
             DirectVariables.Remove(channel);
+
+            // The channel variable that came with the channel goes with it.
+            IAcfVariable variable = channel.Channel as IAcfVariable;
+            if (variable != null && variable.Kind == AcfVariableKind.Channel)
+            {
+                (Parent as IAcfVariableCollectionProvider)?.Variables.Remove(variable);
+            }
         }
 
         public IIsa5OemParameterValue CreateOemParameterValue()
