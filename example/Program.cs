@@ -71,9 +71,10 @@ internal static class Program
             var product = new FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID { Name = "2080-LC30-24QWB", UniqueKey = "2080-LC30-24QWB", VendorID = 1, DeviceType = 14, ProductCode = 200 };
             host.OpenProject("Controller", library, device, resource, projectPath, product);
             Console.WriteLine("solution opened with project Controller ({0})", projectPath);
-            Console.WriteLine("device info loaded: {0} (persisted in {1}: {2}); project file valid: {3}",
-                FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWSingleton.Instance.GetDeviceInfo().Controller != null,
-                Utility.PersistenceFileName, File.Exists(Utility.PersistenceFileName), library.ProjectFileValid);
+            var deviceInfo = FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel.DeviceInfo.Instance;
+            Console.WriteLine("device info loaded: {0} {1} ({2}); project file valid: {3}; download hook: {4}",
+                deviceInfo.ProductID.UniqueKey, deviceInfo.Name, deviceInfo.PersistenceFileName, library.ProjectFileValid,
+                library.TargetExecution.Download.CustomInvoke == null ? "none" : library.TargetExecution.Download.CustomInvoke.GetType().Name);
         }
         catch (Exception e)
         {

@@ -114,11 +114,19 @@ namespace ISaGRAF.ISaGRAF5.Control.Iec61131
         }
 
         // The library answers for the interfaces it implements; other services come from the host.
+        // The project's download, upload and online change commands.
+        public Isa5TargetExecution TargetExecution { get; } = new Isa5TargetExecution();
+
         protected virtual object GetServiceCustomCore(Type serviceType)
         {
             if (serviceType != null && serviceType.IsInstanceOfType(this))
             {
                 return this;
+            }
+
+            if (serviceType == typeof(IIsa5TargetExecution))
+            {
+                return TargetExecution;
             }
 
             return host?.GetService(serviceType);
