@@ -104,6 +104,62 @@ namespace ISaGRAF.Acf.Control
         AcfVariableKind Kind { get; set; }
     }
 
+    // A program organisation unit and its local variables.
+    public class AcfPou : IAcfPou
+    {
+        public AcfPou()
+        {
+            Variables = new AcfCollection<IAcfVariable>(this);
+        }
+
+        public string Name { get; set; }
+
+        public IAcfElement Parent { get; set; }
+
+        public IAcfElement Root
+        {
+            get { return Parent != null ? Parent.Root : this; }
+        }
+
+        public IAcfCollection<IAcfVariable> Variables { get; }
+    }
+
+    // A variable; a change of its name is notified.
+    public class AcfVariable : IAcfVariable, INotifyPropertyChanged
+    {
+        private string name;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Name
+        {
+            get
+            {
+                return name;
+            }
+
+            set
+            {
+                if (name != value)
+                {
+                    name = value;
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name"));
+                }
+            }
+        }
+
+        public IAcfElement Parent { get; set; }
+
+        public IAcfElement Root
+        {
+            get { return Parent != null ? Parent.Root : this; }
+        }
+
+        public IAcfChannel Channel { get; set; }
+
+        public AcfVariableKind Kind { get; set; }
+    }
+
     public interface IAcfRmdStatusQuerier
     {
         bool IsInRmd();

@@ -738,6 +738,24 @@ namespace ISaGRAF.Acf.Core.Authoring
             return nodeType;
         }
 
+        // The registered node types whose nodes go under nodes of the given type.
+        public IEnumerable<AcfTreeNodeType> GetChildNodeTypes(Guid parentNodeTypeId)
+        {
+            return nodeTypes.Values.OfType<AcfTreeNodeType>().Where(t => t.Parents.Contains(parentNodeTypeId)).ToList();
+        }
+
+        // Opens the tree of a project: its project node, initialized, becomes the root.
+        public AcfTreeNode OpenProject(AcfProject project)
+        {
+            AcfTreeNodeType nodeType = GetNodeType(ISaGRAF.Acf.ProjectType.TreeNodes.NodeTypes.Project) as AcfTreeNodeType;
+            AcfTreeNode root = nodeType != null ? nodeType.CreateAcfTreeNode() : new AcfTreeNode();
+            root.NodeType = nodeType;
+            root.Selection = new AcfSelection { Element = project.CamProject, Library = project.CamProject, CamProject = project.CamProject, Project = project };
+            project.RootNode = root;
+            root.PostInit();
+            return root;
+        }
+
         public void Select(params IAcfTreeNode[] nodes)
         {
             SelectedNodes = nodes ?? new IAcfTreeNode[0];

@@ -1,5 +1,6 @@
 // Stand-in for the ISaGRAF 5 project-tree nodes (ISaGRAF.ISaGRAF5.Nodes): node types of the project tree and the nodes they create.
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 using ISaGRAF.Acf.Control;
 using ISaGRAF.Acf.Core.Authoring;
@@ -32,6 +33,53 @@ namespace ISaGRAF.ISaGRAF5.Nodes
     [Guid("51a3c8e3-1970-410d-8bb7-88a8fc81e800")]
     public class ProjectNodeType : AcfTreeNodeType
     {
+        public override AcfTreeNode CreateAcfTreeNode()
+        {
+            return new ProjectNode();
+        }
+    }
+
+    // Node of a project: the node types under it build its children, and a configuration added
+    // to or removed from the project gets or loses its node at once (PostInit is left to the tree).
+    public class ProjectNode : AcfTreeNode
+    {
+        public override void PostInit()
+        {
+            AcfTreeNodeService service = NodeType?.Service as AcfTreeNodeService;
+            if (service == null)
+            {
+                return;
+            }
+
+            foreach (AcfTreeNodeType childType in service.GetChildNodeTypes(NodeType.NodeTypeId))
+            {
+                childType.BuildChildren(this);
+            }
+
+            IAcfConfigurationCollectionProvider provider = Selection?.Element as IAcfConfigurationCollectionProvider;
+            if (provider != null)
+            {
+                provider.Configurations.ListChanged += (sender, e) => ConfigurationsChanged(service, provider, e);
+            }
+        }
+
+        private void ConfigurationsChanged(AcfTreeNodeService service, IAcfConfigurationCollectionProvider provider, System.ComponentModel.ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == System.ComponentModel.ListChangedType.ItemAdded)
+            {
+                foreach (AcfTreeNodeType childType in service.GetChildNodeTypes(NodeType.NodeTypeId).OfType<ConfigNodeType>())
+                {
+                    new AcfTreeNodeFactory(this, childType).AddChildNode(provider.Configurations[e.NewIndex], null);
+                }
+            }
+            else if (e.ListChangedType == System.ComponentModel.ListChangedType.ItemDeleted)
+            {
+                foreach (IAcfTreeNode child in Nodes.Where(n => n.Selection?.Element is IAcfConfiguration && !provider.Configurations.Contains((IAcfConfiguration)n.Selection.Element)).ToList())
+                {
+                    RemoveChild(child);
+                }
+            }
+        }
     }
 
     [Guid("4a589411-f033-4a74-8db0-3cf77201261c")]
