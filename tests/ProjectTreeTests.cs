@@ -341,6 +341,68 @@ namespace SELDALOR.Vsx.Tests
             Assert.True(ConnectedController.Instance.IsCompilationUpToDate);
         }
 
+        // G2: after a firmware flash the configuration takes the family name; the node keeps the
+        // user's name.
+        [Fact]
+        public void AfterAFirmwareFlashTheConfigurationTakesTheFamilyNameAndTheNodeKeepsTheUserName()
+        {
+            Library library;
+            AcfTreeNode root;
+            OptimusControllerNode node = OpenTree("Press", out library, out root);
+            node.PostInit();
+            DeviceInfoState state = DeviceInfo.Instance.CurrentDeviceInfoState;
+            DeviceInfo.Instance.CurrentDeviceInfoState = DeviceInfoState.FirmwareFlashCompleted;
+            try
+            {
+                WithController("2080-LC30-24QWB", () =>
+                {
+                    DeviceInfo.Instance.Read();
+                    Assert.Equal("Micro830", DeviceInfo.Instance.Controller.UserName);
+                });
+            }
+            finally
+            {
+                DeviceInfo.Instance.CurrentDeviceInfoState = state;
+            }
+
+            Assert.Equal("Micro830", node.Selection.Configuration.Name);
+            Assert.Equal("Press", DeviceInfo.Instance.UserDefinedConfigName);
+            Assert.Equal("Press", node.Caption);
+            Assert.True(library.IsDirty);
+        }
+
+        // G2: programs added or deleted are passed on to the bridge, except during an import.
+        [Fact]
+        public void ProgramListChangesReachTheBridgeOutsideAnImport()
+        {
+            Library library;
+            AcfTreeNode root;
+            OptimusControllerNode node = OpenTree("Press", out library, out root);
+            node.PostInit();
+            var resource = (Isa5Resource)node.Selection.Configuration.Resources[0];
+            var notifications = (WbImportExportNotificationService)node.GetService(typeof(IWbImportExportNotificationService));
+            var updated = new List<string>();
+            EventHandler<BridgedObjectUpdatedEventArgs> handler = (sender, e) => updated.Add(e.Key);
+            CCWBridgeManager.Instance.BridgedObjectUpdated += handler;
+            try
+            {
+                resource.Pous.Add(new AcfPou { Name = "Main", Parent = resource });
+                Assert.Equal(new[] { CCWBridgeManagerConstants.Pous }, updated);
+
+                notifications.UpdateStatus(AcfImportExportStatus.Importing);
+                resource.Pous.Add(new AcfPou { Name = "Imported", Parent = resource });
+                notifications.UpdateStatus(AcfImportExportStatus.Imported);
+                Assert.Single(updated);
+
+                resource.Pous.RemoveAt(0);
+                Assert.Equal(2, updated.Count);
+            }
+            finally
+            {
+                CCWBridgeManager.Instance.BridgedObjectUpdated -= handler;
+            }
+        }
+
         // G2: deleting the (last) controller deletes its whole project.
         [Fact]
         public void DeleteRemovesTheConfigurationTheProjectFromTheSolutionAndTheProjectFolder()
