@@ -71,11 +71,13 @@ namespace SELDALOR.Vsx.Tests
         {
             CIPProductID id = Product("2080-LC20-20QWB", 301, 12);
             SuperTDB.Instance.TemplateFiles[id.UniqueKey] = "Micro820";
-            Micro800ControllerInfoCollector.InstalledControllers.Add(new ControllerInfo(id.DisplayName) { Description = "20 I/O controller", Keywords = "LC20" });
-            Micro800ControllerInfoCollector.InstalledControllers.Last().SupportedProjectVersions.Add(new Version(12, 0));
+            var info = new ControllerInfo(id.DisplayName) { Description = "20 I/O controller", Keywords = "LC20" };
+            info.SupportedProjectVersions.Add(new Version(12, 0));
+            Micro800ControllerInfoCollector.InstalledControllers.Add(info);
 
             // The workbench's template cache holds the template shipped with the package.
             var item = new CcwDeviceCatalog.CcwDeviceCatalogItem(id, new CCWBrowserItemDependency());
+            Micro800ControllerInfoCollector.InstalledControllers.Remove(info);
             string templateRoot = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(typeof(CcwDeviceCatalog).Assembly.Location)), @"Templates\ProjectTemplatesCache\Fenlevio Automation") + @"\Micro820";
             Directory.CreateDirectory(templateRoot);
             File.Copy(Path.Combine(SourceFolder(), "Templates", "ProjectTemplatesCache", "Fenlevio Automation", "Micro820", "Project.vstemplate"), Path.Combine(templateRoot, "Project.vstemplate"), true);
@@ -331,7 +333,7 @@ namespace SELDALOR.Vsx.Tests
             {
                 var library = new CamLibrary(fixture.Package);
                 controller.GoOffline();
-                controller.SetSelectedPath(@"AB_ETHIP-1\192.0.2.10");
+                controller.SetSelectedPath(@"ETH-1\192.0.2.10");
 
                 library.OnBeforeDebugLaunch();
                 Assert.True(controller.IsOnline);
