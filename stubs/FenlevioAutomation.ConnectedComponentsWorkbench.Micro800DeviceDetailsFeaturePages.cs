@@ -55,19 +55,20 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsF
         }
     }
 
-    // WinForms host of a WPF feature page.
+    // WinForms host of a WPF feature page. The hosted page is kept as a plain object: the page
+    // itself is never drawn here.
     public class WPFControlContainer : UserControl
     {
         public WPFControlContainer()
         {
         }
 
-        public WPFControlContainer(System.Windows.UIElement hostedControl)
+        public WPFControlContainer(object hostedControl)
         {
             this.HostedControl = hostedControl;
         }
 
-        public System.Windows.UIElement HostedControl { get; set; }
+        public object HostedControl { get; set; }
 
         public bool IsShownInFrame { get; private set; }
 
