@@ -1,4 +1,11 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
+using SELDALOR.Micro800Controller;
+using WorkbenchHost;
 using Xunit;
 
 namespace SELDALOR.Vsx.Tests
@@ -55,6 +62,96 @@ namespace SELDALOR.Vsx.Tests
             fixture.Host.Solution.Projects.Add(new ISaGRAF.Acf.Core.Authoring.AcfProject { Name = "Documents", CamProject = new ISaGRAF.ISaGRAF5.Control.Iec61131.Isa5Library(fixture.Package) });
 
             Assert.Equal(wasInitialized, DeviceInfo.Instance.Initialized);
+        }
+    
+        [Fact]
+        public void DebugRelaysOfTheControllerRunThePackagesDebugHandlers()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Relay", out project);
+            var controller = ConnectedController.Instance;
+
+            Assert.Equal("Relay", controller.GetProjectTargetName());
+
+            // Start: the Device window is shown, then the debug feature matrix is opened. Initialize
+            // set no debug matrix up (it had no DTE yet), so the stand-in matrix has no provider.
+            var start = Record.Exception(() => controller.StartDebugging(true));
+            Assert.IsType<System.ArgumentNullException>(start);
+            Assert.Contains("CcwVsxPackage.ExecuteDebug", start.StackTrace);
+            Assert.Contains("FeatureMatrix.RemoveAccessConstraints", start.StackTrace);
+            Assert.Equal(ControllerPresenter.Instance.UserDefinedNameProp.GetCurrValue(), SolutionItemsUtil.ShownDeviceWindowName);
+
+            // Stop: going offline while debugging stops the shell's debugger, found through
+            // Package.GetGlobalService (WPF).
+            controller.Debugging = true;
+            var stop = Record.Exception(() => controller.GoOffline());
+            Assert.Contains("Utility.StopDebugging", stop.StackTrace);
+            Assert.Contains("PresentationFramework", stop.Message);
+            controller.GoOffline();
+        }
+
+        [Fact]
+        public void GoingOnlineMakesTheControllersSolutionConfigurationFromOnlineAndDropsTheDefaults()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Press", out project);
+            var names = new List<string> { "Online", "Release" };
+            var calls = new List<string>();
+            System.Func<string, object> configuration = name =>
+            {
+                var c = new AutomationObject(typeof(EnvDTE.SolutionConfiguration));
+                c.Set("Name", name);
+                c.Methods["Activate"] = a => { calls.Add("Activate " + name); return null; };
+                c.Methods["Delete"] = a => { calls.Add("Delete " + name); return null; };
+                return c.GetTransparentProxy();
+            };
+            var configurations = new AutomationObject(typeof(EnvDTE.SolutionConfigurations));
+            configurations.Methods["GetEnumerator"] = a => names.Select(configuration).ToList().GetEnumerator();
+            configurations.Methods["Item"] = a => configuration((string)a[0]);
+            configurations.Methods["Add"] = a => { names.Add((string)a[0]); calls.Add("Add " + a[0] + " from " + a[1]); return configuration((string)a[0]); };
+            var build = new AutomationObject(typeof(EnvDTE.SolutionBuild));
+            build.Set("SolutionConfigurations", configurations.GetTransparentProxy());
+            var solution = new AutomationObject(typeof(EnvDTE80.Solution2));
+            solution.Set("SolutionBuild", build.GetTransparentProxy());
+
+            var controller = ConnectedController.Instance;
+            var previousSolution = SolutionItemsUtil.Solution2;
+            string previousPath = controller.SelectedPath;
+            SolutionItemsUtil.Solution2 = (EnvDTE80.Solution2)solution.GetTransparentProxy();
+            controller.SetSelectedPath("AB_ETHIP-1\\192.168.1.10");
+            try
+            {
+                controller.GoOnline(UserAction.Undefined);
+
+                Assert.Equal(new[] { "Add Press from Online", "Activate Press", "Delete Online", "Delete Release" }, calls);
+            }
+            finally
+            {
+                controller.GoOffline();
+                controller.SetSelectedPath(previousPath);
+                SolutionItemsUtil.Solution2 = previousSolution;
+            }
+        }
+
+        [Fact]
+        public void BuildModeChangeIsNotHookedBecauseInitializeStopsBeforeIt()
+        {
+            // Initialize hooks IsBuildModeChanged only after the solution listener, which needs WPF.
+            var field = typeof(ConnectedController).GetField("IsBuildModeChanged", BindingFlags.Instance | BindingFlags.NonPublic);
+            var handlers = ((System.Delegate)field.GetValue(ConnectedController.Instance))?.GetInvocationList() ?? new System.Delegate[0];
+
+            Assert.DoesNotContain(handlers, h => h.Target == fixture.Package);
+        }
+
+        [Fact]
+        public void SolutionListenerStopsAtTheSdksServiceProvider()
+        {
+            var dte = (EnvDTE80.DTE2)fixture.Host.Application.GetTransparentProxy();
+
+            var stop = Record.Exception(() => new SolutionListener(fixture.Package, dte));
+
+            Assert.Contains("PresentationFramework", stop.Message);
+            Assert.Contains("SolutionListener..ctor", stop.StackTrace);
         }
     }
 }
