@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel.DLGRCP;
+using ISaGRAF.Acf.Control;
+using ISaGRAF.Acf.Core.DistributedComponents;
+using SELDALOR.CCWShellUtilities;
+using SELDALOR.DataAccessor;
+using SELDALOR.Micro800.Globalization;
+using SELDALOR.Micro800Controller;
+using WorkbenchHost;
+using Xunit;
+
+namespace SELDALOR.Vsx.Tests
+{
+    /// <summary>
+    /// The project's files travel with a configuration as annexed data of the package's port; and
+    /// the helpers and parts that nothing starts yet.
+    /// </summary>
+    [Collection("Package")]
+    public class ImportExportTests
+    {
+        private readonly PackageFixture fixture;
+
+        public ImportExportTests(PackageFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        // A controller project whose datalog and recipe configurations are XML files in its folder.
+        private IAcfConfiguration OpenProjectWithFiles(string name, out AnnexedFilePort port, out DLGRCP_Manager datalog, out DLGRCP_Manager recipe)
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            var library = fixture.OpenControllerProject(name, out project);
+            IAcfConfiguration device = Micro800Utility.GetMicro800Device();
+            library.Configurations.Add(device);
+
+            string folder = Micro800Utility.Micro800ProjectPath;
+            datalog = new DLGRCP_Manager { XmlConfigFilePath = Path.Combine(folder, "Datalog.xml"), VAFilePath = Path.Combine(folder, "Datalog.va") };
+            recipe = new DLGRCP_Manager { XmlConfigFilePath = Path.Combine(folder, "Recipe.xml"), VAFilePath = Path.Combine(folder, "Recipe.va") };
+            File.WriteAllText(datalog.XmlConfigFilePath, "<Datalog><Set Name=\"Temperatures\"/></Datalog>");
+            File.WriteAllText(recipe.XmlConfigFilePath, "<Recipe><Set Name=\"Bread\"/></Recipe>");
+            DeviceInfo.Instance.Objects.Add(new DatalogObject { DLG_Manager = datalog });
+            DeviceInfo.Instance.Objects.Add(new RecipeObject { RCP_Manager = recipe });
+
+            // The package registered its port as a service; the framework adds each loaded project.
+            port = (AnnexedFilePort)((IServiceProvider)fixture.Package).GetService(typeof(AnnexedFilePort));
+            port.AddProject(project);
+            return device;
+        }
+
+        private static void RemoveFeatureObjects()
+        {
+            foreach (var configObject in DeviceInfo.Instance.Objects.Where(o => o is DatalogObject || o is RecipeObject).ToList())
+            {
+                DeviceInfo.Instance.Objects.Remove(configObject);
+            }
+        }
+
+        private static byte[] Packed(IAcfAnnexedData annexed, string part)
+        {
+            object content = annexed.GetData(new BinaryFormatter());
+            return (byte[])content.GetType().GetProperty(part).GetValue(content);
+        }
+
+        [Fact]
+        public void ExportPacksTheDatalogAndRecipeFilesUnderThePortsGuidThenStopsWithoutShellUtilities()
+        {
+            AnnexedFilePort port;
+            DLGRCP_Manager datalog, recipe;
+            IAcfConfiguration device = OpenProjectWithFiles("Bakery", out port, out datalog, out recipe);
+            try
+            {
+                var session = new AcfExportSession();
+                session.Export(device);
+
+                // Nothing registers the workbench's shell utilities with the service locator: the
+                // export ends at that check, after the annexed data is in the envelope.
+                var stop = Record.Exception(() => port.ExportAnnexedData(session, device));
+
+                Assert.IsType<ArgumentNullException>(stop);
+                IAcfAnnexedData annexed = Assert.Single(session.Envelope.GetAnnexedData(device));
+                Assert.Equal(AnnexedFilePort.ServiceGuid, annexed.ServiceID);
+                Assert.Equal(File.ReadAllBytes(datalog.XmlConfigFilePath), Packed(annexed, "DatalogData"));
+                Assert.Equal(File.ReadAllBytes(recipe.XmlConfigFilePath), Packed(annexed, "RecipeData"));
+
+                // Saving to XML is suppressed only while the device info is written.
+                Assert.False(MappingUtility.SkipSaveToFileDuringExport);
+                Assert.False(datalog.SkipSaveToFileDuringExport);
+            }
+            finally
+            {
+                RemoveFeatureObjects();
+            }
+        }
+
+        [Fact]
+        public void ImportOfTheExportedBlockNeedsTheShellUtilitiesAndElseWritesNothing()
+        {
+            AnnexedFilePort port;
+            DLGRCP_Manager datalog, recipe;
+            IAcfConfiguration device = OpenProjectWithFiles("Dairy", out port, out datalog, out recipe);
+            try
+            {
+                var export = new AcfExportSession();
+                export.Export(device);
+                Record.Exception(() => port.ExportAnnexedData(export, device));
+                File.WriteAllText(datalog.XmlConfigFilePath, "<Datalog/>");
+                File.Delete(recipe.XmlConfigFilePath);
+
+                var import = new AcfImportSession(export.Envelope);
+                port.ImportAnnexedData(import, device, Micro800Utility.GetMicro800CamProject());
+
+                // The block is the port's, but without the shell utilities it is not read.
+                Assert.Equal("<Datalog/>", File.ReadAllText(datalog.XmlConfigFilePath));
+                Assert.False(File.Exists(recipe.XmlConfigFilePath));
+                Assert.Null(fixture.Package.ImportFile);
+            }
+            finally
+            {
+                RemoveFeatureObjects();
+            }
+        }
+
+        [Fact]
+        public void OpeningAControllerProjectHandsTheUtilityHelpersOn()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Brewery", out project);
+
+            Assert.Equal("Brewery", ConnectedController.Instance.GetProjectTargetName());
+            Assert.Equal(Micro800Utility.Micro800ProjectPath + "\\persist.ccwx", DeviceInfo.Instance.PersistenceFileName);
+        }
+
+        [Fact]
+        public void UtilityEdges()
+        {
+            // The debugger and build-state helpers ask the shell through the SDK, which needs WPF.
+            var stop = Record.Exception(() => Utility.IsDebugging());
+            Assert.NotNull(stop);
+            Assert.Contains("PresentationFramework", stop.ToString());
+
+            // Only the workbench's busy-upload counts as uploading.
+            ConnectedController.Instance.DownloadUploadMgr.InProgressUserAction = UserAction.CCWBusyUpload;
+            Assert.True(Utility.IsUploading());
+            ConnectedController.Instance.DownloadUploadMgr.InProgressUserAction = UserAction.Upload;
+            Assert.False(Utility.IsUploading());
+            ConnectedController.Instance.DownloadUploadMgr.InProgressUserAction = UserAction.Undefined;
+
+            // No device, no target name; no shell utilities, no CcwShellUtils.
+            var device = Micro800Utility.Micro800Device;
+            Micro800Utility.Micro800Device = null;
+            Assert.Null(Utility.GetTargetNameAsString());
+            Micro800Utility.Micro800Device = device;
+            Assert.Throws<ArgumentNullException>(() => Utility.CcwShellUtils);
+        }
+
+        [Fact]
+        public void ConfigDataAccessorRoutesEachItemToTheFirstModuleThatHasIt()
+        {
+            var plugIn = new IOObjectUP(1);
+            var expansion = new IOObjectExpansion(1);
+            var accessor = new ConfigDataAccessor("Modules", new List<IConfigDataAccessor> { plugIn, null, expansion });
+
+            // ModuleID is in both modules: the plug-in module, listed first, owns it.
+            Assert.Equal(0, accessor.SetConfigItemValue("ModuleID", 7));
+            Assert.Equal(0, accessor.SetConfigItemValue("VendorID", 1));
+            Assert.Equal((ushort)7, plugIn.ConfigElement.ModuleID);
+            Assert.Equal((ushort)0, expansion.ConfigElement.ModuleID);
+            Assert.Equal((ushort)1, accessor.GetConfigItemValue("VendorID"));
+            Assert.Equal(typeof(byte), accessor.GetConfigItemType("NumberOfInputChannels"));
+
+            var names = accessor.GetConfigItemNameList();
+            Assert.Equal(Enumerable.Range(0, names.Count), names.Keys);
+            Assert.Contains("SizeOfIOData", names.Values);
+        }
+
+        [Fact]
+        public void ConfigDataAccessorEdges()
+        {
+            var accessor = new ConfigDataAccessor("Modules", new List<IConfigDataAccessor> { new IOObjectUP(2) });
+
+            // An unknown name: 1 on set, null on read.
+            Assert.Equal(1, accessor.SetConfigItemValue("Baud", 9600));
+            Assert.Null(accessor.GetConfigItemValue("Baud"));
+            Assert.Null(accessor.GetConfigItemType("Baud"));
+
+            // The source's own error code comes back.
+            Assert.Equal(1, accessor.SetConfigItemValue("NumberOfInputChannels", "many"));
+
+            // No sources at all.
+            var empty = new ConfigDataAccessor("None", null);
+            Assert.Empty(empty.GetConfigItemNameList());
+            Assert.Equal(1, empty.SetConfigItemValue("ModuleID", 1));
+        }
+
+        [Fact]
+        public void VAResolverFindsTheCurrentResourceAndItsVariableAddresses()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Mill", out project);
+            string database = Micro800Utility.Micro800ProjectPath + "\\" + VAResolver.projectDataBase;
+            // The resolver matches the resource's ToString(), in any case.
+            string resourceName = Micro800Utility.GetMicro800Resource().ToString();
+            HabProImport.HabProInvoke.AddVariable(database, "Other", "Speed", 0x10);
+            HabProImport.HabProInvoke.AddVariable(database, resourceName.ToUpperInvariant(), "Speed", 0x2040);
+
+            var resolver = new VAResolver();
+
+            Assert.Equal(0x2040u, resolver.GetVA("Speed"));
+            Assert.Equal(0u, resolver.GetVA("Missing"));
+        }
+
+        [Fact]
+        public void VAResolverWithoutAProjectDatabaseResolvesEveryNameToZero()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Quarry", out project);
+
+            var resolver = new VAResolver();
+
+            Assert.Equal(0u, resolver.GetVA("Speed"));
+        }
+
+        [Fact]
+        public void DebugConsoleWritesDebugAndTraceOutputToThePane()
+        {
+            var written = new List<string>();
+            var pane = new AutomationObject(typeof(EnvDTE.OutputWindowPane));
+            pane.Methods["OutputString"] = args => { written.Add((string)args[0]); return null; };
+            var console = new DebugConsole((EnvDTE.OutputWindowPane)pane.GetTransparentProxy());
+            try
+            {
+                Debug.WriteLine("first");
+                Trace.Write("second");
+                console.SetNewLine(false);
+                Trace.WriteLine("third");
+
+                Assert.Equal(new[] { "first\r\n", "second", "third\n" }, written);
+            }
+            finally
+            {
+                Debug.Listeners.Remove(console);
+            }
+        }
+    }
+}
