@@ -99,6 +99,35 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
+        public void ExportEdges()
+        {
+            AnnexedFilePort port;
+            DLGRCP_Manager datalog, recipe;
+            IAcfConfiguration device = OpenProjectWithFiles("Smithy", out port, out datalog, out recipe);
+            try
+            {
+                // A missing datalog file is packed as empty data; without a recipe object there is
+                // no recipe data at all.
+                File.Delete(datalog.XmlConfigFilePath);
+                DeviceInfo.Instance.Objects.Remove(DeviceInfo.Instance.Objects.OfType<RecipeObject>().Single());
+                var session = new AcfExportSession();
+                Record.Exception(() => port.ExportAnnexedData(session, device));
+                IAcfAnnexedData annexed = Assert.Single(session.Envelope.GetAnnexedData(device));
+                Assert.Empty(Packed(annexed, "DatalogData"));
+                Assert.Null(Packed(annexed, "RecipeData"));
+
+                // Only a configuration carries the port's data.
+                IAcfResource resource = Micro800Utility.GetMicro800Resource();
+                port.ExportAnnexedData(session, resource);
+                Assert.Empty(session.Envelope.GetAnnexedData(resource));
+            }
+            finally
+            {
+                RemoveFeatureObjects();
+            }
+        }
+
+        [Fact]
         public void ImportOfTheExportedBlockNeedsTheShellUtilitiesAndElseWritesNothing()
         {
             AnnexedFilePort port;
