@@ -7,4 +7,10 @@ namespace ISaGRAF.ISaGRAF5.Internal.Control
     public interface IIsa5ResourceImageInfo
     {
     }
+
+    // One compiled image: each build that compiles makes a new one, so two images are equal only
+    // when they are the same instance.
+    public class Isa5ResourceImageInfo : IIsa5ResourceImageInfo
+    {
+    }
 }

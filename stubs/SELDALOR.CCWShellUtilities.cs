@@ -72,12 +72,38 @@ namespace SELDALOR.CCWShellUtilities
             return PreviousCompiledImageInfo;
         }
 
-        // A build runs in memory: the controller sees it as building, then up to date.
+        // Errors and warnings the project's code holds; a build reports them. A host (or a test)
+        // sets them.
+        public static System.Collections.Generic.List<string> ProjectErrors { get; } = new System.Collections.Generic.List<string>();
+        public static System.Collections.Generic.List<string> ProjectWarnings { get; } = new System.Collections.Generic.List<string>();
+
+        // A build runs in memory: it saves the project, reports the project's errors and warnings
+        // in the error list and, without errors, compiles a new image when the old one is stale.
         public static void BuildMicro800Project(bool waitForCompletion)
         {
             ConnectedController controller = ConnectedController.Instance;
             controller.Building = true;
-            controller.IsCompilationUpToDate = true;
+            bool compile = controller.IsProjectDirty || !controller.IsCompilationUpToDate || CompiledImageInfo == null;
+            controller.IsProjectDirty = false;
+            foreach (string error in ProjectErrors)
+            {
+                ErrorListWindowUtility.AddError(null, Microsoft.VisualStudio.Shell.TaskErrorCategory.Error, Microsoft.VisualStudio.Shell.TaskCategory.BuildCompile, error);
+            }
+
+            foreach (string warning in ProjectWarnings)
+            {
+                ErrorListWindowUtility.AddError(null, Microsoft.VisualStudio.Shell.TaskErrorCategory.Warning, Microsoft.VisualStudio.Shell.TaskCategory.BuildCompile, warning);
+            }
+
+            bool succeeded = ProjectErrors.Count == 0;
+            if (succeeded && compile)
+            {
+                PreviousCompiledImageInfo = CompiledImageInfo;
+                CompiledImageInfo = new Isa5ResourceImageInfo();
+            }
+
+            SELDALOR.ShellExtensions.CCWPostCompileTask.IsMicro800PrjSuccessful = succeeded;
+            controller.IsCompilationUpToDate = succeeded;
             controller.WasBuiltAfterOpen = true;
             controller.Building = false;
         }
@@ -87,11 +113,11 @@ namespace SELDALOR.CCWShellUtilities
             ConnectedController.Instance.IsCompilationUpToDate = false;
         }
 
+        // Runs the project's download command, as the workbench's Download menu does.
         public static void ExecuteDownload()
         {
-            ConnectedController controller = ConnectedController.Instance;
-            controller.Download();
-            controller.FinishDownload();
+            var targetExecution = Micro800CamProject?.GetService(typeof(ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution)) as ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution;
+            targetExecution?.Download.Invoke(null, new ISaGRAF.Acf.VsxBase.Shell.AcfCamProjectMenuCommandEventArgs());
         }
 
         public static void ExecuteUpload(bool isDiscoverOperation)

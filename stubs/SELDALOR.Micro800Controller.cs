@@ -341,8 +341,14 @@ namespace SELDALOR.Micro800Controller
             // No device: the status already held in ControllerState is current.
         }
 
+        // Reading an object needs the connection: offline there is nothing to read.
         public ICIPConfigObject UploadCipObject(Guid configObjectGuid, bool reportErrors)
         {
+            if (!this.IsOnline)
+            {
+                return null;
+            }
+
             return this.controllerConfigObjects.FirstOrDefault(configObject => configObject.GetGuid() == configObjectGuid);
         }
 
