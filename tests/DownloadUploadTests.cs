@@ -200,5 +200,193 @@ namespace SELDALOR.Vsx.Tests
             Assert.Same(Micro800Utility.CompiledImageInfo, Controller.RunningImageInfo);
             DteCommandLineFlags.IsCommandExecutedFromCommandLine = false;
         }
+        // The controller runs another image than the project's, with its own configuration.
+        private static IIsa5ResourceImageInfo ControllerRunsOtherImage()
+        {
+            var controllerImage = new Isa5ResourceImageInfo();
+            Controller.RunningImageInfo = controllerImage;
+            Controller.ControllerConfigObjects.Add(new IOConfig());
+            Controller.ControllerState.IsResourceStarted = true;
+            return controllerImage;
+        }
+
+        [Fact]
+        public void UploadBringsTheControllerImageIntoTheProjectAndRegeneratesItsFiles()
+        {
+            var library = OpenBuiltProject();
+            var controllerImage = ControllerRunsOtherImage();
+            int tasksBefore = Micro800BuildTask.ExecutedTasks.Count;
+
+            var stop = Record.Exception(() => library.TargetExecution.Upload.Invoke(null, new AcfCamProjectMenuCommandEventArgs()));
+
+            Assert.Equal(1, library.TargetExecution.Upload.BuiltInInvokeCount);
+            Assert.Same(controllerImage, Micro800Utility.CompiledImageInfo);
+            Assert.Same(Controller.ControllerConfigObjects.Single(), Controller.ProjectConfigObjects.Single());
+            Assert.IsType<UploadInvokeAction>(library.TargetExecution.Upload.CustomInvoke);
+            var tasks = Micro800BuildTask.ExecutedTasks.Skip(tasksBefore).Select(task => task.GetType()).ToList();
+            Assert.Equal(new[] { typeof(ModbusMappingBuildTask), typeof(DatalogBuildTask), typeof(RecipeBuildTask) }, tasks);
+
+            // Bringing the Device window forward needs the shell's tool windows (WPF): the redownload
+            // prompt or CRC check and the debug start come after this stop.
+            Assert.NotNull(stop);
+            Assert.Contains("GetToolWindow", stop.StackTrace);
+            Assert.True(Controller.IsOnline);
+        }
+
+        [Fact]
+        public void UploadWithoutConnectionOrOutOfTheBoxLeavesTheControllerOffline()
+        {
+            var library = OpenBuiltProject();
+            var projectImage = Micro800Utility.CompiledImageInfo;
+            Controller.SetSelectedPath(null);
+            var args = new AcfCamProjectMenuCommandEventArgs();
+
+            var stop = Record.Exception(() => library.TargetExecution.Upload.Invoke(null, args));
+
+            // The failed upload changes nothing; the version comparison that follows asks the
+            // shell's global services, which need WPF.
+            Assert.True(args.Failed);
+            Assert.Equal(0, library.TargetExecution.Upload.BuiltInInvokeCount);
+            Assert.Same(projectImage, Micro800Utility.CompiledImageInfo);
+            Assert.NotNull(stop);
+            Assert.Contains("IsOfflineProjectVersionMismatchWithUploadedProject", stop.StackTrace);
+
+            // A controller out of the box holds no project: the workbench reports the missing
+            // embedded file, which counts as a finished upload that ends offline.
+            library = OpenBuiltProject();
+            int tasksBefore = Micro800BuildTask.ExecutedTasks.Count;
+            args = new AcfCamProjectMenuCommandEventArgs { Failed = true };
+            args.FailureReasons.Add(new Isa5MissingEmbeddedFileException("no project"));
+
+            library.TargetExecution.Upload.Invoke(null, args);
+
+            Assert.True(Controller.DownloadUploadMgr.IsOutOfBoxUpload);
+            Assert.Equal("ControllerOutOfBoxUpload", CCWMessageBox.LastMessage);
+            Assert.False(Controller.IsOnline);
+            Assert.Equal("DownloadUploadSucceeded", StatusBarUtility.CurrentText);
+            Assert.Equal(tasksBefore, Micro800BuildTask.ExecutedTasks.Count);
+            Assert.IsType<UploadInvokeAction>(library.TargetExecution.Upload.CustomInvoke);
+        }
+
+        [Fact]
+        public void UploadThatDiffersFromTheControllerFailsTheCrcCheckAndDisconnects()
+        {
+            OpenBuiltProject();
+            Controller.GoOnline(UserAction.Upload);
+            Controller.RunningImageInfo = Micro800Utility.CompiledImageInfo;
+            Controller.ControllerConfigObjects.Add(Controller.ProjectConfigObjects.Single());
+            using (var handler = new ControllerConnectionEventHandler())
+            {
+                Assert.True(handler.CheckCrcBeforeStartDebugForUpload());
+                Assert.True(Controller.IsOnline);
+
+                // Online edits the project does not hold make the contents differ.
+                Controller.UncommittedChanges = true;
+                Assert.False(handler.CheckCrcBeforeStartDebugForUpload());
+            }
+
+            Assert.Equal("ControllerProjectContentMismatch", CCWMessageBox.LastMessage);
+            Assert.False(Controller.IsOnline);
+        }
+
+        [Fact]
+        public void OnlineChangeGoesOnlineAndWritesTheEditsIntoTheRunningImage()
+        {
+            var library = OpenBuiltProject();
+            ControllerRunsOtherImage();
+            var edited = Micro800Utility.CompiledImageInfo;
+
+            library.TargetExecution.OnlineChange.Invoke(null, new AcfCamProjectMenuCommandEventArgs());
+
+            Assert.True(Controller.IsOnline);
+            Assert.Equal(1, library.TargetExecution.OnlineChange.BuiltInInvokeCount);
+            Assert.Same(edited, Controller.RunningImageInfo);
+            Assert.True(Controller.HasUncommittedChanges());
+            Assert.Equal(UserAction.Undefined, Controller.DownloadUploadMgr.InProgressUserAction);
+            Assert.IsType<OnlineChangeInvokeAction>(library.TargetExecution.OnlineChange.CustomInvoke);
+        }
+
+        [Fact]
+        public void OnlineChangeStopsOnBuildErrorsAndDeclinedWarnings()
+        {
+            var library = OpenBuiltProject();
+            var controllerImage = ControllerRunsOtherImage();
+            Controller.IsProjectDirty = true;
+            Micro800Utility.ProjectErrors.Add("Undeclared variable 'Speed'");
+
+            library.TargetExecution.OnlineChange.Invoke(null, new AcfCamProjectMenuCommandEventArgs());
+
+            Assert.Equal("PreOnlineChange_Message_BuildError", CCWMessageBox.LastMessage);
+            Assert.False(Controller.IsOnline);
+            Assert.Equal(0, library.TargetExecution.OnlineChange.BuiltInInvokeCount);
+            Assert.Same(controllerImage, Controller.RunningImageInfo);
+
+            library = OpenBuiltProject();
+            controllerImage = ControllerRunsOtherImage();
+            ErrorListWindowUtility.AddError(null, Microsoft.VisualStudio.Shell.TaskErrorCategory.Warning, Microsoft.VisualStudio.Shell.TaskCategory.BuildCompile, "Variable 'Spare' is never used");
+            CCWMessageBox.Result = DialogResult.No;
+
+            library.TargetExecution.OnlineChange.Invoke(null, new AcfCamProjectMenuCommandEventArgs());
+
+            Assert.Contains("PreOnlineChange_Message_Aborted\n", OutputWindowUtility.BuildPaneTexts);
+            Assert.False(Controller.IsOnline);
+            Assert.Equal(0, library.TargetExecution.OnlineChange.BuiltInInvokeCount);
+            Assert.Same(controllerImage, Controller.RunningImageInfo);
+        }
+
+        [Fact]
+        public void ConnectingToAControllerRunningTheProjectStartsDebugging()
+        {
+            OpenBuiltProject();
+            Controller.RunningImageInfo = Micro800Utility.CompiledImageInfo;
+            Controller.ControllerConfigObjects.Add(Controller.ProjectConfigObjects.Single());
+            CommandLinkDialog.PresetCommandID = CCWActionsIds.ToggleOnlineCommand;
+            int downloads = ConnectionPresenter.Instance.DownloadAction.ExecutionCount;
+
+            try
+            {
+                var stop = Record.Exception(() => Controller.GoOnline(UserAction.ToggleOnline));
+
+                AssertStoppedStartingDebug(stop);
+                Assert.Contains("CcwVsxPackage.HandleConnectionCompleted", stop.StackTrace);
+                Assert.Equal(downloads, ConnectionPresenter.Instance.DownloadAction.ExecutionCount);
+            }
+            finally
+            {
+                CommandLinkDialog.PresetCommandID = null;
+            }
+        }
+
+        [Fact]
+        public void ConnectingToAControllerRunningAnotherProjectOffersDownloadOrUpload()
+        {
+            OpenBuiltProject();
+            ControllerRunsOtherImage();
+            ConnectionPresenter.Instance.UploadAction.IsAvailable = true;
+            CommandLinkDialog.PresetCommandID = CCWActionsIds.UploadCommand;
+            int uploads = ConnectionPresenter.Instance.UploadAction.ExecutionCount;
+
+            try
+            {
+                Controller.GoOnline(UserAction.ToggleOnline);
+
+                Assert.Equal("DownloadUploadConfirmation", CommandLinkDialog.LastTitle);
+                Assert.Equal("ControllerProjectContentMismatch", CommandLinkDialog.LastMessage);
+                Assert.Equal(uploads + 1, ConnectionPresenter.Instance.UploadAction.ExecutionCount);
+                Assert.True(Controller.IsOnline);
+
+                // Closing the dialog without a choice goes offline.
+                Controller.GoOffline();
+                CommandLinkDialog.PresetCommandID = null;
+                Controller.GoOnline(UserAction.ToggleOnline);
+
+                Assert.False(Controller.IsOnline);
+            }
+            finally
+            {
+                CommandLinkDialog.PresetCommandID = null;
+                ConnectionPresenter.Instance.UploadAction.IsAvailable = false;
+            }
+        }
     }
 }
