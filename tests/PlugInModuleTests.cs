@@ -1,6 +1,8 @@
 using System.Linq;
 using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
+using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetadata;
+using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 using ISaGRAF.Acf.Control;
 using ISaGRAF.Acf.Control.Network;
 using ISaGRAF.ISaGRAF5.Control.Iec61131;
@@ -32,6 +34,14 @@ namespace SELDALOR.Vsx.Tests
             target.Items.Add(input);
             target.Items.Add(output);
             target.Items.Add(complex);
+            var analogInput = DeviceType("analogIn_UP", true, Isa5Direction.Input, AcfStandardDataType.Word);
+            var analogOutput = DeviceType("analogOut_UP", true, Isa5Direction.Output, AcfStandardDataType.Word);
+            var analog = DeviceType("IOUP_Analog", false, Isa5Direction.Input, AcfStandardDataType.Word);
+            analog.BoardLists.Add(new Isa5BoardList { Order = 0, SimpleIODevice = analogInput });
+            analog.BoardLists.Add(new Isa5BoardList { Order = 1, SimpleIODevice = analogOutput });
+            target.Items.Add(analogInput);
+            target.Items.Add(analogOutput);
+            target.Items.Add(analog);
 
             var device = new Isa5Configuration { Name = "Controller", Info = target };
             resource = new Isa5Resource { Name = "Resource", Parent = device };
@@ -54,9 +64,9 @@ namespace SELDALOR.Vsx.Tests
             };
         }
 
-        private static UPIOModule Module(int inputs, int outputs)
+        private static UPIOModule Module(int inputs, int outputs, eUPIOAnalogDigital type = eUPIOAnalogDigital.Digital)
         {
-            return new UPIOModule { ProductType = 7, ProductCode = 31, NumInputChan = inputs, NumOutputChan = outputs, Type = eUPIOAnalogDigital.Digital };
+            return new UPIOModule { ProductType = 7, ProductCode = 31, NumInputChan = inputs, NumOutputChan = outputs, Type = type };
         }
 
         [Fact]
@@ -96,6 +106,74 @@ namespace SELDALOR.Vsx.Tests
 
             Assert.Null(UPIODevice.FindComplexDevice(2));
             Assert.Empty(resource.ResourceIODevices);
+        }
+
+        [Fact]
+        public void ChannelVariablesAreNamedByThePortAndTheModuleKind()
+        {
+            // In a controller project the library names the channels from their wiring.
+            ((Isa5Configuration)Micro800Utility.Micro800Device).Parent = new Micro800CamLibrary.Micro800CamLibrary(null);
+
+            UPIODevice.Create(Module(2, 1), 0);
+            UPIODevice.Create(Module(1, 1, eUPIOAnalogDigital.Analog), 1);
+
+            Assert.Equal("IOUP_Analog", UPIODevice.FindComplexDevice(1).IODevice.Name);
+            Assert.Equal(2, UPIODevice.FindSimpleDevices(102).Count());
+            Assert.Null(UPIODevice.FindSimpleDevices(103));
+            Assert.Throws<System.NotSupportedException>(() => UPIODevice.FindSimpleDevices(100));
+            Assert.Equal(new[] { "%IW102.1.0", "%QW102.0.0" }, UPIODevice.FindSimpleDevices(102).SelectMany(d => d.DirectVariables.Select(v => v.Name)).OrderBy(n => n));
+            Assert.Equal(new[] { "_IO_P1_DI_00", "_IO_P1_DI_01", "_IO_P1_DO_00", "_IO_P2_AI_00", "_IO_P2_AO_00" }, resource.Variables.Select(v => v.Name).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void UsedSlotIsRebuiltUnlessTheNewModuleIsUnknown()
+        {
+            UPIODevice.Create(Module(2, 1), 0);
+            UPIODevice.Create(Module(1, 0), 1);
+
+            UPIODevice.Create(Module(3, 0), 0);
+            UPIODevice.Create(new UPIOModule { ProductType = 0, ProductCode = 0, NumInputChan = 5 }, 0);
+
+            var complexes = resource.ResourceIODevices.Where(d => !d.IODevice.IsSimple).ToList();
+            Assert.Equal(new[] { 1, 2 }, complexes.Select(d => d.Order).OrderBy(o => o));
+            Assert.Equal(new[] { 3, 0 }, UPIODevice.FindSimpleDevices(101).Select(d => d.DirectVariables.Count));
+            Assert.Equal(4, resource.Variables.Count);
+        }
+
+        [Fact]
+        public void PortUpdateWiresModulesButNotAnEmptyPortOrAnHscModuleInUdfbMode()
+        {
+            var ports = new UniversalPortConfig();
+            ports.Modules = new[]
+            {
+                new UPModuleConfig { ModuleID = 0x41, UPModule = Module(1, 1) },
+                new UPModuleConfig { ModuleID = 0x42, UPModule = new UPIOModule { PhysicalID = 77, ProductType = 7, ProductCode = 40, NumInputChan = 2, Type = eUPIOAnalogDigital.Digital } },
+                new UPModuleConfig(),
+            };
+            UPIODevice.Create(Module(4, 0), 1);
+            UPIODevice.Create(Module(4, 0), 2);
+            PPICDConstants.UPHSCPhysicalIDs.Add(77);
+            UPConfigPresenter.Instance.SetUDFBMode(1, true);
+            try
+            {
+                Assert.True(UPIODevice.CanCreateVariablesForHSCModule((IUPIOModule)ports.Modules[1].UPModule, 1));
+                UPIODevice.UpdateIOWiringForUP(ports);
+                IIsa5IODeviceInstance kept = UPIODevice.FindComplexDevice(0);
+                Assert.NotNull(kept);
+                Assert.Null(UPIODevice.FindComplexDevice(1));
+                Assert.Null(UPIODevice.FindComplexDevice(2));
+
+                // Out of UDFB mode the counter module gets its channels; the unchanged module stays.
+                UPConfigPresenter.Instance.SetUDFBMode(1, false);
+                UPIODevice.UpdateIOWiringForUP(ports);
+                Assert.Same(kept, UPIODevice.FindComplexDevice(0));
+                Assert.Equal(new[] { "%IX102.1.0", "%IX102.1.1" }, UPIODevice.FindSimpleDevices(102).SelectMany(d => d.DirectVariables.Select(v => v.Name)));
+            }
+            finally
+            {
+                PPICDConstants.UPHSCPhysicalIDs.Remove(77);
+                UPConfigPresenter.Instance.SetUDFBMode(1, false);
+            }
         }
     }
 }
