@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Remoting;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
 using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
@@ -21,8 +22,11 @@ namespace SELDALOR.Vsx.Tests
         private readonly ExpansionIOConfig expansionConfig = new ExpansionIOConfig();
         private readonly IOConfig ioConfig = new IOConfig();
 
-        public ModuleKeeperTests()
+        private readonly PackageFixture fixture;
+
+        public ModuleKeeperTests(PackageFixture fixture)
         {
+            this.fixture = fixture;
             // Port 1 holds a plug-in module, port 2 is empty; expansion slot 2 holds a module.
             upConfig.Modules = new[]
             {
@@ -90,6 +94,36 @@ namespace SELDALOR.Vsx.Tests
             }
 
             Assert.Equal(new[] { "refreshed", "modules UPM", "modules NEO", "cip " + upConfig.GetGuid(), "online True", "online False" }, heard);
+        }
+
+        [Fact]
+        public void BuildOfAnOpenProjectAndProjectCloseReachTheKeepersSubscribers()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Boiler", out project);
+            var buildEvents = (WorkbenchHost.AutomationObject)RemotingServices.GetRealProxy(FenlevioAutomation.ConnectedComponentsWorkbench.Utilities.Utility.ApplicationObject.Events.BuildEvents);
+            var heard = new List<string>();
+            EventHandler build = (s, e) => heard.Add("build");
+            EventHandler<ProjectEventArgs> closed = (s, e) => heard.Add("closed " + e.ProjectPath);
+            EventHandler<BridgedObjectUpdatedEventArgs> bridge = (s, e) => heard.Add("bridge " + e.Key);
+            CCWModuleKeeper.Instance.StartBuild += build;
+            CCWModuleKeeper.Instance.ProjectClosed += closed;
+            CCWBridgeManager.Instance.BridgedObjectUpdated += bridge;
+            bool wasBuilding = ConnectedController.Instance.Building;
+            try
+            {
+                buildEvents.Raise("OnBuildBegin", EnvDTE.vsBuildScope.vsBuildScopeSolution, EnvDTE.vsBuildAction.vsBuildActionBuild);
+                CCWModuleKeeper.Instance.OnProjectClosed("Boiler");
+            }
+            finally
+            {
+                CCWModuleKeeper.Instance.StartBuild -= build;
+                CCWModuleKeeper.Instance.ProjectClosed -= closed;
+                CCWBridgeManager.Instance.BridgedObjectUpdated -= bridge;
+                ConnectedController.Instance.Building = wasBuilding;
+            }
+
+            Assert.Equal(new[] { "build", "closed Boiler", "bridge " + CCWBridgeManagerConstants.CCWProjectClosed }, heard);
         }
 
         [Fact]
