@@ -116,6 +116,10 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPre
             this.IsBusyProp = this.AddProperty("IsBusy", false, false, true);
             this.UserActionProp = this.AddProperty("UserAction", default(UserAction), (UserAction[])Enum.GetValues(typeof(UserAction)));
 
+            // The download and upload actions run the project's download and upload.
+            this.DownloadAction.Executed += (sender, e) => SELDALOR.CCWShellUtilities.Micro800Utility.ExecuteDownload();
+            this.UploadAction.Executed += (sender, e) => SELDALOR.CCWShellUtilities.Micro800Utility.ExecuteUpload(false);
+
             // The connection toggle takes the controller online or offline.
             this.ToggleOnlineAction.IsAvailable = true;
             this.ToggleOnlineAction.Executed += (sender, e) =>

@@ -171,6 +171,7 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
             ProductID = id;
             Name = name;
             PersistenceFileName = persistenceFileName;
+            Controller = new SELDALOR.Micro800Controller.Micro800Controller(id);
             Initialized = true;
         }
 

@@ -1,5 +1,8 @@
 // Stand-in for the CCW shell helpers (SELDALOR.CCWShellUtilities): finds the Micro800 project, device and paths from state a host sets.
 using System;
+using System.Collections.Generic;
+using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
+using ISaGRAF.Acf.Control.Iec61131.Aam;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
 using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using ISaGRAF.Acf.Control;
@@ -138,11 +141,54 @@ namespace SELDALOR.CCWShellUtilities
         }
     }
 
-    public class CCWShellUtilities
+    // The shell utilities register themselves with the workbench's service locator when first
+    // touched; they keep the consumers that listen to variable events and the symbol table.
+    public class CCWShellUtilities : ICCWShellUtilities
     {
+        private CCWShellUtilities()
+        {
+            CCWSingleton.Instance.AddServiceProvider(CCWSingleton.Provider_CCWShellUtilities, this);
+        }
+
         public static CCWShellUtilities Instance { get; } = new CCWShellUtilities();
 
         public static Guid Micro800ToolWindowGuid { get; set; }
+
+        public List<object> EventConsumers { get; } = new List<object>();
+
+        public SymbolTable SymbolTable { get; } = new SymbolTable();
+
+        public ISymbolTableUtils SymbolTableUtils
+        {
+            get { return SymbolTable; }
+        }
+
+        public string GetMicro800ProjectPath()
+        {
+            return Micro800Utility.Micro800ProjectPath;
+        }
+
+        public void RegisterToEventListener(object consumer)
+        {
+            EventConsumers.Add(consumer);
+        }
+
+        public void UnregisterFromEventListener(object consumer)
+        {
+            EventConsumers.Remove(consumer);
+        }
+    }
+
+    // The project's symbol table: the variables of each class.
+    public class SymbolTable : ISymbolTableUtils
+    {
+        public Dictionary<SymbolTableClasses, List<IAcfVariable>> Variables { get; } = new Dictionary<SymbolTableClasses, List<IAcfVariable>>();
+
+        public IEnumerable<IAcfVariable> GetSymbolTableVariable(SymbolTableClasses symbolTableClass)
+        {
+            List<IAcfVariable> variables;
+            return Variables.TryGetValue(symbolTableClass, out variables) ? variables : new List<IAcfVariable>();
+        }
     }
 
     // CIP service codes.

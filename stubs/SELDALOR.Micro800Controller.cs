@@ -620,6 +620,31 @@ namespace SELDALOR.Micro800Controller
         bool IsMicro810();
     }
 
+    // The controller a project is made for: its product, firmware and the name the user gave it.
+    public class Micro800Controller : IMicro800Controller
+    {
+        public Micro800Controller(CIPProductID productID)
+        {
+            this.ProductID = productID;
+            this.FWOSRevision = productID.Revision;
+            this.ProductFamilyName = productID.DisplayName ?? productID.Name;
+        }
+
+        public MajorMinorRevision FWOSRevision { get; }
+
+        public CIPProductID ProductID { get; }
+
+        public string ProductFamilyName { get; }
+
+        public string UserName { get; set; }
+
+        // The device database tells which family the open product belongs to.
+        public bool IsMicro810()
+        {
+            return FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsMetadata.SuperTDB.Instance.IsMicro810;
+        }
+    }
+
     public class FlashableController : SELDALOR.ControlFlash.IFlashableDevice, SELDALOR.ControlFlash.IFactoryResettableDevice
     {
         public FlashableController(ushort vendorID, ushort productCode, ushort deviceType)

@@ -134,7 +134,7 @@ namespace WorkbenchHost
         public AcfProject OpenProject(string name, IAcfCamProject camProject, IAcfConfiguration device, IAcfResource resource, string path, CIPProductID product)
         {
             // The workbench's device database knows the controller and its project template.
-            if (!SuperTDB.ControllerProductIDs.Contains(product))
+            if (!SuperTDB.ControllerProductIDs.Any(id => id.UniqueKey == product.UniqueKey))
             {
                 SuperTDB.ControllerProductIDs.Add(product);
             }

@@ -377,6 +377,7 @@ namespace SELDALOR.Vsx.Tests
 
                 // Closing the dialog without a choice goes offline.
                 Controller.GoOffline();
+                ControllerRunsOtherImage();
                 CommandLinkDialog.PresetCommandID = null;
                 Controller.GoOnline(UserAction.ToggleOnline);
 

@@ -68,7 +68,7 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void ExportPacksTheDatalogAndRecipeFilesUnderThePortsGuidThenStopsWithoutShellUtilities()
+        public void ExportPacksTheDatalogAndRecipeFilesUnderThePortsGuid()
         {
             AnnexedFilePort port;
             DLGRCP_Manager datalog, recipe;
@@ -78,11 +78,8 @@ namespace SELDALOR.Vsx.Tests
                 var session = new AcfExportSession();
                 session.Export(device);
 
-                // Nothing registers the workbench's shell utilities with the service locator: the
-                // export ends at that check, after the annexed data is in the envelope.
-                var stop = Record.Exception(() => port.ExportAnnexedData(session, device));
+                port.ExportAnnexedData(session, device);
 
-                Assert.IsType<ArgumentNullException>(stop);
                 IAcfAnnexedData annexed = Assert.Single(session.Envelope.GetAnnexedData(device));
                 Assert.Equal(AnnexedFilePort.ServiceGuid, annexed.ServiceID);
                 Assert.Equal(File.ReadAllBytes(datalog.XmlConfigFilePath), Packed(annexed, "DatalogData"));
@@ -128,26 +125,26 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void ImportOfTheExportedBlockNeedsTheShellUtilitiesAndElseWritesNothing()
+        public void ImportOfTheExportedConfigurationGivesTheFilesBack()
         {
             AnnexedFilePort port;
             DLGRCP_Manager datalog, recipe;
             IAcfConfiguration device = OpenProjectWithFiles("Dairy", out port, out datalog, out recipe);
             try
             {
+                string datalogText = File.ReadAllText(datalog.XmlConfigFilePath);
+                string recipeText = File.ReadAllText(recipe.XmlConfigFilePath);
                 var export = new AcfExportSession();
                 export.Export(device);
-                Record.Exception(() => port.ExportAnnexedData(export, device));
+                port.ExportAnnexedData(export, device);
                 File.WriteAllText(datalog.XmlConfigFilePath, "<Datalog/>");
                 File.Delete(recipe.XmlConfigFilePath);
 
                 var import = new AcfImportSession(export.Envelope);
                 port.ImportAnnexedData(import, device, Micro800Utility.GetMicro800CamProject());
 
-                // The block is the port's, but without the shell utilities it is not read.
-                Assert.Equal("<Datalog/>", File.ReadAllText(datalog.XmlConfigFilePath));
-                Assert.False(File.Exists(recipe.XmlConfigFilePath));
-                Assert.Null(fixture.Package.ImportFile);
+                Assert.Equal(datalogText, File.ReadAllText(datalog.XmlConfigFilePath));
+                Assert.Equal(recipeText, File.ReadAllText(recipe.XmlConfigFilePath));
             }
             finally
             {
@@ -185,7 +182,15 @@ namespace SELDALOR.Vsx.Tests
             Micro800Utility.Micro800Device = null;
             Assert.Null(Utility.GetTargetNameAsString());
             Micro800Utility.Micro800Device = device;
-            Assert.Throws<ArgumentNullException>(() => Utility.CcwShellUtils);
+            FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWSingleton.Instance.RemoveServiceProvider(FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWSingleton.Provider_CCWShellUtilities);
+            try
+            {
+                Assert.Throws<ArgumentNullException>(() => Utility.CcwShellUtils);
+            }
+            finally
+            {
+                FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWSingleton.Instance.AddServiceProvider(FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons.CCWSingleton.Provider_CCWShellUtilities, SELDALOR.CCWShellUtilities.CCWShellUtilities.Instance);
+            }
         }
 
         [Fact]
