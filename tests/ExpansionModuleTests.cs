@@ -65,16 +65,7 @@ namespace SELDALOR.Vsx.Tests
 
         private static Isa5IODevice DeviceType(string name, bool simple, Isa5Direction direction, AcfStandardDataType dataType)
         {
-            return new Isa5IODevice
-            {
-                Name = name,
-                IsSimple = simple,
-                Direction = direction,
-                DataType = new Isa5DataType { StandardDataType = dataType },
-                PackageName = Utility.PackageName,
-                DriverName = Utility.DriverName,
-                NbMaxChannel = 16,
-            };
+            return DeviceTypes.Make(name, simple, direction, dataType, 16);
         }
 
         private static ExpansionIOModule Module(int inputs, int outputs, eExpansionIOAnalogDigital type = eExpansionIOAnalogDigital.Digital)

@@ -44,4 +44,24 @@ namespace SELDALOR.Vsx.Tests
     public class PackageCollection : ICollectionFixture<PackageFixture>
     {
     }
+
+    /// <summary>
+    /// The target's I/O device types, as the workbench's target definition lists them.
+    /// </summary>
+    internal static class DeviceTypes
+    {
+        public static ISaGRAF.ISaGRAF5.DeviceManagement.Isa5IODevice Make(string name, bool simple, ISaGRAF.ISaGRAF5.DeviceManagement.Isa5Direction direction, ISaGRAF.Acf.Control.AcfStandardDataType dataType, int maxChannels)
+        {
+            return new ISaGRAF.ISaGRAF5.DeviceManagement.Isa5IODevice
+            {
+                Name = name,
+                IsSimple = simple,
+                Direction = direction,
+                DataType = new ISaGRAF.ISaGRAF5.DeviceManagement.Isa5DataType { StandardDataType = dataType },
+                PackageName = Utility.PackageName,
+                DriverName = Utility.DriverName,
+                NbMaxChannel = maxChannels,
+            };
+        }
+    }
 }

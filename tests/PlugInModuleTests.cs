@@ -52,16 +52,7 @@ namespace SELDALOR.Vsx.Tests
 
         private static Isa5IODevice DeviceType(string name, bool simple, Isa5Direction direction, AcfStandardDataType dataType)
         {
-            return new Isa5IODevice
-            {
-                Name = name,
-                IsSimple = simple,
-                Direction = direction,
-                DataType = new Isa5DataType { StandardDataType = dataType },
-                PackageName = Utility.PackageName,
-                DriverName = Utility.DriverName,
-                NbMaxChannel = 8,
-            };
+            return DeviceTypes.Make(name, simple, direction, dataType, 8);
         }
 
         private static UPIOModule Module(int inputs, int outputs, eUPIOAnalogDigital type = eUPIOAnalogDigital.Digital)
