@@ -19,8 +19,8 @@ namespace SELDALOR.Vsx
         public DebugConsole(IVsOutputWindowPane output)
         {
             OutputString = s => output.OutputString(s);
-            // Debug and Trace share one listener collection, so the listener hears both. Each
-            // construction or Init call adds the listener again, so repeated calls duplicate the output.
+            // Passing true registers the listener with Debug only, not Trace. Each construction or
+            // Init call adds the listener again, so repeated calls duplicate the output.
             Init(true, true); // Default to using Both trace and Debug system
         }
 
@@ -35,8 +35,8 @@ namespace SELDALOR.Vsx
         }
 
         /// <summary>
-        /// Debug and Trace share one listener collection, so either choice hears both. The newline
-        /// choice can be changed later with SetNewLine.
+        /// Choosing Debug or Trace is exclusive. The newline choice can be changed later with
+        /// SetNewLine.
         /// </summary>
         public void Init(bool UseDebugOutput, bool UseCrForWriteLine)
         {

@@ -184,6 +184,12 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
         // Reloading keeps the objects in memory; only the refresh notifications are raised.
         public void Read()
         {
+            Apply(PersistenceFileName);
+            Refresh();
+        }
+
+        private void Refresh()
+        {
             ConfigurationRefreshing?.Invoke(this, EventArgs.Empty);
             CIPObjectsRefreshed?.Invoke(this, EventArgs.Empty);
             ConfigurationRefreshed?.Invoke(this, EventArgs.Empty);
@@ -191,20 +197,37 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
 
         public void Write()
         {
-            LastWrittenFile = PersistenceFileName;
+            Write(PersistenceFileName);
             IsWorkingConfigDirty = false;
         }
 
-        // Nothing is written to disk; the target file is only recorded.
+        // The persisted form: the configuration's user-defined name and the controller's name.
         public void Write(string fileName)
         {
             LastWrittenFile = fileName;
+            System.IO.File.WriteAllLines(fileName, new[] { UserDefinedConfigName ?? string.Empty, Controller?.UserName ?? string.Empty });
         }
 
         public void AfterImport(string importFile)
         {
             LastImportFile = importFile;
-            Read();
+            Apply(importFile);
+            Refresh();
+        }
+
+        private void Apply(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName) || !System.IO.File.Exists(fileName))
+            {
+                return;
+            }
+
+            string[] lines = System.IO.File.ReadAllLines(fileName);
+            UserDefinedConfigName = lines.Length > 0 && lines[0].Length > 0 ? lines[0] : null;
+            if (Controller != null && lines.Length > 1 && lines[1].Length > 0)
+            {
+                Controller.UserName = lines[1];
+            }
         }
 
         public void NotifyCIPObjectDataChanged(ICIPConfigObject configObject)
@@ -908,9 +931,15 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
 
         public static string LastExportFile { get; private set; }
 
+        // The Modbus mapping of the project is its MbSrvConf.xml file.
         public static void ExportMBConfiguration(string fileName)
         {
             LastExportFile = fileName;
+            string source = System.IO.Path.Combine(SELDALOR.CCWShellUtilities.Micro800Utility.Micro800ProjectPath ?? string.Empty, "MbSrvConf.xml");
+            if (System.IO.File.Exists(source))
+            {
+                System.IO.File.Copy(source, fileName, true);
+            }
         }
 
         public static void ClearTargetFile()

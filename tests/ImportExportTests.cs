@@ -132,6 +132,9 @@ namespace SELDALOR.Vsx.Tests
             IAcfConfiguration device = OpenProjectWithFiles("Dairy", out port, out datalog, out recipe);
             try
             {
+                string modbusFile = Path.Combine(Micro800Utility.Micro800ProjectPath, "MbSrvConf.xml");
+                File.WriteAllText(modbusFile, "<Modbus><Map Address=\"40001\"/></Modbus>");
+                DeviceInfo.Instance.UserDefinedConfigName = "Dairy line";
                 string datalogText = File.ReadAllText(datalog.XmlConfigFilePath);
                 string recipeText = File.ReadAllText(recipe.XmlConfigFilePath);
                 var export = new AcfExportSession();
@@ -139,12 +142,16 @@ namespace SELDALOR.Vsx.Tests
                 port.ExportAnnexedData(export, device);
                 File.WriteAllText(datalog.XmlConfigFilePath, "<Datalog/>");
                 File.Delete(recipe.XmlConfigFilePath);
+                File.WriteAllText(modbusFile, "<Modbus/>");
+                DeviceInfo.Instance.UserDefinedConfigName = "Changed";
 
                 var import = new AcfImportSession(export.Envelope);
                 port.ImportAnnexedData(import, device, Micro800Utility.GetMicro800CamProject());
 
                 Assert.Equal(datalogText, File.ReadAllText(datalog.XmlConfigFilePath));
                 Assert.Equal(recipeText, File.ReadAllText(recipe.XmlConfigFilePath));
+                Assert.Equal("<Modbus><Map Address=\"40001\"/></Modbus>", File.ReadAllText(modbusFile));
+                Assert.Equal("Dairy line", DeviceInfo.Instance.UserDefinedConfigName);
             }
             finally
             {
