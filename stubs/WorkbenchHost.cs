@@ -194,20 +194,6 @@ namespace WorkbenchHost
 
         public Action<Guid> PackageLoading { get; set; }
 
-        public int ListenerCount
-        {
-            get { return propertyListeners.Count; }
-        }
-
-        // The shell leaves its zombie state: every listener hears VSSPROPID_Zombie turn false.
-        public void LeaveZombieState()
-        {
-            foreach (IVsShellPropertyEvents listener in propertyListeners.Values.ToList())
-            {
-                listener.OnShellPropertyChange((int)__VSSPROPID.VSSPROPID_Zombie, false);
-            }
-        }
-
         public int LoadPackage(ref Guid guidPackage, out IVsPackage ppPackage)
         {
             LoadedPackages.Add(guidPackage);
@@ -302,11 +288,6 @@ namespace WorkbenchHost
 
         // Methods by name: each receives the call's arguments and gives the result.
         public Dictionary<string, Func<object[], object>> Methods { get; } = new Dictionary<string, Func<object[], object>>();
-
-        public T Get<T>(string property)
-        {
-            return (T)Child(property, typeof(T));
-        }
 
         public void Set(string property, object value)
         {
