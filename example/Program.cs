@@ -64,7 +64,7 @@ internal static class Program
         var resource = new Isa5Resource { Name = "Resource", Parent = device };
         device.Resources.Add(resource);
         var library = new Micro800CamLibrary(package);
-        ConnectedController.Instance.SetSelectedPath("AB_ETHIP-1\\192.168.1.10");
+        ConnectedController.Instance.SetSelectedPath("AB_ETHIP-1\\127.0.0.1");
         Micro800Utility.CurrentDeviceContext = DeviceContext.Micro800;
         try
         {

@@ -333,7 +333,7 @@ namespace SELDALOR.Vsx.Tests
             {
                 var library = new CamLibrary(fixture.Package);
                 controller.GoOffline();
-                controller.SetSelectedPath(@"ETH-1\192.0.2.10");
+                controller.SetSelectedPath(@"ETH-1\127.0.0.1");
 
                 library.OnBeforeDebugLaunch();
                 Assert.True(controller.IsOnline);

@@ -44,7 +44,7 @@ namespace SELDALOR.Vsx.Tests
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
             var library = fixture.OpenControllerProject("Mixer", out project);
             Controller.GoOffline();
-            Controller.SetSelectedPath("ETH-1\\192.168.1.10");
+            Controller.SetSelectedPath("ETH-1\\127.0.0.1");
             Controller.IsProjectDirty = false;
             Controller.IsCompilationUpToDate = true;
             Controller.WasBuiltAfterOpen = true;

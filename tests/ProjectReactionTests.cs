@@ -118,7 +118,7 @@ namespace SELDALOR.Vsx.Tests
             var previousSolution = SolutionItemsUtil.Solution2;
             string previousPath = controller.SelectedPath;
             SolutionItemsUtil.Solution2 = (EnvDTE80.Solution2)solution.GetTransparentProxy();
-            controller.SetSelectedPath("ETH-1\\192.168.1.10");
+            controller.SetSelectedPath("ETH-1\\127.0.0.1");
             try
             {
                 controller.GoOnline(UserAction.Undefined);

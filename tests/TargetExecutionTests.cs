@@ -64,7 +64,7 @@ namespace SELDALOR.Vsx.Tests
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
             var library = fixture.OpenControllerProject("Filler", out project);
             var controller = SELDALOR.Micro800Controller.ConnectedController.Instance;
-            controller.SetSelectedPath("ETH-1\\192.168.1.10");
+            controller.SetSelectedPath("ETH-1\\127.0.0.1");
             controller.GoOnline(SELDALOR.Micro800Controller.UserAction.OnlineChange);
             controller.Debugging = true;
             RmdFacade.InRmd = true;
