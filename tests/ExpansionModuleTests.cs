@@ -53,20 +53,9 @@ namespace SELDALOR.Vsx.Tests
 
         private void AddTypes(string prefix, string complexName, AcfStandardDataType dataType)
         {
-            var input = DeviceType(prefix + "In_EX", true, Isa5Direction.Input, dataType);
-            var output = DeviceType(prefix + "Out_EX", true, Isa5Direction.Output, dataType);
-            var complex = DeviceType(complexName, false, Isa5Direction.Input, dataType);
-            complex.BoardLists.Add(new Isa5BoardList { Order = 0, SimpleIODevice = input });
-            complex.BoardLists.Add(new Isa5BoardList { Order = 1, SimpleIODevice = output });
-            target.Items.Add(input);
-            target.Items.Add(output);
-            target.Items.Add(complex);
+            DeviceTypes.AddModule(target, prefix + "In_EX", prefix + "Out_EX", complexName, dataType, 16);
         }
 
-        private static Isa5IODevice DeviceType(string name, bool simple, Isa5Direction direction, AcfStandardDataType dataType)
-        {
-            return DeviceTypes.Make(name, simple, direction, dataType, 16);
-        }
 
         private static ExpansionIOModule Module(int inputs, int outputs, eExpansionIOAnalogDigital type = eExpansionIOAnalogDigital.Digital)
         {
@@ -222,14 +211,7 @@ namespace SELDALOR.Vsx.Tests
 
         private void AddUPTypes()
         {
-            var input = DeviceType("digitIn_UP", true, Isa5Direction.Input, AcfStandardDataType.Bool);
-            var output = DeviceType("digitOut_UP", true, Isa5Direction.Output, AcfStandardDataType.Bool);
-            var complex = DeviceType("IOUP_Digit", false, Isa5Direction.Input, AcfStandardDataType.Bool);
-            complex.BoardLists.Add(new Isa5BoardList { Order = 0, SimpleIODevice = input });
-            complex.BoardLists.Add(new Isa5BoardList { Order = 1, SimpleIODevice = output });
-            target.Items.Add(input);
-            target.Items.Add(output);
-            target.Items.Add(complex);
+            DeviceTypes.AddModule(target, "digitIn_UP", "digitOut_UP", "IOUP_Digit", AcfStandardDataType.Bool, 16);
         }
 
         // The point layout the I/O framework gives for a module.

@@ -50,6 +50,20 @@ namespace SELDALOR.Vsx.Tests
     /// </summary>
     internal static class DeviceTypes
     {
+        // A module type with an input and an output board, added to the target with its two
+        // simple device types.
+        public static void AddModule(ISaGRAF.ISaGRAF5.DeviceManagement.Isa5Target target, string inputName, string outputName, string complexName, ISaGRAF.Acf.Control.AcfStandardDataType dataType, int maxChannels)
+        {
+            var input = Make(inputName, true, ISaGRAF.ISaGRAF5.DeviceManagement.Isa5Direction.Input, dataType, maxChannels);
+            var output = Make(outputName, true, ISaGRAF.ISaGRAF5.DeviceManagement.Isa5Direction.Output, dataType, maxChannels);
+            var complex = Make(complexName, false, ISaGRAF.ISaGRAF5.DeviceManagement.Isa5Direction.Input, dataType, maxChannels);
+            complex.BoardLists.Add(new ISaGRAF.ISaGRAF5.DeviceManagement.Isa5BoardList { Order = 0, SimpleIODevice = input });
+            complex.BoardLists.Add(new ISaGRAF.ISaGRAF5.DeviceManagement.Isa5BoardList { Order = 1, SimpleIODevice = output });
+            target.Items.Add(input);
+            target.Items.Add(output);
+            target.Items.Add(complex);
+        }
+
         public static ISaGRAF.ISaGRAF5.DeviceManagement.Isa5IODevice Make(string name, bool simple, ISaGRAF.ISaGRAF5.DeviceManagement.Isa5Direction direction, ISaGRAF.Acf.Control.AcfStandardDataType dataType, int maxChannels)
         {
             return new ISaGRAF.ISaGRAF5.DeviceManagement.Isa5IODevice

@@ -24,24 +24,11 @@ namespace SELDALOR.Vsx.Tests
 
         public PlugInModuleTests()
         {
-            // The target's device types: a digital plug-in module with an input and an output board.
-            var input = DeviceType("digitIn_UP", true, Isa5Direction.Input, AcfStandardDataType.Bool);
-            var output = DeviceType("digitOut_UP", true, Isa5Direction.Output, AcfStandardDataType.Bool);
-            var complex = DeviceType("IOUP_Digit", false, Isa5Direction.Input, AcfStandardDataType.Bool);
-            complex.BoardLists.Add(new Isa5BoardList { Order = 0, SimpleIODevice = input });
-            complex.BoardLists.Add(new Isa5BoardList { Order = 1, SimpleIODevice = output });
+            // The target's device types: a digital and an analog plug-in module, each with an
+            // input and an output board.
             var target = new Isa5Target { Name = "Micro800" };
-            target.Items.Add(input);
-            target.Items.Add(output);
-            target.Items.Add(complex);
-            var analogInput = DeviceType("analogIn_UP", true, Isa5Direction.Input, AcfStandardDataType.Word);
-            var analogOutput = DeviceType("analogOut_UP", true, Isa5Direction.Output, AcfStandardDataType.Word);
-            var analog = DeviceType("IOUP_Analog", false, Isa5Direction.Input, AcfStandardDataType.Word);
-            analog.BoardLists.Add(new Isa5BoardList { Order = 0, SimpleIODevice = analogInput });
-            analog.BoardLists.Add(new Isa5BoardList { Order = 1, SimpleIODevice = analogOutput });
-            target.Items.Add(analogInput);
-            target.Items.Add(analogOutput);
-            target.Items.Add(analog);
+            DeviceTypes.AddModule(target, "digitIn_UP", "digitOut_UP", "IOUP_Digit", AcfStandardDataType.Bool, 8);
+            DeviceTypes.AddModule(target, "analogIn_UP", "analogOut_UP", "IOUP_Analog", AcfStandardDataType.Word, 8);
 
             var device = new Isa5Configuration { Name = "Controller", Info = target };
             resource = new Isa5Resource { Name = "Resource", Parent = device };
@@ -50,10 +37,6 @@ namespace SELDALOR.Vsx.Tests
             Micro800Utility.Micro800Resource = resource;
         }
 
-        private static Isa5IODevice DeviceType(string name, bool simple, Isa5Direction direction, AcfStandardDataType dataType)
-        {
-            return DeviceTypes.Make(name, simple, direction, dataType, 8);
-        }
 
         private static UPIOModule Module(int inputs, int outputs, eUPIOAnalogDigital type = eUPIOAnalogDigital.Digital)
         {
