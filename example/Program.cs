@@ -60,10 +60,11 @@ internal static class Program
 
         string projectPath = Path.Combine(Path.GetTempPath(), "Micro800Example", "Controller");
         Directory.CreateDirectory(projectPath);
-        var device = new Isa5Configuration { Name = "Controller" };
+        var library = new Micro800CamLibrary(package);
+        var device = new Isa5Configuration { Name = "Controller", Parent = library };
         var resource = new Isa5Resource { Name = "Resource", Parent = device };
         device.Resources.Add(resource);
-        var library = new Micro800CamLibrary(package);
+        library.Configurations.Add(device);
         ConnectedController.Instance.SetSelectedPath("AB_ETHIP-1\\127.0.0.1");
         Micro800Utility.CurrentDeviceContext = DeviceContext.Micro800;
         try

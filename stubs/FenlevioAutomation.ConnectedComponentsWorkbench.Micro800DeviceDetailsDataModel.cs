@@ -172,6 +172,13 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
             Name = name;
             PersistenceFileName = persistenceFileName;
             Controller = new SELDALOR.Micro800Controller.Micro800Controller(id);
+
+            // A controller's configuration holds its I/O configuration, without modules at first.
+            if (!Objects.OfType<IOConfig>().Any())
+            {
+                Objects.Add(new IOConfig());
+            }
+
             Initialized = true;
         }
 

@@ -3,11 +3,13 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using ISaGRAF.Acf.Control;
 using ISaGRAF.Acf.Control.Network;
 using ISaGRAF.Acf.Core.Authoring;
 using ISaGRAF.ISaGRAF5.DeviceManagement;
+using ISaGRAF.ISaGRAF5.Internal.Control;
 
 namespace ISaGRAF.ISaGRAF5.Control.Iec61131
 {
@@ -37,6 +39,11 @@ namespace ISaGRAF.ISaGRAF5.Control.Iec61131
         {
             this.host = host;
             Configurations = new AcfCollection<IAcfConfiguration>(this);
+
+            // The built-in upload reads the image the controller runs and puts its programs into
+            // the project's resource.
+            TargetExecution.Upload.BuiltIn = () =>
+                (SELDALOR.Micro800Controller.ConnectedController.Instance.RunningImageInfo as Isa5ResourceImageInfo)?.CopyProgramsTo(Configurations.SelectMany(c => c.Resources).FirstOrDefault());
         }
 
         public event EventHandler<AcfDocumentSavedEventArgs> DocumentSaved;
@@ -50,6 +57,11 @@ namespace ISaGRAF.ISaGRAF5.Control.Iec61131
         public FileInfo ProjectFile { get; set; }
 
         public bool IsDirty { get; set; }
+
+        // The images compiled from the project: the last build's and the one before it.
+        public IIsa5ResourceImageInfo CompiledImageInfo { get; set; }
+
+        public IIsa5ResourceImageInfo PreviousCompiledImageInfo { get; set; }
 
         public IAcfElement Parent { get; set; }
 

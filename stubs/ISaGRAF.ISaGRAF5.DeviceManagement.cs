@@ -179,8 +179,10 @@ namespace ISaGRAF.ISaGRAF5.DeviceManagement
 
         public IIsa5TargetCustomQuery CustomQuery { get; set; }
 
-        // Times the built-in command ran (there is no target to run it on).
+        // Times the built-in command ran, and what it does (the workbench's own work, if any).
         public int BuiltInInvokeCount { get; private set; }
+
+        public Action BuiltIn { get; set; }
 
         public void Query(object sender, EventArgs args)
         {
@@ -197,6 +199,7 @@ namespace ISaGRAF.ISaGRAF5.DeviceManagement
             else
             {
                 BuiltInInvokeCount++;
+                BuiltIn?.Invoke();
             }
 
             AfterInvoke?.Invoke(sender, args);

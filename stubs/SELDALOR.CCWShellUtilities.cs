@@ -7,6 +7,7 @@ using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
 using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using ISaGRAF.Acf.Control;
 using ISaGRAF.Acf.Core.Authoring;
+using ISaGRAF.ISaGRAF5.Control.Iec61131;
 using ISaGRAF.ISaGRAF5.Internal.Control;
 using SELDALOR.Framework.AutoRenamePackage;
 using SELDALOR.Micro800Controller;
@@ -24,10 +25,21 @@ namespace SELDALOR.CCWShellUtilities
         public static DeviceContext CurrentDeviceContext { get; set; }
         public static CIPProductID ProductID { get; set; }
         public static IAutoRenameService AutoRenameService { get; set; }
-        public static IIsa5ResourceImageInfo CompiledImageInfo { get; set; }
-        public static IIsa5ResourceImageInfo PreviousCompiledImageInfo { get; set; }
         public static bool CommandUIUpdated { get; private set; }
         public static bool DeviceSelectedInTreeview { get; private set; }
+
+        // Each project keeps the images compiled from it.
+        public static IIsa5ResourceImageInfo CompiledImageInfo
+        {
+            get { return (Micro800CamProject as Isa5Library)?.CompiledImageInfo; }
+            set { ((Isa5Library)Micro800CamProject).CompiledImageInfo = value; }
+        }
+
+        public static IIsa5ResourceImageInfo PreviousCompiledImageInfo
+        {
+            get { return (Micro800CamProject as Isa5Library)?.PreviousCompiledImageInfo; }
+            set { ((Isa5Library)Micro800CamProject).PreviousCompiledImageInfo = value; }
+        }
 
         public static IAcfCamProject GetMicro800CamProject()
         {
@@ -102,7 +114,7 @@ namespace SELDALOR.CCWShellUtilities
             if (succeeded && compile)
             {
                 PreviousCompiledImageInfo = CompiledImageInfo;
-                CompiledImageInfo = new Isa5ResourceImageInfo();
+                CompiledImageInfo = new Isa5ResourceImageInfo(Micro800Resource);
             }
 
             SELDALOR.ShellExtensions.CCWPostCompileTask.IsMicro800PrjSuccessful = succeeded;
@@ -119,15 +131,18 @@ namespace SELDALOR.CCWShellUtilities
         // Runs the project's download command, as the workbench's Download menu does.
         public static void ExecuteDownload()
         {
-            var targetExecution = Micro800CamProject?.GetService(typeof(ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution)) as ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution;
-            targetExecution?.Download.Invoke(null, new ISaGRAF.Acf.VsxBase.Shell.AcfCamProjectMenuCommandEventArgs());
+            GetTargetExecution()?.Download.Invoke(null, new ISaGRAF.Acf.VsxBase.Shell.AcfCamProjectMenuCommandEventArgs());
         }
 
+        // Runs the project's upload command; a discovery says so in the command's value.
         public static void ExecuteUpload(bool isDiscoverOperation)
         {
-            ConnectedController controller = ConnectedController.Instance;
-            controller.Upload();
-            controller.FinishUpload(!controller.IsOnline, isDiscoverOperation);
+            GetTargetExecution()?.Upload.Invoke(null, new ISaGRAF.Acf.VsxBase.Shell.AcfCamProjectMenuCommandEventArgs { InValue = isDiscoverOperation ? "Discover" : null });
+        }
+
+        private static ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution GetTargetExecution()
+        {
+            return Micro800CamProject?.GetService(typeof(ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution)) as ISaGRAF.ISaGRAF5.DeviceManagement.IIsa5TargetExecution;
         }
 
         public static void SelectMicro800DeviceInTreeview()

@@ -88,8 +88,15 @@ namespace SELDALOR.Micro800Controller
         // image (Micro800Utility.GetCompiledImageInfo) here, Upload brings it back.
         public IIsa5ResourceImageInfo RunningImageInfo { get; set; }
 
-        // Configuration objects of the project; Download copies them into the controller.
-        public IList<ICIPConfigObject> ProjectConfigObjects { get; } = new List<ICIPConfigObject>();
+        // Configuration objects of the project: those of the device info the package loaded.
+        // Download copies them into the controller.
+        public IList<ICIPConfigObject> ProjectConfigObjects
+        {
+            get
+            {
+                return FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel.DeviceInfo.Instance.Objects;
+            }
+        }
         public IList<ICIPConfigObject> ControllerConfigObjects
         {
             get
@@ -106,7 +113,18 @@ namespace SELDALOR.Micro800Controller
         public bool UploadFinished { get; set; }
         public bool Debugging { get; set; }
         public bool IsCompilationUpToDate { get; set; }
-        public bool IsProjectDirty { get; set; }
+        // The open project's own dirty flag.
+        public bool IsProjectDirty
+        {
+            get
+            {
+                return (Micro800Utility.GetMicro800CamProject() as ISaGRAF.Acf.Core.Authoring.IAcfDocument)?.IsDirty == true;
+            }
+            set
+            {
+                ((ISaGRAF.Acf.Core.Authoring.IAcfDocument)Micro800Utility.GetMicro800CamProject()).IsDirty = value;
+            }
+        }
         public bool WasBuiltAfterOpen { get; set; }
         public long TimeOutCounter { get; private set; }
         public bool TimeoutAlertAbandoned { get; private set; }

@@ -39,25 +39,20 @@ namespace SELDALOR.Vsx.Tests
         }
 
         // A freshly opened, built project and a controller at a known address, offline.
-        private Micro800CamLibrary.Micro800CamLibrary OpenBuiltProject()
+        private Micro800CamLibrary.Micro800CamLibrary OpenBuiltProject(string name = "Mixer")
         {
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
-            var library = fixture.OpenControllerProject("Mixer", out project);
+            var library = fixture.OpenControllerProject(name, out project);
             Controller.GoOffline();
             Controller.SetSelectedPath("ETH-1\\127.0.0.1");
-            Controller.IsProjectDirty = false;
-            Controller.IsCompilationUpToDate = true;
-            Controller.WasBuiltAfterOpen = true;
             Controller.UncommittedChanges = false;
             Controller.RunningImageInfo = null;
             Controller.ControllerConfigObjects.Clear();
             Controller.ControllerState.IsResourceStarted = false;
             Controller.DownloadUploadMgr.IsDownloadFailed = false;
-            Controller.ProjectConfigObjects.Clear();
-            Controller.ProjectConfigObjects.Add(new IOConfig());
-            Micro800Utility.CompiledImageInfo = new Isa5ResourceImageInfo();
             Micro800Utility.ProjectErrors.Clear();
             Micro800Utility.ProjectWarnings.Clear();
+            Micro800Utility.BuildMicro800Project(true);
             ErrorListWindowUtility.ClearError(null);
             OutputWindowUtility.GeneralPaneTexts.Clear();
             OutputWindowUtility.BuildPaneTexts.Clear();
@@ -95,11 +90,13 @@ namespace SELDALOR.Vsx.Tests
 
             var stop = Record.Exception(() => library.TargetExecution.Download.Invoke(null, new AcfCamProjectMenuCommandEventArgs()));
 
-            // The before-handler went online and let the built-in download run once.
+            // The before-handler went online and let the built-in download run once; the project's
+            // configuration, read back, made it a success.
             Assert.True(Controller.IsOnline);
             Assert.Equal(1, library.TargetExecution.Download.BuiltInInvokeCount);
             Assert.Same(image, Controller.RunningImageInfo);
-            Assert.IsType<IOConfig>(Controller.ControllerConfigObjects.Single());
+            Assert.Equal(DeviceInfo.Instance.Objects, Controller.ControllerConfigObjects);
+            Assert.Contains(Controller.ControllerConfigObjects, configObject => configObject is IOConfig);
             Assert.IsType<DownloadInvokeAction>(library.TargetExecution.Download.CustomInvoke);
             Assert.False(CCWPreCompileTask.IsProjectInDownloadTask);
             AssertStoppedStartingDebug(stop);
@@ -158,8 +155,22 @@ namespace SELDALOR.Vsx.Tests
             Assert.NotSame(oldImage, Micro800Utility.CompiledImageInfo);
             Assert.Same(Micro800Utility.CompiledImageInfo, Controller.RunningImageInfo);
 
+            // A project opened next has no image until it is built, and its build gives its own
+            // programs; the solution's reset of the build flag after open does not run here.
+            var mixerImage = Controller.RunningImageInfo;
+            ISaGRAF.Acf.Core.Authoring.AcfProject kiln;
+            library = fixture.OpenControllerProject("Kiln", out kiln);
+            Assert.Null(Micro800Utility.GetCompiledImageInfo());
+            ((ISaGRAF.ISaGRAF5.Control.Iec61131.Isa5Resource)Micro800Utility.GetMicro800Resource()).Pous.Add(new ISaGRAF.Acf.Control.AcfPou { Name = "Firing" });
+            Controller.WasBuiltAfterOpen = false;
+
+            Record.Exception(() => library.TargetExecution.Download.Invoke(null, new AcfCamProjectMenuCommandEventArgs()));
+
+            Assert.NotEqual(mixerImage, Controller.RunningImageInfo);
+            Assert.Equal(new[] { "Firing" }, ((Isa5ResourceImageInfo)Controller.RunningImageInfo).Programs);
+
             library = OpenBuiltProject();
-            Controller.IsProjectDirty = true;
+            library.IsDirty = true;
             Micro800Utility.ProjectErrors.Add("Undeclared variable 'Speed'");
             int errorListShown = ErrorListWindowUtility.BringUpCount;
 
@@ -201,9 +212,9 @@ namespace SELDALOR.Vsx.Tests
             DteCommandLineFlags.IsCommandExecutedFromCommandLine = false;
         }
         // The controller runs another image than the project's, with its own configuration.
-        private static IIsa5ResourceImageInfo ControllerRunsOtherImage()
+        private static IIsa5ResourceImageInfo ControllerRunsOtherImage(string program = "Conveyor")
         {
-            var controllerImage = new Isa5ResourceImageInfo();
+            var controllerImage = new Isa5ResourceImageInfo(new ISaGRAF.ISaGRAF5.Control.Iec61131.Isa5Resource { Pous = { new ISaGRAF.Acf.Control.AcfPou { Name = program } } });
             Controller.RunningImageInfo = controllerImage;
             Controller.ControllerConfigObjects.Add(new IOConfig());
             Controller.ControllerState.IsResourceStarted = true;
@@ -219,8 +230,12 @@ namespace SELDALOR.Vsx.Tests
 
             var stop = Record.Exception(() => library.TargetExecution.Upload.Invoke(null, new AcfCamProjectMenuCommandEventArgs()));
 
+            // The built-in upload put the controller's programs into the project, which holds
+            // them unchanged.
             Assert.Equal(1, library.TargetExecution.Upload.BuiltInInvokeCount);
+            Assert.Equal(new[] { "Conveyor" }, ((ISaGRAF.ISaGRAF5.Control.Iec61131.Isa5Resource)Micro800Utility.GetMicro800Resource()).Pous.Select(pou => pou.Name));
             Assert.Same(controllerImage, Micro800Utility.CompiledImageInfo);
+            Assert.False(Controller.IsProjectDirty);
             Assert.Same(Controller.ControllerConfigObjects.Single(), Controller.ProjectConfigObjects.Single());
             Assert.IsType<UploadInvokeAction>(library.TargetExecution.Upload.CustomInvoke);
             var tasks = Micro800BuildTask.ExecutedTasks.Skip(tasksBefore).Select(task => task.GetType()).ToList();
@@ -311,7 +326,7 @@ namespace SELDALOR.Vsx.Tests
         {
             var library = OpenBuiltProject();
             var controllerImage = ControllerRunsOtherImage();
-            Controller.IsProjectDirty = true;
+            library.IsDirty = true;
             Micro800Utility.ProjectErrors.Add("Undeclared variable 'Speed'");
 
             library.TargetExecution.OnlineChange.Invoke(null, new AcfCamProjectMenuCommandEventArgs());
@@ -340,6 +355,10 @@ namespace SELDALOR.Vsx.Tests
             OpenBuiltProject();
             Controller.RunningImageInfo = Micro800Utility.CompiledImageInfo;
             Controller.ControllerConfigObjects.Add(Controller.ProjectConfigObjects.Single());
+
+            // A clean rebuild of the unchanged project gives the image the controller runs.
+            Micro800Utility.CleanMicro800Project(true);
+            Micro800Utility.BuildMicro800Project(true);
             CommandLinkDialog.PresetCommandID = CCWActionsIds.ToggleOnlineCommand;
             int downloads = ConnectionPresenter.Instance.DownloadAction.ExecutionCount;
 
@@ -360,7 +379,7 @@ namespace SELDALOR.Vsx.Tests
         [Fact]
         public void ConnectingToAControllerRunningAnotherProjectOffersDownloadOrUpload()
         {
-            OpenBuiltProject();
+            var library = OpenBuiltProject();
             ControllerRunsOtherImage();
             ConnectionPresenter.Instance.UploadAction.IsAvailable = true;
             CommandLinkDialog.PresetCommandID = CCWActionsIds.UploadCommand;
@@ -368,16 +387,18 @@ namespace SELDALOR.Vsx.Tests
 
             try
             {
-                Controller.GoOnline(UserAction.ToggleOnline);
+                Record.Exception(() => Controller.GoOnline(UserAction.ToggleOnline));
 
+                // Upload, chosen, ran the project's upload command.
                 Assert.Equal("DownloadUploadConfirmation", CommandLinkDialog.LastTitle);
                 Assert.Equal("ControllerProjectContentMismatch", CommandLinkDialog.LastMessage);
                 Assert.Equal(uploads + 1, ConnectionPresenter.Instance.UploadAction.ExecutionCount);
+                Assert.Equal(1, library.TargetExecution.Upload.BuiltInInvokeCount);
                 Assert.True(Controller.IsOnline);
 
                 // Closing the dialog without a choice goes offline.
                 Controller.GoOffline();
-                ControllerRunsOtherImage();
+                ControllerRunsOtherImage("Packer");
                 CommandLinkDialog.PresetCommandID = null;
                 Controller.GoOnline(UserAction.ToggleOnline);
 

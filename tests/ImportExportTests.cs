@@ -37,7 +37,6 @@ namespace SELDALOR.Vsx.Tests
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
             var library = fixture.OpenControllerProject(name, out project);
             IAcfConfiguration device = Micro800Utility.GetMicro800Device();
-            library.Configurations.Add(device);
 
             string folder = Micro800Utility.Micro800ProjectPath;
             datalog = new DLGRCP_Manager { XmlConfigFilePath = Path.Combine(folder, "Datalog.xml"), VAFilePath = Path.Combine(folder, "Datalog.va") };

@@ -30,10 +30,11 @@ namespace SELDALOR.Vsx.Tests
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Micro800Tests", Guid.NewGuid().ToString("N"));
             System.IO.Directory.CreateDirectory(path);
-            var device = new Isa5Configuration { Name = name };
+            var library = new Micro800CamLibrary.Micro800CamLibrary(Package);
+            var device = new Isa5Configuration { Name = name, Parent = library };
             var resource = new Isa5Resource { Name = "Resource", Parent = device };
             device.Resources.Add(resource);
-            var library = new Micro800CamLibrary.Micro800CamLibrary(Package);
+            library.Configurations.Add(device);
             var product = new FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase.CIPProductID { Name = "2080-LC30-24QWB", UniqueKey = "2080-LC30-24QWB", VendorID = 1, DeviceType = 14, ProductCode = 200 };
             project = Host.OpenProject(name, library, device, resource, path, product);
             return library;

@@ -92,7 +92,6 @@ namespace SELDALOR.Vsx.Tests
             controller.GoOffline();
             controller.SetSelectedPath(null);
             controller.IsCompilationUpToDate = true;
-            controller.IsProjectDirty = false;
             FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities.ErrorListWindowUtility.ClearError(null);
 
             library.TargetExecution.OnlineChange.Invoke(null, new AcfCamProjectMenuCommandEventArgs());
