@@ -156,6 +156,13 @@ namespace SELDALOR.Vsx.Tests
                     var combo = Find<ComboBox>(dialog, "cbControllerRevision");
                     Assert.Equal(new ushort[] { 12, 11, 10 }, combo.Items.Cast<ushort>());
                     Assert.Equal("2080-LC50-24QWB", Find<Label>(dialog, "lblControlllerName").Text);
+                    // Every control shows whole inside the dialog (its layout comes from the .resx).
+                    foreach (string name in new[] { "lblSelRev", "LblCataLogID", "lblControlllerName", "majorRevLbl", "cbControllerRevision", "cbAlwaysUseLatest", "btnOK", "btnCancel", "buttonHelp" })
+                    {
+                        Control control = Find<Control>(dialog, name);
+                        var bounds = dialog.RectangleToClient(control.RectangleToScreen(control.ClientRectangle));
+                        Assert.True(control.Visible && dialog.ClientRectangle.Contains(bounds) && control.Width >= control.PreferredSize.Width, name);
+                    }
 
                     combo.SelectedIndex = 1;
                     Find<Button>(dialog, "btnOK").PerformClick();
