@@ -1,22 +1,30 @@
 // Stand-in for the workbench's device-configuration view models (FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface): presenter singletons holding property values and actions in memory.
 using System;
 using System.Collections.Generic;
+using FenlevioAutomation.ConnectedComponentsWorkbench.InfoModelBase;
 using SELDALOR.Micro800Controller;
 using SELDALOR.UI.Framework;
 
 namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface
 {
-    // A presenter command: it runs only while IsAvailable is true.
+    // A presenter command: it runs only while IsAvailable is true, which is computed each time
+    // it is asked.
     public class PresenterAction
     {
-        public PresenterAction(string name)
+        private readonly Func<bool> isAvailable;
+
+        public PresenterAction(string name, Func<bool> isAvailable)
         {
             this.Name = name;
+            this.isAvailable = isAvailable;
         }
 
         public string Name { get; }
 
-        public bool IsAvailable { get; set; }
+        public bool IsAvailable
+        {
+            get { return this.isAvailable(); }
+        }
 
         public int ExecutionCount { get; private set; }
 
@@ -120,8 +128,16 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPre
             this.DownloadAction.Executed += (sender, e) => SELDALOR.CCWShellUtilities.Micro800Utility.ExecuteDownload();
             this.UploadAction.Executed += (sender, e) => SELDALOR.CCWShellUtilities.Micro800Utility.ExecuteUpload(false);
 
+            // A change to program or run mode changes the controller's mode.
+            this.ValueChanged += (sender, e) =>
+            {
+                if (e.NewValue.PropDesc == this.SoftSwitchProp)
+                {
+                    ConnectedController.Instance.ChangeControllerMode((SoftSwitchState)e.NewValue.Value == SoftSwitchState.Run ? ControllerMode.RUN : ControllerMode.PROGRAM);
+                }
+            };
+
             // The connection toggle takes the controller online or offline.
-            this.ToggleOnlineAction.IsAvailable = true;
             this.ToggleOnlineAction.Executed += (sender, e) =>
             {
                 if (ConnectedController.Instance.IsOnline)
@@ -150,6 +166,13 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPre
 
         public static ConnectionPresenter Instance { get; } = new ConnectionPresenter();
 
+        // The controller's actions are available while it is online and busy with no other
+        // operation; the connection toggle always is.
+        private static bool IsControllerReady()
+        {
+            return ConnectedController.Instance.IsOnline && !ConnectedController.Instance.IsBusy;
+        }
+
         public PropDesc<MajorFaultState> MajorFaultStatusProp { get; }
 
         public PropDesc<SoftSwitchState> SoftSwitchProp { get; }
@@ -158,29 +181,29 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPre
 
         public PropDesc<UserAction> UserActionProp { get; }
 
-        public PresenterAction ToggleOnlineAction { get; } = new PresenterAction("ToggleOnline");
+        public PresenterAction ToggleOnlineAction { get; } = new PresenterAction("ToggleOnline", () => true);
 
-        public PresenterAction DownloadAction { get; } = new PresenterAction("Download");
+        public PresenterAction DownloadAction { get; } = new PresenterAction("Download", IsControllerReady);
 
-        public PresenterAction UploadAction { get; } = new PresenterAction("Upload");
+        public PresenterAction UploadAction { get; } = new PresenterAction("Upload", IsControllerReady);
 
-        public PresenterAction SecureAction { get; } = new PresenterAction("Secure");
+        public PresenterAction SecureAction { get; } = new PresenterAction("Secure", IsControllerReady);
 
-        public PresenterAction SetPasswordAction { get; } = new PresenterAction("SetPassword");
+        public PresenterAction SetPasswordAction { get; } = new PresenterAction("SetPassword", IsControllerReady);
 
-        public PresenterAction ChangePasswordAction { get; } = new PresenterAction("ChangePassword");
+        public PresenterAction ChangePasswordAction { get; } = new PresenterAction("ChangePassword", IsControllerReady);
 
-        public PresenterAction ClearPasswordAction { get; } = new PresenterAction("ClearPassword");
+        public PresenterAction ClearPasswordAction { get; } = new PresenterAction("ClearPassword", IsControllerReady);
 
-        public PresenterAction CommunicationAccessAction { get; } = new PresenterAction("CommunicationAccess");
+        public PresenterAction CommunicationAccessAction { get; } = new PresenterAction("CommunicationAccess", IsControllerReady);
 
-        public PresenterAction AxisMonitorAction { get; } = new PresenterAction("AxisMonitor");
+        public PresenterAction AxisMonitorAction { get; } = new PresenterAction("AxisMonitor", IsControllerReady);
 
-        public PresenterAction ControllerDiagnoseAction { get; } = new PresenterAction("ControllerDiagnose");
+        public PresenterAction ControllerDiagnoseAction { get; } = new PresenterAction("ControllerDiagnose", IsControllerReady);
 
-        public PresenterAction FaultDiagnoseAction { get; } = new PresenterAction("FaultDiagnose");
+        public PresenterAction FaultDiagnoseAction { get; } = new PresenterAction("FaultDiagnose", IsControllerReady);
 
-        public PresenterAction NetworkDiagnoseAction { get; } = new PresenterAction("NetworkDiagnose");
+        public PresenterAction NetworkDiagnoseAction { get; } = new PresenterAction("NetworkDiagnose", IsControllerReady);
 
         public bool IsAxisMonitorEnabled()
         {

@@ -826,10 +826,12 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
         }
     }
 
-    // An expansion module described from its configuration. Type is not part of the
-    // configuration elements, so it stays as set (digital by default).
+    // An expansion module described from its configuration; its kind follows its CIP device type
+    // (general purpose analog I/O, else discrete).
     public class ExpansionIOModule : IExpansionIOModule
     {
+        private const int AnalogIODeviceType = 0x0A;
+
         public bool IsOptionalModule { get; set; }
 
         public int VendorID { get; set; }
@@ -860,6 +862,7 @@ namespace FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsD
             IsOptionalModule = isOptionalModule;
             VendorID = vendorID;
             ProductType = (ushort)productType;
+            Type = productType == AnalogIODeviceType ? eExpansionIOAnalogDigital.Analog : eExpansionIOAnalogDigital.Digital;
             ProductCode = productCode;
             SeriesRev = seriesRev;
             NumInputChan = numberOfInputChannels;

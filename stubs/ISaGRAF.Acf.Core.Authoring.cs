@@ -744,7 +744,8 @@ namespace ISaGRAF.Acf.Core.Authoring
             return nodeTypes.Values.OfType<AcfTreeNodeType>().Where(t => t.Parents.Contains(parentNodeTypeId)).ToList();
         }
 
-        // Opens the tree of a project: its project node, initialized, becomes the root.
+        // Opens the tree of a project: its project node becomes the root, and each node, once
+        // created, is initialized and so builds the nodes under it.
         public AcfTreeNode OpenProject(AcfProject project)
         {
             AcfTreeNodeType nodeType = GetNodeType(ISaGRAF.Acf.ProjectType.TreeNodes.NodeTypes.Project) as AcfTreeNodeType;
@@ -752,8 +753,17 @@ namespace ISaGRAF.Acf.Core.Authoring
             root.NodeType = nodeType;
             root.Selection = new AcfSelection { Element = project.CamProject, Library = project.CamProject, CamProject = project.CamProject, Project = project };
             project.RootNode = root;
-            root.PostInit();
+            PostInit(root);
             return root;
+        }
+
+        private static void PostInit(IAcfTreeNode node)
+        {
+            (node as AcfTreeNode)?.PostInit();
+            foreach (IAcfTreeNode child in node.Nodes.ToList())
+            {
+                PostInit(child);
+            }
         }
 
         public void Select(params IAcfTreeNode[] nodes)

@@ -146,7 +146,8 @@ namespace ISaGRAF.Acf.Core.DistributedComponents
         void ImportParameterized();
     }
 
-    // Importing attaches each listed element to its owner.
+    // Importing adds each listed element to its owner (the envelope holds the exported elements
+    // themselves, so one already there stays once).
     public class AcfImportSession : IAcfImportSession
     {
         private readonly List<AcfOwnerParameters> owners = new List<AcfOwnerParameters>();
@@ -172,6 +173,18 @@ namespace ISaGRAF.Acf.Core.DistributedComponents
                 foreach (IAcfElement element in parameters.ImportedElements)
                 {
                     element.Parent = parameters.Owner;
+                    if (parameters.Owner is IAcfConfigurationCollectionProvider configurations && element is IAcfConfiguration configuration && !configurations.Configurations.Contains(configuration))
+                    {
+                        configurations.Configurations.Add(configuration);
+                    }
+                    else if (parameters.Owner is IAcfResourceCollectionProvider resources && element is IAcfResource resource && !resources.Resources.Contains(resource))
+                    {
+                        resources.Resources.Add(resource);
+                    }
+                    else if (parameters.Owner is IAcfPouCollectionProvider pous && element is IAcfPou pou && !pous.Pous.Contains(pou))
+                    {
+                        pous.Pous.Add(pou);
+                    }
                 }
             }
         }

@@ -239,6 +239,12 @@ namespace ISaGRAF.ISaGRAF5.Control.Iec61131
         public IAcfCollection<IAcfVariable> Variables { get; }
 
         public IAcfCollection<IAcfPou> Pous { get; }
+
+        // A resource gives its name.
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 
     public static class Isa5DirectVariable

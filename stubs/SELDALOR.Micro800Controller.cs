@@ -146,7 +146,7 @@ namespace SELDALOR.Micro800Controller
             }
         }
 
-        private bool IsBusy
+        internal bool IsBusy
         {
             get
             {

@@ -65,6 +65,8 @@ namespace WorkbenchHost
 
         public CcwFeatureMatrixService Features { get; }
 
+        public ISaGRAF.CCW.ClientBase.WbImportExportNotificationService ImportExportNotifications { get; } = new ISaGRAF.CCW.ClientBase.WbImportExportNotificationService();
+
         // The shell's automation object (DTE).
         public AutomationObject Application { get; }
 
@@ -95,7 +97,9 @@ namespace WorkbenchHost
             GlobalServices[typeof(SAcfFeatureMatrix)] = new AcfFeatureMatrix();
             container.AddService(typeof(SAcfFeatureMatrix), GlobalServices[typeof(SAcfFeatureMatrix)]);
             container.AddService(typeof(ICcwFeatureMatrixService), Features);
+            container.AddService(typeof(ISaGRAF.CCW.ClientBase.IWbImportExportNotificationService), ImportExportNotifications);
             ComposeNodeStyles();
+            RegisterNodeTypes();
             try
             {
                 typeof(Package).GetMethod("Initialize", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Package, null);
@@ -105,6 +109,16 @@ namespace WorkbenchHost
             {
                 return e.InnerException;
             }
+        }
+
+        // The workbench registers the tree node types the package declares, each under its id,
+        // then sets up their commands.
+        private void RegisterNodeTypes()
+        {
+            var nodeTypes = Package.GetType().GetCustomAttributes<AcfTreeNodeTypeAttribute>()
+                .Select(a => (AcfTreeNodeType)Activator.CreateInstance(a.NodeType)).ToList();
+            nodeTypes.ForEach(t => TreeNodes.RegisterNodeType(t.NodeTypeId, t));
+            nodeTypes.ForEach(t => t.InitCommands());
         }
 
         // The package composes its controller node styles with MEF over its own assembly. Under
@@ -148,6 +162,7 @@ namespace WorkbenchHost
             Micro800Utility.Micro800ProjectPath = path;
             var project = new AcfProject { Name = name, CamProject = camProject };
             Solution.Projects.Add(project);
+            TreeNodes.OpenProject(project);
             return project;
         }
 

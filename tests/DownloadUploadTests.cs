@@ -381,7 +381,6 @@ namespace SELDALOR.Vsx.Tests
         {
             var library = OpenBuiltProject();
             ControllerRunsOtherImage();
-            ConnectionPresenter.Instance.UploadAction.IsAvailable = true;
             CommandLinkDialog.PresetCommandID = CCWActionsIds.UploadCommand;
             int uploads = ConnectionPresenter.Instance.UploadAction.ExecutionCount;
 
@@ -389,7 +388,7 @@ namespace SELDALOR.Vsx.Tests
             {
                 Record.Exception(() => Controller.GoOnline(UserAction.ToggleOnline));
 
-                // Upload, chosen, ran the project's upload command.
+                // Upload, available online and chosen, ran the project's upload command.
                 Assert.Equal("DownloadUploadConfirmation", CommandLinkDialog.LastTitle);
                 Assert.Equal("ControllerProjectContentMismatch", CommandLinkDialog.LastMessage);
                 Assert.Equal(uploads + 1, ConnectionPresenter.Instance.UploadAction.ExecutionCount);
@@ -407,7 +406,6 @@ namespace SELDALOR.Vsx.Tests
             finally
             {
                 CommandLinkDialog.PresetCommandID = null;
-                ConnectionPresenter.Instance.UploadAction.IsAvailable = false;
             }
         }
     }

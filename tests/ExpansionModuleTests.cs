@@ -57,10 +57,14 @@ namespace SELDALOR.Vsx.Tests
         }
 
 
-        private static ExpansionIOModule Module(int inputs, int outputs, eExpansionIOAnalogDigital type = eExpansionIOAnalogDigital.Digital)
+        // CIP device types of modules: discrete I/O and analog I/O.
+        private const int Discrete = 7;
+        private const int Analog = 10;
+
+        private static ExpansionIOModule Module(int inputs, int outputs, int deviceType = Discrete)
         {
-            var module = new ExpansionIOModule { Type = type };
-            module.Init(1, 10, 150, 3, inputs, outputs, 0, null);
+            var module = new ExpansionIOModule();
+            module.Init(1, deviceType, 150, 3, inputs, outputs, 0, null);
             return module;
         }
 
@@ -89,9 +93,9 @@ namespace SELDALOR.Vsx.Tests
             // Slot 1 of the expansion bus holds a module the I/O framework describes: inputs 0-3
             // with status points at 8-9, outputs 0-1 with a control point at 4.
             var element = new IOObjectExpansion(1);
-            element.ConfigElement = new ExpansionIOConfigElement { VendorID = 1, ProductType = 10, ProductCode = 150, SeriesRev = 3 };
+            element.ConfigElement = new ExpansionIOConfigElement { VendorID = 1, ProductType = Discrete, ProductCode = 150, SeriesRev = 3 };
             expansionConfig.ExpansionIOConfigs.Add(element);
-            ((IOModuleManager)CCWModuleKeeper.Instance.IOModuleMgr).RegisterIOModule(null, 1, 10, 150, 3, new ModuleLayout());
+            ((IOModuleManager)CCWModuleKeeper.Instance.IOModuleMgr).RegisterIOModule(null, 1, Discrete, 150, 3, new ModuleLayout());
             ExpansionIOPresenter.Instance.NumSlotsProp.SetCurrValue(1);
 
             ExpansionIODevice.Create(Module(4, 2), 0);
@@ -132,7 +136,7 @@ namespace SELDALOR.Vsx.Tests
         public void UsedSlotIsRebuiltAndAnalogModuleIsNamedAnalog()
         {
             ExpansionIODevice.Create(Module(2, 2), 0);
-            ExpansionIODevice.Create(Module(1, 1, eExpansionIOAnalogDigital.Analog), 0);
+            ExpansionIODevice.Create(Module(1, 1, Analog), 0);
 
             IIsa5IODeviceInstance complex = Assert.Single(resource.ResourceIODevices, d => !d.IODevice.IsSimple);
             Assert.Equal("IOEX_Analog", complex.IODevice.Name);
@@ -182,7 +186,7 @@ namespace SELDALOR.Vsx.Tests
                 new UPModuleConfig(),
             };
             var element = new IOObjectExpansion(1);
-            element.ConfigElement = new ExpansionIOConfigElement { VendorID = 1, ProductType = 10, ProductCode = 99, NumberOfInputChannels = 2, NumberOfOutputChannels = 0 };
+            element.ConfigElement = new ExpansionIOConfigElement { VendorID = 1, ProductType = Analog, ProductCode = 99, NumberOfInputChannels = 2, NumberOfOutputChannels = 0 };
             expansionConfig.ExpansionIOConfigs.Add(element);
             ExpansionIOPresenter.Instance.NumSlotsProp.SetCurrValue(2);
             var modbus = new MB_Server();
@@ -192,7 +196,7 @@ namespace SELDALOR.Vsx.Tests
             {
                 DeviceInfo.Instance.Read();
 
-                Assert.Equal(new[] { "_IO_P1_DI_00", "_IO_X1_DI_00", "_IO_X1_DI_01" }, projectResource.Variables.Select(v => v.Name).OrderBy(n => n));
+                Assert.Equal(new[] { "_IO_P1_DI_00", "_IO_X1_AI_00", "_IO_X1_AI_01" }, projectResource.Variables.Select(v => v.Name).OrderBy(n => n));
                 Assert.True(modbus.IsMappingInitialized);
 
                 // On the next refresh the unchanged plug-in module is kept; checking the expansion

@@ -66,37 +66,21 @@ namespace SELDALOR.Vsx.Tests
             }
         }
 
-        // The tree of the host: every node type the package declares, registered under its id,
-        // with its commands set up.
-        private static AcfTreeNodeService RegisteredTree()
+        // A controller project as the host opens it, with its tree; a given DTE stands for the
+        // shell's automation object under the controller node.
+        private OptimusControllerNode OpenTree(string name, out Library library, out AcfTreeNode root, object dte = null)
         {
-            var tree = new AcfTreeNodeService();
-            var nodeTypes = typeof(CcwVsxPackage).GetCustomAttributes<AcfTreeNodeTypeAttribute>()
-                .Select(a => (AcfTreeNodeType)Activator.CreateInstance(a.NodeType)).ToList();
-            nodeTypes.ForEach(t => tree.RegisterNodeType(t.NodeTypeId, t));
-            nodeTypes.ForEach(t => t.InitCommands());
-            return tree;
-        }
-
-        // A controller project with one controller and its resource, opened in a fresh tree; the
-        // controller node gets the workbench's import/export notification and the given DTE.
-        private static OptimusControllerNode OpenTree(string name, out Library library, out AcfTreeNode root, object dte = null)
-        {
-            library = new Library(null);
-            var device = new Isa5Configuration { Name = name, Parent = library };
-            device.Resources.Add(new Isa5Resource { Name = "Resource1", Parent = device });
-            library.Configurations.Add(device);
-            root = RegisteredTree().OpenProject(new AcfProject { Name = name, CamProject = library });
-
-            var services = new ServiceContainer();
-            services.AddService(typeof(IWbImportExportNotificationService), new WbImportExportNotificationService());
+            AcfProject project;
+            library = fixture.OpenControllerProject(name, out project);
+            root = (AcfTreeNode)project.RootNode;
+            var node = (OptimusControllerNode)root.Nodes.Single();
             if (dte != null)
             {
+                var services = new ServiceContainer();
                 services.AddService(typeof(EnvDTE.DTE), dte);
+                node.ServiceProvider = services;
             }
 
-            var node = (OptimusControllerNode)root.Nodes.Single();
-            node.ServiceProvider = services;
             return node;
         }
 
@@ -161,7 +145,7 @@ namespace SELDALOR.Vsx.Tests
 
             // Registered by id, each node type stays reachable, and controllers are the only nodes
             // under the project node.
-            AcfTreeNodeService tree = RegisteredTree();
+            AcfTreeNodeService tree = fixture.Host.TreeNodes;
             Assert.All(nodeTypes, a => Assert.IsType(a.NodeType, tree.GetNodeType(a.NodeType.GUID)));
             Assert.IsType<OptimusControllerNodeType>(Assert.Single(tree.GetChildNodeTypes(ISaGRAF.Acf.ProjectType.TreeNodes.NodeTypes.Project)));
 
@@ -240,7 +224,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
             Assert.Equal("Press", node.Caption);
 
             // 31 letters, a space at position 32, then more: the cut leaves a trailing space.
@@ -263,7 +246,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
 
             WithController("2080-LC30-24QWB", () =>
             {
@@ -290,7 +272,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
             DeviceInfo.Instance.Write("elsewhere");
             ConnectedController.Instance.IsCompilationUpToDate = true;
 
@@ -311,7 +292,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
             DeviceInfo.Instance.Write();
             ConnectedController.Instance.IsCompilationUpToDate = true;
 
@@ -349,7 +329,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
             DeviceInfoState state = DeviceInfo.Instance.CurrentDeviceInfoState;
             DeviceInfo.Instance.CurrentDeviceInfoState = DeviceInfoState.FirmwareFlashCompleted;
             try
@@ -378,7 +357,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
             var resource = (Isa5Resource)node.Selection.Configuration.Resources[0];
             var notifications = (WbImportExportNotificationService)node.GetService(typeof(IWbImportExportNotificationService));
             var updated = new List<string>();
@@ -634,7 +612,6 @@ namespace SELDALOR.Vsx.Tests
             Library library;
             AcfTreeNode root;
             OptimusControllerNode node = OpenTree("Press", out library, out root);
-            node.PostInit();
             CCWBridgeManager bridge = CCWBridgeManager.Instance;
 
             Assert.All(new[] { CCWBridgeManagerConstants.CCWProjectClosed, CCWBridgeManagerConstants.Pous, CCWBridgeManagerConstants.CCWPostCompile }, key => Assert.True(bridge.Contains(key)));

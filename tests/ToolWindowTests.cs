@@ -96,7 +96,7 @@ namespace SELDALOR.Vsx.Tests
             }
             finally
             {
-                ControllerPresenter.Instance.ChangeValue(name, previousName);
+                name.SetCurrValue(previousName);
             }
         }
 
