@@ -34,9 +34,9 @@ namespace SELDALOR.Vsx
 				Console.WriteLine(ShellAndIFRes.VAResolverGetResourceFromHabProMessage);
 				return;
 			}
-			// Resource names compare case-insensitively. The loop stops only on a match, and the
-			// result of later description lookups is not checked.
-			while (!string.Equals(sResRD.szResourceName, SELDALOR.CCWShellUtilities.Micro800Utility.GetMicro800Resource().ToString(), StringComparison.OrdinalIgnoreCase))
+			// Resource names compare case-insensitively. The loop stops on a match or when a lookup
+			// finds no further resource.
+			while (found && !string.Equals(sResRD.szResourceName, SELDALOR.CCWShellUtilities.Micro800Utility.GetMicro800Resource().ToString(), StringComparison.OrdinalIgnoreCase))
 			{
 				this.resHandle = HabProImport.HabProInvoke.hplcGetNextRes(this.resHandle);
 				found = HabProImport.HabProInvoke.asGetResDescription(this.resHandle, ref sResRD);

@@ -268,6 +268,21 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
+        public void VAResolverEndsWhenTheDatabaseLacksTheCurrentResource()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Kiln", out project);
+            string database = Micro800Utility.Micro800ProjectPath + "\\" + VAResolver.projectDataBase;
+            HabProImport.HabProInvoke.AddVariable(database, "Other", "Speed", 0x10);
+
+            var construction = System.Threading.Tasks.Task.Run(() => new VAResolver());
+
+            Assert.True(construction.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal(0u, construction.Result.GetVA("Speed"));
+            Assert.Equal(0u, construction.Result.GetVA("Missing"));
+        }
+
+        [Fact]
         public void DebugConsoleWritesDebugAndTraceOutputToThePane()
         {
             var written = new List<string>();
