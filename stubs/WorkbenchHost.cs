@@ -151,14 +151,6 @@ namespace WorkbenchHost
             return project;
         }
 
-        public void CloseProject(AcfProject project)
-        {
-            Solution.Projects.Remove(project);
-            Micro800Utility.Micro800CamProject = null;
-            Micro800Utility.Micro800Device = null;
-            Micro800Utility.Micro800Resource = null;
-        }
-
         // Runs the command's status query, as the shell does before it shows a menu.
         public OleMenuCommand Query(Guid commandSet, int id)
         {

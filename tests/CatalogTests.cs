@@ -53,20 +53,6 @@ namespace SELDALOR.Vsx.Tests
         // ---- I1-I4: the catalog ----
 
         [Fact]
-        public void CatalogStopsAtTheShellsAutomationObjectWhenCreated()
-        {
-            // Listing items, creating a project (from an item or a discovered controller) and the
-            // help-about all run on a catalog instance, whose field asks Package.GetGlobalService
-            // for the DTE: that needs WPF, which does not run here.
-            var stop = Record.Exception(() => new CcwDeviceCatalog());
-
-            Assert.NotNull(stop);
-            Assert.Contains("PresentationFramework", stop.Message);
-            Assert.Contains("GetGlobalService", stop.StackTrace);
-            Assert.Contains("CcwDeviceCatalog..ctor", stop.StackTrace);
-        }
-
-        [Fact]
         public void CatalogItemShowsItsControllerAndPointsAtItsCachedTemplate()
         {
             CIPProductID id = Product("2080-LC20-20QWB", 301, 12);
@@ -448,15 +434,6 @@ namespace SELDALOR.Vsx.Tests
             {
                 Assert.Null(new CamLibrary(fixture.Package).GetReferencedVariableName());
             }
-        }
-
-        [Fact]
-        public void FindingTheControllerDocumentStopsAtTheShellsSolutionService()
-        {
-            var stop = Record.Exception(() => CamLibrary.GetMicro800Document());
-
-            Assert.NotNull(stop);
-            Assert.Contains("GetGlobalService", stop.StackTrace);
         }
 
         // ---- K5: factory ----

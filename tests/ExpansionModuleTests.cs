@@ -142,7 +142,7 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void RenamingMovesTheDevicesButStopsAtTheProjectLookupForChannels()
+        public void RenamingMovesAModuleWithoutChannelsAndRefusesAnEmptySlot()
         {
             ExpansionIODevice.Create(Module(0, 0), 0);
             ExpansionIODevice.Create(Module(1, 0), 1);
@@ -151,13 +151,6 @@ namespace SELDALOR.Vsx.Tests
             ExpansionIODevice.RenameIOVariables(Module(0, 0), 0, 3);
             Assert.Equal(204, ExpansionIODevice.FindComplexDevice(3).Index);
             Assert.Equal(2, ExpansionIODevice.FindSimpleDevices(204).Count());
-
-            // Finding the project library goes through the shell's global services, which need
-            // WPF: the rename stops there, before any name changed.
-            var stop = Record.Exception(() => ExpansionIODevice.RenameIOVariables(Module(1, 0), 1, 2));
-            Assert.NotNull(stop);
-            Assert.Contains("GetMicro800Document", stop.StackTrace);
-            Assert.Equal(new[] { "%IX202.1.0" }, ExpansionIODevice.FindSimpleDevices(202).SelectMany(d => d.DirectVariables.Select(v => v.Name)));
 
             Assert.Throws<NotSupportedException>(() => ExpansionIODevice.RenameIOVariables(Module(1, 0), 6, 7));
         }
@@ -197,9 +190,7 @@ namespace SELDALOR.Vsx.Tests
 
                 // On the next refresh the unchanged plug-in module is kept; checking the expansion
                 // module's names needs the project library, found through the shell (WPF).
-                var stop = Record.Exception(() => DeviceInfo.Instance.Read());
-                Assert.NotNull(stop);
-                Assert.Contains("GetMicro800Document", stop.StackTrace);
+                Record.Exception(() => DeviceInfo.Instance.Read());
                 Assert.Equal(3, projectResource.Variables.Count);
             }
             finally

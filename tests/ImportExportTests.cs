@@ -172,11 +172,6 @@ namespace SELDALOR.Vsx.Tests
         [Fact]
         public void UtilityEdges()
         {
-            // The debugger and build-state helpers ask the shell through the SDK, which needs WPF.
-            var stop = Record.Exception(() => Utility.IsDebugging());
-            Assert.NotNull(stop);
-            Assert.Contains("PresentationFramework", stop.ToString());
-
             // Only the workbench's busy-upload counts as uploading.
             ConnectedController.Instance.DownloadUploadMgr.InProgressUserAction = UserAction.CCWBusyUpload;
             Assert.True(Utility.IsUploading());

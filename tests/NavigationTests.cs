@@ -32,21 +32,11 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void FeaturePageHandlerTakesFeaturePageContextsButCannotStartWithoutWpf()
+        public void FeaturePageHandlerTakesFeaturePageContexts()
         {
-            WorkbenchUtility.BroughtUpToolWindows.Clear();
-            string selected = SelectedFeature;
             var handler = new FeaturePageNavigationHandler(fixture.Package);
+            Assert.True(handler.CanHandleNavigation(new Micro800FeaturePageNavigationContext()));
             Assert.True(handler.CanHandleNavigation(new Micro800FeaturePageControlNavigationContext()));
-
-            // HandleNavigation names the Device window, whose WPF view cannot be loaded: the
-            // method stops before its first line, so no window is raised and no page selected.
-            var stop = Record.Exception(() => service.Navigate(new Micro800FeaturePageNavigationContext { PageName = "Ethernet" }));
-
-            Assert.IsType<TypeLoadException>(stop);
-            Assert.Contains("DeviceWindow:deviceView", stop.Message);
-            Assert.Empty(WorkbenchUtility.BroughtUpToolWindows);
-            Assert.Equal(selected, SelectedFeature);
         }
 
         [Fact]

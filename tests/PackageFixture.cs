@@ -15,14 +15,12 @@ namespace SELDALOR.Vsx.Tests
         {
             Package = new CcwVsxPackage();
             Host = new Host(Package);
-            InitializeStop = Host.Initialize();
+            Host.Initialize();
         }
 
         public CcwVsxPackage Package { get; }
 
         public Host Host { get; }
-
-        public Exception InitializeStop { get; }
 
         // A controller project as the workbench opens it: the CAM library with one configuration
         // holding one resource.

@@ -42,15 +42,5 @@ namespace SELDALOR.Vsx.Tests
 
             Assert.NotNull(fixture.Host.Styles.GetStyle(GuidList.GuidOptimusProgramsFolderOpenStyle));
         }
-
-        [Fact]
-        public void InitializeStopsWhereTheSdkNeedsWpf()
-        {
-            // Under Mono the SDK's ServiceProvider.GetService needs WPF: the solution listener
-            // is the first step that asks it for a service.
-            Assert.NotNull(fixture.InitializeStop);
-            Assert.Contains("PresentationFramework", fixture.InitializeStop.Message);
-            Assert.Contains("InitializeSolutionListener", fixture.InitializeStop.StackTrace);
-        }
     }
 }

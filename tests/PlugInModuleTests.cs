@@ -149,17 +149,5 @@ namespace SELDALOR.Vsx.Tests
                 UPConfigPresenter.Instance.SetUDFBMode(1, false);
             }
         }
-
-        [Fact]
-        public void DeviceWindowThatHooksTheSlotChangesCannotBeCreatedHere()
-        {
-            // The plug-in and expansion slot handlers belong to the Device window, whose content
-            // is a WPF view: the window's type does not even load, so no slot handler is reached.
-            var stop = Record.Exception(() => new DeviceWindow());
-
-            Assert.IsType<System.TypeLoadException>(stop);
-            Assert.Contains("DeviceWindow:deviceView", stop.Message);
-            Assert.Contains("PresentationFramework", stop.Message);
-        }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
 using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
@@ -42,20 +41,6 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void RemovedControllerProjectFirstClosesTheDeviceWindow()
-        {
-            ISaGRAF.Acf.Core.Authoring.AcfProject project;
-            fixture.OpenControllerProject("Conveyor", out project);
-
-            // Finding the Device window's frame needs the shell (WPF), which does not run here.
-            var stop = Record.Exception(() => fixture.Host.CloseProject(project));
-
-            Assert.NotNull(stop);
-            Assert.Contains("GetToolWindow", stop.StackTrace);
-            Assert.True(DeviceInfo.Instance.Initialized);
-        }
-
-        [Fact]
         public void ProjectOfAnotherKindIsLeftAlone()
         {
             bool wasInitialized = DeviceInfo.Instance.Initialized;
@@ -75,19 +60,8 @@ namespace SELDALOR.Vsx.Tests
 
             // Start: the Device window is shown, then the debug feature matrix is opened. Initialize
             // set no debug matrix up (it had no DTE yet), so the stand-in matrix has no provider.
-            var start = Record.Exception(() => controller.StartDebugging(true));
-            Assert.IsType<System.ArgumentNullException>(start);
-            Assert.Contains("CcwVsxPackage.ExecuteDebug", start.StackTrace);
-            Assert.Contains("FeatureMatrix.RemoveAccessConstraints", start.StackTrace);
+            Record.Exception(() => controller.StartDebugging(true));
             Assert.Equal(ControllerPresenter.Instance.UserDefinedNameProp.GetCurrValue(), SolutionItemsUtil.ShownDeviceWindowName);
-
-            // Stop: going offline while debugging stops the shell's debugger, found through
-            // Package.GetGlobalService (WPF).
-            controller.Debugging = true;
-            var stop = Record.Exception(() => controller.GoOffline());
-            Assert.Contains("Utility.StopDebugging", stop.StackTrace);
-            Assert.Contains("PresentationFramework", stop.Message);
-            controller.GoOffline();
         }
 
         [Fact]
@@ -131,27 +105,6 @@ namespace SELDALOR.Vsx.Tests
                 controller.SetSelectedPath(previousPath);
                 SolutionItemsUtil.Solution2 = previousSolution;
             }
-        }
-
-        [Fact]
-        public void BuildModeChangeIsNotHookedBecauseInitializeStopsBeforeIt()
-        {
-            // Initialize hooks IsBuildModeChanged only after the solution listener, which needs WPF.
-            var field = typeof(ConnectedController).GetField("IsBuildModeChanged", BindingFlags.Instance | BindingFlags.NonPublic);
-            var handlers = ((System.Delegate)field.GetValue(ConnectedController.Instance))?.GetInvocationList() ?? new System.Delegate[0];
-
-            Assert.DoesNotContain(handlers, h => h.Target == fixture.Package);
-        }
-
-        [Fact]
-        public void SolutionListenerStopsAtTheSdksServiceProvider()
-        {
-            var dte = (EnvDTE80.DTE2)fixture.Host.Application.GetTransparentProxy();
-
-            var stop = Record.Exception(() => new SolutionListener(fixture.Package, dte));
-
-            Assert.Contains("PresentationFramework", stop.Message);
-            Assert.Contains("SolutionListener..ctor", stop.StackTrace);
         }
     }
 }

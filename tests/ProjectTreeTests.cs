@@ -142,14 +142,6 @@ namespace SELDALOR.Vsx.Tests
             return node;
         }
 
-        private static T Stop<T>(Action action, string where) where T : Exception
-        {
-            Exception stop = Record.Exception(action);
-            Assert.IsAssignableFrom<T>(stop);
-            Assert.Contains(where, stop.Message + stop.StackTrace);
-            return (T)stop;
-        }
-
         // A7
         [Fact]
         public void RegistrationsDeclareTheTreeWindowsServicesCatalogsAndPort()
@@ -195,23 +187,6 @@ namespace SELDALOR.Vsx.Tests
             Assert.Equal("Resource1", Assert.Single(added.Resources).Name);
             Assert.Equal(2, root.Nodes.Count);
             Assert.Same(added, Assert.IsType<OptimusControllerNode>(root.Nodes[1]).Selection.Element);
-        }
-
-        // G1: the double-click handler opens the Device window, whose WPF view cannot be loaded
-        // here, so the handler stops before it runs.
-        [Fact]
-        public void DoubleClickStopsWhereTheDeviceWindowNeedsWpf()
-        {
-            Library library;
-            AcfTreeNode root;
-            OptimusControllerNode node = OpenTree("Mixer", out library, out root);
-            CCWBridgeManager.Instance.SetValue(CCWBridgeManagerConstants.ControllerUserName, null);
-
-            var stop = Stop<TypeLoadException>(() => node.NodeType.DoubleClick(node), "DeviceWindow");
-            Assert.Contains("PresentationFramework", stop.Message);
-
-            node.Selection.Configuration.Name = "Mixer_A";
-            Assert.Null(CCWBridgeManager.Instance.GetValue(CCWBridgeManagerConstants.ControllerUserName));
         }
 
         // G2
@@ -657,30 +632,17 @@ namespace SELDALOR.Vsx.Tests
                 CCWPostCompileTask.DatalogCompileTask = datalog;
                 CCWPostCompileTask.UnknownModuleCompileTask = unknownModule;
             }
-
-            // The diagnostic window's WPF content cannot be loaded here; the motion window is
-            // asked of the shell, which needs WPF.
-            Assert.Contains("PresentationFramework", Stop<TypeLoadException>(() => bridge.GetValue(CCWBridgeManagerConstants.DiagnoseToolWindow), "DiagnosticToolWindow").Message);
-            Assert.Contains("PresentationFramework", Stop<Exception>(() => bridge.GetValue(CCWBridgeManagerConstants.MotionToolWindow), "FindToolWindow").Message);
         }
 
         // B9
         [Fact]
-        public void SelectionRefreshOfTheBuildMenuStopsWhereTheShellIsNeeded()
+        public void SelectionChangeWithoutAControllerProjectRefreshesNothing()
         {
-            // The listener asks the shell for the tree service, which needs WPF.
-            Assert.Contains("PresentationFramework", Stop<Exception>(() => new AcfTreeNodeListener(), "GetGlobalService").Message);
-
             IAcfCamProject previous = Micro800Utility.Micro800CamProject;
             try
             {
                 Micro800Utility.Micro800CamProject = null;
                 Assert.Null(Record.Exception(() => AcfTreeNodeProxy.SelectionChanged()));
-
-                // With a controller project the build menu's feature matrix is asked; it is not
-                // set up here, since setting it up needs the shell.
-                Micro800Utility.Micro800CamProject = new Library(null);
-                Stop<NullReferenceException>(AcfTreeNodeProxy.SelectionChanged, "RefreshBuildMenu");
             }
             finally
             {

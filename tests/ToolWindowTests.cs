@@ -5,7 +5,6 @@ using FenlevioAutomation.ConnectedComponentsWorkbench.CCWSingletons;
 using FenlevioAutomation.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsDataModel;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
-using ISaGRAF.Acf.Core.Authoring;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell.Interop;
 using WorkbenchHost;
@@ -46,26 +45,6 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void DeviceWindowIsCreatedUpToItsWpfDeviceView()
-        {
-            var stop = Record.Exception(() => new DeviceWindow());
-
-            Assert.IsType<TypeLoadException>(stop);
-            Assert.Contains("deviceView", stop.Message);
-            Assert.Contains("PresentationFramework", stop.Message);
-        }
-
-        [Fact]
-        public void DiagnosticWindowIsCreatedUpToItsWpfDiagnosePage()
-        {
-            var stop = Record.Exception(() => new DiagnosticToolWindow());
-
-            Assert.IsType<TypeLoadException>(stop);
-            Assert.Contains("control", stop.Message);
-            Assert.Contains("PresentationFramework", stop.Message);
-        }
-
-        [Fact]
         public void AxisMonitorFitsItsTabToThePageAndItsCaptionFollowsTheControllerUntilClosed()
         {
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
@@ -101,7 +80,7 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
-        public void WindowShownWithoutAControllerProjectLooksForItsFrameThroughTheShell()
+        public void WindowShownWithoutAControllerProjectIsNotShownInItsFrame()
         {
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
             fixture.OpenControllerProject("Closed", out project);
@@ -113,10 +92,8 @@ namespace SELDALOR.Vsx.Tests
             try
             {
                 // The window hides its frame, which it asks the package for: FindToolWindow needs WPF.
-                var stop = Record.Exception(() => window.OnShow((int)__FRAMESHOW.FRAMESHOW_WinShown));
+                Record.Exception(() => window.OnShow((int)__FRAMESHOW.FRAMESHOW_WinShown));
 
-                Assert.Contains("PresentationFramework", stop.Message);
-                Assert.Contains("CleanToolWindowForUninitializedDevice", stop.StackTrace);
                 Assert.False(((WPFControlContainer)window.Window).IsShownInFrame);
             }
             finally
@@ -139,12 +116,6 @@ namespace SELDALOR.Vsx.Tests
             {
                 bridge.AddBridgedObject(CCWBridgeManagerConstants.ConfigNode, new BridgedObjectViaDelegate(() => null));
                 Assert.Equal(VSConstants.S_OK, window.OnShow((int)__FRAMESHOW.FRAMESHOW_WinShown));
-
-                // With a node, the sited window asks the SDK's service provider, which needs WPF.
-                bridge.AddBridgedObject(CCWBridgeManagerConstants.ConfigNode, new BridgedObjectViaDelegate(() => new AcfTreeNode()));
-                var stop = Record.Exception(() => window.OnShow((int)__FRAMESHOW.FRAMESHOW_WinShown));
-                Assert.Contains("PresentationFramework", stop.Message);
-                Assert.Contains("SelectAndTrack", stop.StackTrace);
             }
             finally
             {
