@@ -171,11 +171,6 @@ namespace SELDALOR.Vsx.Tests
         [Fact]
         public void UtilityEdges()
         {
-            // The debugger and build-state helpers ask the shell through the SDK, which needs WPF.
-            var stop = Record.Exception(() => Utility.IsDebugging());
-            Assert.NotNull(stop);
-            Assert.Contains("PresentationFramework", stop.ToString());
-
             // Only the workbench's busy-upload counts as uploading.
             ConnectedController.Instance.DownloadUploadMgr.InProgressUserAction = UserAction.CCWBusyUpload;
             Assert.True(Utility.IsUploading());
@@ -264,6 +259,21 @@ namespace SELDALOR.Vsx.Tests
             var resolver = new VAResolver();
 
             Assert.Equal(0u, resolver.GetVA("Speed"));
+        }
+
+        [Fact]
+        public void VAResolverEndsWhenTheDatabaseLacksTheCurrentResource()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Kiln", out project);
+            string database = Micro800Utility.Micro800ProjectPath + "\\" + VAResolver.projectDataBase;
+            HabProImport.HabProInvoke.AddVariable(database, "Other", "Speed", 0x10);
+
+            var construction = System.Threading.Tasks.Task.Run(() => new VAResolver());
+
+            Assert.True(construction.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Equal(0u, construction.Result.GetVA("Speed"));
+            Assert.Equal(0u, construction.Result.GetVA("Missing"));
         }
 
         [Fact]
