@@ -1,5 +1,6 @@
 // Stand-in for the host program (Visual Studio with the workbench loaded): it hands a package the shell's
-// services, initializes it the way siting does, and keeps the open solution.
+// services, registers the tree node types it declares, initializes it the way siting does, and keeps
+// the open solution, opening each project's tree.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
@@ -143,8 +144,8 @@ namespace WorkbenchHost
             provider.GetType().GetField("isComposed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(provider, true);
         }
 
-        // Opens a controller project in the solution and makes it the Micro800 project the
-        // workbench's helpers report.
+        // Opens a controller project in the solution, makes it the Micro800 project the
+        // workbench's helpers report, and opens its tree.
         public AcfProject OpenProject(string name, IAcfCamProject camProject, IAcfConfiguration device, IAcfResource resource, string path, CIPProductID product)
         {
             // The workbench's device database knows the controller and its project template.

@@ -151,6 +151,16 @@ namespace SELDALOR.Vsx.Tests
                 Assert.Equal(recipeText, File.ReadAllText(recipe.XmlConfigFilePath));
                 Assert.Equal("<Modbus><Map Address=\"40001\"/></Modbus>", File.ReadAllText(modbusFile));
                 Assert.Equal("Dairy line", DeviceInfo.Instance.UserDefinedConfigName);
+
+                // Imported into another project, the controller replaces the project's own.
+                ISaGRAF.Acf.Core.Authoring.AcfProject project;
+                var library = fixture.OpenControllerProject("Cheese", out project);
+                port.AddProject(project);
+                import = new AcfImportSession(export.Envelope);
+                import.AddOwnerParameters(library).ImportedElements.Add(device);
+                import.ImportParameterized();
+                port.ImportAnnexedData(import, device, library);
+                Assert.Same(device, Assert.Single(library.Configurations));
             }
             finally
             {
@@ -239,10 +249,9 @@ namespace SELDALOR.Vsx.Tests
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
             fixture.OpenControllerProject("Mill", out project);
             string database = Micro800Utility.Micro800ProjectPath + "\\" + VAResolver.projectDataBase;
-            // The resolver matches the resource's ToString(), in any case.
-            string resourceName = Micro800Utility.GetMicro800Resource().ToString();
+            // The resolver matches the resource's name, in any case.
             HabProImport.HabProInvoke.AddVariable(database, "Other", "Speed", 0x10);
-            HabProImport.HabProInvoke.AddVariable(database, resourceName.ToUpperInvariant(), "Speed", 0x2040);
+            HabProImport.HabProInvoke.AddVariable(database, "RESOURCE", "Speed", 0x2040);
 
             var resolver = new VAResolver();
 
