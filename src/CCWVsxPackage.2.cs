@@ -583,10 +583,12 @@ namespace SELDALOR.Vsx
             }
             catch (Exception)
             {
-                // After the refresh, the fields may have been set to null if the dropdown can no
-                // longer be found. The lines that follow use connectionToolbarConnectButton
-                // without a null check.
+                // After the refresh, the fields are null if the dropdown can no longer be found.
                 InitCommandBarObjects();
+                if (connectionToolbarPopup == null || connectionToolbarConnectButton == null)
+                {
+                    return;
+                }
             }
             connectionToolbarConnectButton.Picture = this.picConnectionToolbarDisconnected;
             connectionToolbarConnectButton.TooltipText = ControllerStatusRes.ConnectionToolbarClickToConnectCaption;
@@ -722,9 +724,9 @@ namespace SELDALOR.Vsx
             menuItem.Visible = true;
             MechSwitchPosition mechSwitchPositon = ConnectedController.Instance.ControllerState.CurrentMechSWPosition;
 
-            // The remote mode buttons are enabled only when the mechanical key switch is not in
-            // RUN, plus the usual upload/download/build check. In RUN they stay visible but
-            // disabled.
+            // The remote mode buttons are enabled only when the mechanical key switch is in RUN,
+            // plus the usual upload/download/build check. In any other position they stay visible
+            // but disabled.
             if (mechSwitchPositon == MechSwitchPosition.RUN)
             {
                 menuItem.Enabled = menuItem.Visible && IsNotUploadNotDownloadNotBuildInProgress();
@@ -764,6 +766,10 @@ namespace SELDALOR.Vsx
                 else
                 {
                     remoteModeButton = connectionToolbarProgramModeButton;
+                }
+                if (remoteModeButton == null)
+                {
+                    return;
                 }
             }
             remoteModeButton.Caption = remoteModeCaption;
@@ -848,6 +854,10 @@ namespace SELDALOR.Vsx
             catch (Exception)
             {
                 this.InitCommandBarObjects();
+                if (connectionToolbarDiagnoseFaultButton == null)
+                {
+                    return;
+                }
             }
             connectionToolbarDiagnoseFaultButton.Picture = this.picConnectionToolbarDiagnoseFault;
             connectionToolbarDiagnoseFaultButton.Caption = ControllerStatusRes.ConnectionToolbarDiagnoseFaultCaption;
@@ -1434,8 +1444,8 @@ namespace SELDALOR.Vsx
                     // Visibility is decided in two steps. The axis monitor is first hidden on
                     // devices without support, and only then made to depend on being connected and
                     // online.
-                    menuItem.Visible = ConnectedController.Instance.IsConnected() && ConnectedController.Instance.IsOnline;
-                    menuItem.Enabled = ConnectionPresenter.Instance.IsAxisMonitorEnabled();
+                    menuItem.Visible = ConnectedController.Instance != null && ConnectedController.Instance.IsConnected() && ConnectedController.Instance.IsOnline;
+                    menuItem.Enabled = ConnectionPresenter.Instance != null && ConnectionPresenter.Instance.IsAxisMonitorEnabled();
                 }
             }
         }
@@ -1882,11 +1892,11 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
 
             if (this.ErrorTaskProvider != null)
             {
+                this.ErrorTaskProvider.NavigationEvent -= this.OnErrorNavigationEvent;
                 this.ErrorTaskProvider.NavigationEvent += this.OnErrorNavigationEvent;
             }
 
-            // Unlike the other handlers, IsBuildBegan is added without first being removed, so
-            // repeated registration without unregistration adds it again.
+            ConnectedController.Instance.IsBuildBegan -= HandleBuildBegan;
             ConnectedController.Instance.IsBuildBegan += HandleBuildBegan;
             ConnectedController.Instance.PostCrcCheck -= HandlePostCrcCheck;
             ConnectedController.Instance.PostCrcCheck += HandlePostCrcCheck;
@@ -2138,6 +2148,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
 
             g.DrawImage(image, new Rectangle(x, y, newWidth, newHeight), new Rectangle(0, 0, width, height),
                 GraphicsUnit.Pixel);
+            g.Dispose();
 
             return bmp;
         }
@@ -2155,6 +2166,8 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             g.DrawRectangle(border, 2, 2, image.Width - 4, image.Width - 4);
             #endregion
             g.Dispose();
+            border.Dispose();
+            green.Dispose();
             return bmp;
         } 
 
@@ -2195,7 +2208,10 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             logger_.Debug(string.Format(CultureInfo.CurrentCulture, "Entering DisposeResources of: {0}", this.ToString()));
             // The connection permission is released before the communication server is stopped.
             // WMI watchers are unhooked before the connection manager itself is disposed.
-            this.solutionListener_.Dispose();
+            if (this.solutionListener_ != null)
+            {
+                this.solutionListener_.Dispose();
+            }
 
             CCWControllerConnectionManager.Instance.ReleaseConnPermission();
             CCWControllerConnectionManager.Instance.StopCommServerProcess();

@@ -472,8 +472,7 @@ namespace SELDALOR.Vsx
             this.controllerConnectionEventHandler.InitializeUploadEvents(camProject);
             this.controllerConnectionEventHandler.InitializeOnlineChangeEvents(camProject);
 
-            // IsBuildBegan is added without a removal first, unlike the handlers around it. Each
-            // call to this method attaches HandleBuildBegan once more.
+            ConnectedController.Instance.IsBuildBegan -= this.HandleBuildBegan;
             ConnectedController.Instance.IsBuildBegan += this.HandleBuildBegan;
             ConnectedController.Instance.PostCrcCheck -= this.HandlePostCrcCheck;
             ConnectedController.Instance.PostCrcCheck += this.HandlePostCrcCheck;
@@ -620,6 +619,7 @@ namespace SELDALOR.Vsx
             onlineGraph.Clear(Color.White);
             onlineGraph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
             onlineGraph.DrawImage(image, new Rectangle(offsetX, offsetY, width, height), new Rectangle(0, 0, picWidth, picHeight), GraphicsUnit.Pixel);
+            onlineGraph.Dispose();
             return imageThumb;
         }
         // Makes a 38x32 image: the thumbnail moved 6 pixels right, with a 6-pixel light green bar
@@ -636,6 +636,8 @@ namespace SELDALOR.Vsx
             pen.Alignment = System.Drawing.Drawing2D.PenAlignment.Inset;
             onlineGraph.FillRectangle(brush, 0, 0, 6, image.Height); // Online line
             onlineGraph.Dispose();
+            pen.Dispose();
+            brush.Dispose();
             return onlineImage;
         }
 
@@ -673,7 +675,11 @@ namespace SELDALOR.Vsx
 
             // The connection permission is released before the communication server stops, and the
             // manager is disposed last.
-            this.solutionListener.Dispose();
+            if (this.solutionListener != null)
+            {
+                this.solutionListener.Dispose();
+            }
+
             CCWControllerConnectionManager.Instance.ReleaseConnPermission();
             CCWControllerConnectionManager.Instance.StopCommServerProcess();
             CCWControllerConnectionManager.Instance.Dispose();

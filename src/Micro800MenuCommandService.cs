@@ -813,10 +813,8 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            // Unlike the other queries, this reads ConnectedController.Instance and
-            // ConnectionPresenter.Instance without a null check.
-            menu.Visible = Micro800Controller.ConnectedController.Instance.IsConnected() && Micro800Controller.ConnectedController.Instance.IsOnline;
-            menu.Enabled = TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.Instance.IsAxisMonitorEnabled();
+            menu.Visible = Micro800Controller.ConnectedController.Instance != null && Micro800Controller.ConnectedController.Instance.IsConnected() && Micro800Controller.ConnectedController.Instance.IsOnline;
+            menu.Enabled = TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.Instance != null && TorvaZa.ConnectedComponentsWorkbench.DeviceConfigurationPresenterInterface.ConnectionPresenter.Instance.IsAxisMonitorEnabled();
         }
 
         private void AxisMonitorMenuInvoke(object sender, System.EventArgs e)
@@ -1075,6 +1073,10 @@ namespace SELDALOR.Vsx
             catch (Exception)
             {
                 InitCommandBarObjects();
+                if (connectionToolbarPopup == null || connectionToolbarConnectButton == null)
+                {
+                    return;
+                }
             }
 
             connectionToolbarConnectButton.Picture = picConnectionToolbarDisconnected;
@@ -1257,9 +1259,13 @@ namespace SELDALOR.Vsx
                 {
                     menuToolbarButton = connectionToolbarProgramModeButton;
                 }
+                if (menuToolbarButton == null)
+                {
+                    return;
+                }
             }
             // This runs after a successful write too, so the caption is written twice on that
-            // path. After a failed re-fetch the button can be null, and this line then throws.
+            // path.
             menuToolbarButton.Caption = captionStr;
             TorvaZa.ConnectedComponentsWorkbench.InfoModelBase.ControllerMode currentControllerMode = Micro800Controller.ConnectedController.Instance.GetCurrentControllerMode();
 
@@ -1338,6 +1344,10 @@ namespace SELDALOR.Vsx
             catch (Exception)
             {
                 InitCommandBarObjects();
+                if (connectionToolbarDiagnoseFaultButton == null)
+                {
+                    return;
+                }
             }
             connectionToolbarDiagnoseFaultButton.Picture = picConnectionToolbarDiagnoseFault;
             connectionToolbarDiagnoseFaultButton.Caption = ControllerStatusRes.ConnectionToolbarDiagnoseFaultCaption;

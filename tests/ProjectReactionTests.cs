@@ -50,6 +50,17 @@ namespace SELDALOR.Vsx.Tests
         }
     
         [Fact]
+        public void ProjectLoadedAgainWithoutUnloadHandlesABuildStartOnce()
+        {
+            ISaGRAF.Acf.Core.Authoring.AcfProject project;
+            fixture.OpenControllerProject("Mixer", out project);
+            fixture.OpenControllerProject("Mixer", out project);
+
+            var buildBegan = (System.Delegate)typeof(ConnectedController).GetField("IsBuildBegan", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ConnectedController.Instance);
+            Assert.Single(buildBegan.GetInvocationList(), h => h.Method.Name == "HandleBuildBegan");
+        }
+
+        [Fact]
         public void DebugRelaysOfTheControllerRunThePackagesDebugHandlers()
         {
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
