@@ -207,7 +207,6 @@ namespace SELDALOR.Vsx
                         // The target is overwritten only after the temp file is fully written, so
                         // a failed write leaves the old config in place.
                         File.Copy(temp, configPath, true);
-                        File.Delete(temp);
                         // Reloads the manager from the file just copied so its in-memory state
                         // matches the imported config.
                         iConfigFileManager.GetFromXMLFile(null);
@@ -216,6 +215,10 @@ namespace SELDALOR.Vsx
                     {
                         logger_.FatalFormat("Failed to export configuration file", e.Message);
                         throw;
+                    }
+                    finally
+                    {
+                        File.Delete(temp);
                     }
                 }
                 else
@@ -484,14 +487,20 @@ namespace SELDALOR.Vsx
             if (!string.IsNullOrWhiteSpace(ccwxFile))
             {
                 // The CIP event is released around AfterImport and added back afterwards, so the
-                // reload does not fire it.
+                // reload does not fire it. Even when AfterImport throws, the event is added back,
+                // the file deleted and the path cleared so a later import does not reuse it.
                 CcwVsxPackage.Instance.ReleaseCipEvent();
-                CCWSingleton.Instance.GetDeviceInfo().AfterImport(ccwxFile);
-                File.Delete(ccwxFile);
-                CcwVsxPackage.Instance.AddCipEvent();
+                try
+                {
+                    CCWSingleton.Instance.GetDeviceInfo().AfterImport(ccwxFile);
+                }
+                finally
+                {
+                    File.Delete(ccwxFile);
+                    CcwVsxPackage.Instance.AddCipEvent();
+                    CcwVsxPackage.Instance.ImportFile = null;
+                }
             }
-            // Cleared in every case so a later import does not reuse an old path.
-            CcwVsxPackage.Instance.ImportFile = null;
         }
 
         protected override void ExportAnnexedDataCore(IAcfExtendedProjectInfo projectInfo, IAcfExportSession exportSession, IAcfElement element)
@@ -612,25 +621,32 @@ namespace SELDALOR.Vsx
 
         private static void ExportConfigContent(ref byte[] data, IFeatureConfigFileManager iConfigFileManager)
         {
-            // A temp file is created even when the manager is null, and then it is never deleted.
+            // The temp file is deleted in every case, also when the manager is null or its export
+            // throws.
             string temp = Path.GetTempFileName();
-            if (iConfigFileManager != null)
+            try
             {
-                iConfigFileManager.ExportConfiguration(temp);
-                if (File.Exists(temp))
+                if (iConfigFileManager != null)
                 {
-                    using (var fsWrite = new FileStream(temp, FileMode.Open))
+                    iConfigFileManager.ExportConfiguration(temp);
+                    if (File.Exists(temp))
                     {
-                        var saveData = new byte[fsWrite.Length];
-                        fsWrite.Read(saveData, 0, (int)fsWrite.Length);
-                        data = saveData;
+                        using (var fsWrite = new FileStream(temp, FileMode.Open))
+                        {
+                            var saveData = new byte[fsWrite.Length];
+                            fsWrite.Read(saveData, 0, (int)fsWrite.Length);
+                            data = saveData;
+                        }
                     }
                 }
-                File.Delete(temp);
+                else
+                {
+                    logger_.Error("ExportConfigContent iConfigFileManager is NULL!");
+                }
             }
-            else
+            finally
             {
-                logger_.Error("ExportConfigContent iConfigFileManager is NULL!");
+                File.Delete(temp);
             }
         }
 

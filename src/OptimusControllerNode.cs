@@ -290,6 +290,7 @@ namespace SELDALOR.Vsx
             CCWSingleton.Instance.GetDeviceInfo().UnInitialized -= new EventHandler(DeviceInfo_UnInitialized);
             ControllerPresenter.Instance.ValueChanged -= Presenter_ValueChanged;
             ControllerPresenter.Instance.InterrputChanged -= Presenter_InterruptChanged;
+            SELDALOR.Micro800Controller.ConnectedController.Instance.IsOnlineChanged -= new EventHandler(ConnectedController_IsOnlineChanged);
         }
 
         private void DeviceInfo_ModuleAutoDiscovered(object sender, EventArgs eventArgs)
@@ -434,6 +435,7 @@ namespace SELDALOR.Vsx
                 iWbImportExportNotificationService.StatusUpdated += ImportExportStatusChanged;
             }
 
+            Selection.Configuration.PropertyChanged -= new PropertyChangedEventHandler(Configuration_PropertyChanged);
             Selection.Configuration.PropertyChanged += new PropertyChangedEventHandler(Configuration_PropertyChanged);
             IAcfResourceCollectionProvider resourceProvider = Selection.Element as IAcfResourceCollectionProvider;
             // Remove-then-add keeps a single subscription when PostInit runs more than once for
@@ -458,6 +460,7 @@ namespace SELDALOR.Vsx
                 {
                     throw new ArgumentNullException();
                 }
+                resourceProvider.Resources.ListChanged -= new ListChangedEventHandler(Resources_ListChanged);
                 resourceProvider.Resources.ListChanged += new ListChangedEventHandler(Resources_ListChanged);
             }
             IAcfDocument acfDocument = Selection.Library as IAcfDocument;
@@ -496,18 +499,24 @@ namespace SELDALOR.Vsx
             // The icon state is seeded from the current connection before subscribing, so a
             // controller already online shows the online image immediately.
             State = (SELDALOR.Micro800Controller.ConnectedController.Instance.IsOnline ? NodeState.Online : NodeState.Offline);
+            SELDALOR.Micro800Controller.ConnectedController.Instance.IsOnlineChanged -= new EventHandler(ConnectedController_IsOnlineChanged);
             SELDALOR.Micro800Controller.ConnectedController.Instance.IsOnlineChanged += new EventHandler(ConnectedController_IsOnlineChanged);
             String importFile = CcwVsxPackage.Instance.ImportFile;
             // A pending import file is applied to the device info and then deleted, and the
-            // package field is cleared in every case, so a later PostInit never applies the same
-            // import again.
+            // package field is cleared, also when the import throws, so a later PostInit never
+            // applies the same import again.
             if (!String.IsNullOrEmpty(importFile))
             {
-                CCWSingleton.Instance.GetDeviceInfo().AfterImport(importFile);
-                File.Delete(importFile);
+                try
+                {
+                    CCWSingleton.Instance.GetDeviceInfo().AfterImport(importFile);
+                }
+                finally
+                {
+                    File.Delete(importFile);
+                    CcwVsxPackage.Instance.ImportFile = null;
+                }
             }
-
-            CcwVsxPackage.Instance.ImportFile = null;
 
             ControllerPresenter.Instance.ValueChanged -= Presenter_ValueChanged;
             ControllerPresenter.Instance.ValueChanged += Presenter_ValueChanged;
@@ -571,10 +580,10 @@ namespace SELDALOR.Vsx
             {
                 if (pProj.Name == Selection.Project.Name)
                 {
-                    oDTE.Solution.Remove(pProj);
-                    // The project path is captured before the COM object is released, because
-                    // pProj cannot be used after ReleaseComObject.
+                    // The project path is captured before the project is removed and the COM
+                    // object released, because pProj cannot be used after either.
                     FileInfo fileInfo = new FileInfo(pProj.FullName);
+                    oDTE.Solution.Remove(pProj);
                     if (Marshal.IsComObject(pProj))
                     {
                         Marshal.ReleaseComObject(pProj);

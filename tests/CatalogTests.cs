@@ -239,6 +239,11 @@ namespace SELDALOR.Vsx.Tests
                 Assert.Null(manager.GetProject(newer));
                 Assert.Equal("GeneralUtilitiesProjectDBVersionTooHighMessage", CCWMessageBox.LastMessage);
 
+                // A workbench version with a zero minor number is checked all the same.
+                VersioningUtility.CAMEngineVersion = new Version(12, 0, 3);
+                Assert.Null(manager.GetProject(newer));
+                VersioningUtility.CAMEngineVersion = new Version(12, 1, 3);
+
                 // Older: the solution folder is backed up beside itself, then the project opens;
                 // a second backup takes the next free name.
                 FileInfo older = ProjectFile("2080-LC30-16AWB", new Version(11, 1, 1));

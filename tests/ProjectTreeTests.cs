@@ -190,6 +190,11 @@ namespace SELDALOR.Vsx.Tests
             Assert.Equal(importFile, DeviceInfo.Instance.LastImportFile);
             Assert.False(File.Exists(importFile));
             Assert.Null(fixture.Package.ImportFile);
+
+            // PostInit ran twice (the host's and this one): a resource added now gets one node.
+            var resource = new Isa5Resource { Name = "Resource2", Parent = node.Selection.Configuration };
+            node.Selection.Configuration.Resources.Add(resource);
+            Assert.Single(node.Nodes, child => ReferenceEquals(child.Selection.Element, resource));
         }
 
         // G2
@@ -377,9 +382,11 @@ namespace SELDALOR.Vsx.Tests
             dte.Set("Solution", solution.GetTransparentProxy());
             solution.Set("Projects", projects.GetTransparentProxy());
             projects.Methods["GetEnumerator"] = args => inSolution.ToList().GetEnumerator();
+            // A removed project no longer gives its path.
             solution.Methods["Remove"] = args =>
             {
                 inSolution.RemoveAll(p => ReferenceEquals(p, args[0]));
+                oven.Set("FullName", string.Empty);
                 return null;
             };
 

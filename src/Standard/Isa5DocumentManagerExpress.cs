@@ -41,11 +41,11 @@ namespace SELDALOR.Vsx.Standard
         /// <returns>The library</returns>
         public override Isa5Library GetProject(FileInfo file)
         {
-            // The version check runs only when all of major, minor and build are nonzero;
-            // otherwise the project loads with no compatibility check or backup.
+            // The version check is skipped only when the engine version is unknown (null or
+            // 0.0.0); the project then loads with no compatibility check or backup.
             Version camVersion = VersioningUtility.GetCAMEngineVersion();
 
-            if (camVersion != null && camVersion.Major != 0 && camVersion.Minor != 0 && camVersion.Build != 0)
+            if (camVersion != null && (camVersion.Major != 0 || camVersion.Minor != 0 || camVersion.Build != 0))
             {
                 // Controller.acfproj is looked up in the grandparent folder of the opened file.
                 Version camProjectVersion = VersioningUtility.GetCAMProjectVersion(Path.Combine(Directory.GetParent(file.FullName).Parent.FullName, "Controller.acfproj"));
