@@ -474,6 +474,7 @@ namespace SELDALOR.Vsx
                      ccwCatItem = null;
 
                  }
+                 rvsn.Dispose();
              }
              else
              {

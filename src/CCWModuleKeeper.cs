@@ -39,9 +39,9 @@ namespace SELDALOR.Vsx
                 deviceInfo.ConfigurationRefreshed += DeviceInfo_ConfigurationRefreshed;
                 deviceInfo.CIPObjectDataChanged -= DeviceInfo_CIPObjectDataChanged;
                 deviceInfo.CIPObjectDataChanged += DeviceInfo_CIPObjectDataChanged;
-                // Only the controller events are attached here. The UPM and expansion
-                // config-changed handlers are hooked in DeviceInfo_ConfigurationRefreshed, so they
-                // are not active until the first refresh.
+                // The UPM and expansion config-changed handlers are hooked here and again on each
+                // refresh, so an edit made before the first refresh still reaches the manager.
+                this.InitializeConfigChangedEvents(deviceInfo);
                 AttachToConnectedController(ConnectedController.Instance);
             }
             else
@@ -98,9 +98,9 @@ namespace SELDALOR.Vsx
         /// <param name="deviceInfo"></param>
         private void InitializeConfigChangedEvents(IDeviceInfo deviceInfo)
         {
-            // Runs on every configuration refresh. The config objects may be replaced by a
-            // refresh, so the handlers are re-attached to whatever objects exist now. Removing
-            // before adding keeps the same object from getting two subscriptions.
+            // Runs at construction and on every configuration refresh. The config objects may be
+            // replaced by a refresh, so the handlers are re-attached to whatever objects exist now.
+            // Removing before adding keeps the same object from getting two subscriptions.
             if (deviceInfo != null)
             {
                 UniversalPortConfig upConfigObj = deviceInfo.FindObject<UniversalPortConfig>(configObj => configObj.GetGuid() == SuperTDBConstants.GUID_UPConfig);
@@ -517,10 +517,7 @@ namespace SELDALOR.Vsx
                 return false;
             }
 
-            // The result of GetDataAccessor is ignored, so this method can return true while
-            // dataAccessor keeps the value the caller passed in.
-            this.GetDataAccessor(moduleID, ref dataAccessor);
-            return true;
+            return this.GetDataAccessor(moduleID, ref dataAccessor);
         }
 
         private bool GetModuleInfo(byte moduleID, ref ushort? upModuleId, ref ushort vendorId, ref ushort prodType, ref ushort prodCode, ref ushort revision)
@@ -603,6 +600,10 @@ namespace SELDALOR.Vsx
                     {
                         return false;
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             else if (IsExpType(moduleID))

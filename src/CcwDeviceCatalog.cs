@@ -741,6 +741,7 @@ namespace SELDALOR.Vsx
                         // nothing.
                         controllerCatalogItem = null;
                     }
+                    cs.Dispose();
                 }
                 else
                 {

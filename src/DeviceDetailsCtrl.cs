@@ -278,6 +278,7 @@ namespace SELDALOR.Vsx
             this.elementHost.Text = "elementHost1";
             this.elementHost.Visible = false;
             this.elementHost.Child = this.notificationBaseControl1;
+            this.elementHost.SizeChanged += new EventHandler(this.ElementHost_SizeChanged);
             // 
             // DeviceDetailsCtrl
             // 

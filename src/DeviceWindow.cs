@@ -182,15 +182,15 @@ namespace SELDALOR.Vsx
             if (slot >= 0 && slot < upConfig.Modules.Length)
             {
                pluginId = upConfig.Modules[slot].ModuleID;
-            }
 
-            // Update to set the slot for UP IO DFB
-            if (PPICDConstants.IsUPIOHSC(pluginId))
-            {
-               upConfig.Modules[slot].Slot = slot;
-            }
+               // Update to set the slot for UP IO DFB
+               if (PPICDConstants.IsUPIOHSC(pluginId))
+               {
+                  upConfig.Modules[slot].Slot = slot;
+               }
 
-            upIOModule = upConfig.Modules[slot].UPModule as IUPIOModule;                                   
+               upIOModule = upConfig.Modules[slot].UPModule as IUPIOModule;                                   
+            }
          }
 
          // If it's HSC Simple mode and is NOT UP IO module

@@ -407,9 +407,8 @@ namespace SELDALOR.Micro800CamLibrary
                 }
             }
 
-            // Removing from OemParameterValues while enumerating it; whether this is allowed
-            // depends on how that collection handles changes during enumeration.
-            foreach (var oemParamVal in simpleDev.OemParameterValues)
+            // ToList copies the values, since each removal changes the collection they come from.
+            foreach (var oemParamVal in simpleDev.OemParameterValues.ToList())
             {
                 if (oemParamVal != null)
                 {
@@ -664,7 +663,7 @@ namespace SELDALOR.Micro800CamLibrary
                                 var acfVar = simpleDev.DirectVariables;
                                 var symbols = acfVar.Cast<IIsa5IOSymbol>();
                                 IIsa5IOSymbol symbol = symbols.FirstOrDefault(
-                                    dv => dv.Name == oldWiringName || dv.SymbolicVariable.Name == oldVarName
+                                    dv => dv.Name == oldWiringName || (dv.SymbolicVariable != null && dv.SymbolicVariable.Name == oldVarName)
                                     );
 
                                 if (symbol != null)

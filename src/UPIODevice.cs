@@ -269,11 +269,14 @@ namespace SELDALOR.Micro800CamLibrary
             if (null != parent && !parent.IODevice.IsSimple)
             {
                 var isa5SpleIODevInstance = FindSimpleDevices(parent.Index);
-                // ToList takes a snapshot, because RemoveSimpleDevice changes ResourceIODevices
-                // while the query is still live.
-                foreach (IIsa5IODeviceInstance simpleDev in isa5SpleIODevInstance.ToList())
+                if (null != isa5SpleIODevInstance)
                 {
-                    RemoveSimpleDevice(simpleDev, parent.Index);
+                    // ToList takes a snapshot, because RemoveSimpleDevice changes ResourceIODevices
+                    // while the query is still live.
+                    foreach (IIsa5IODeviceInstance simpleDev in isa5SpleIODevInstance.ToList())
+                    {
+                        RemoveSimpleDevice(simpleDev, parent.Index);
+                    }
                 }
             }
             else
@@ -330,10 +333,11 @@ namespace SELDALOR.Micro800CamLibrary
 
             // remove OEM parameters
             {
-                // OEM values are removed while the same collection is being enumerated.
+                // ToList takes a snapshot, because the OEM values are removed from the same
+                // collection.
                 IIsa5OemParameterValueCollectionProvider oems = simpleDev;
 
-                foreach (var oem in simpleDev.OemParameterValues)
+                foreach (var oem in simpleDev.OemParameterValues.ToList())
                 {
                     if (null != oem)
                         oems.OemParameterValues.Remove(oem);
@@ -592,9 +596,11 @@ namespace SELDALOR.Micro800CamLibrary
             if (curModName != complexName)
                 return false;
 
-            // FindSimpleDevices can return null when a complex device has no simple devices, and
-            // this foreach does not guard against that.
+            // FindSimpleDevices returns null when a complex device has no simple devices.
             var lstSimpleDev = FindSimpleDevices(curDevInstance.Index);
+
+            if (null == lstSimpleDev)
+                return false;
 
             foreach (var dev in lstSimpleDev)
             {

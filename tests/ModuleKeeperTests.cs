@@ -97,6 +97,23 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
+        public void ConfigurationEditsBeforeTheFirstRefreshReachTheModuleManager()
+        {
+            // A keeper made while these configuration objects exist, with no refresh since; the
+            // singleton stays the registered keeper.
+            CCWModuleKeeper registered = CCWModuleKeeper.Instance;
+            var keeper = (CCWModuleKeeper)Activator.CreateInstance(typeof(CCWModuleKeeper), true);
+            CCWSingleton.Instance.AddServiceProvider(CCWSingleton.Provider_IOModuleKeeper, registered);
+            var heard = new List<string>();
+            ((IOModuleManager)keeper.IOModuleMgr).ConfigurationChanged += (s, e) => heard.Add("modules " + e.ModuleType);
+
+            upConfig.SetModule(0, new UPModuleConfig { ModuleID = 0x41, Slot = 0 });
+            expansionConfig.AddModule(new IOObjectExpansion(3));
+
+            Assert.Equal(new[] { "modules UPM", "modules NEO" }, heard);
+        }
+
+        [Fact]
         public void BuildOfAnOpenProjectAndProjectCloseReachTheKeepersSubscribers()
         {
             ISaGRAF.Acf.Core.Authoring.AcfProject project;
@@ -157,6 +174,10 @@ namespace SELDALOR.Vsx.Tests
             Assert.Equal(2, inputs);
             Assert.Equal(4, outputs);
             Assert.False(keeper.GetNumOfInputs(0x42, ref inputs));
+
+            // Without the I/O configuration the port's module has no data accessor to give.
+            DeviceInfo.Instance.Objects.Remove(ioConfig);
+            Assert.False(keeper.GetModuleInfoFromCCW(0x41, ref upModuleID, ref vendor, ref type, ref code, ref revision, ref accessor));
         }
 
         [Fact]

@@ -115,6 +115,25 @@ namespace SELDALOR.Vsx.Tests
         }
 
         [Fact]
+        public void PortUpdateRebuildsAndRemovesAModuleWhoseTypeHasNoBoards()
+        {
+            // The target's digital module type has no boards, so its module is a complex device alone.
+            var target = new Isa5Target { Name = "Micro800" };
+            target.Items.Add(DeviceTypes.Make("IOUP_Digit", false, Isa5Direction.Input, AcfStandardDataType.Bool, 8));
+            ((Isa5Configuration)Micro800Utility.Micro800Device).Info = target;
+            var ports = new UniversalPortConfig();
+            ports.Modules = new[] { new UPModuleConfig { ModuleID = 0x41, UPModule = Module(1, 0) } };
+
+            UPIODevice.UpdateIOWiringForUP(ports);
+            UPIODevice.UpdateIOWiringForUP(ports);
+            Assert.Single(resource.ResourceIODevices);
+
+            ports.Modules[0] = new UPModuleConfig();
+            UPIODevice.UpdateIOWiringForUP(ports);
+            Assert.Empty(resource.ResourceIODevices);
+        }
+
+        [Fact]
         public void PortUpdateWiresModulesButNotAnEmptyPortOrAnHscModuleInUdfbMode()
         {
             var ports = new UniversalPortConfig();
