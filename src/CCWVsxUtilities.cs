@@ -370,9 +370,9 @@ namespace SELDALOR.Vsx
             {
                 // FindToolWindow is called with create set to false, so the frame cast assumes the
                 // window of type T already exists.
-                IVsWindowFrame windowFrame = (IVsWindowFrame)((ToolWindowPane)CcwVsxPackage.Instance.FindToolWindow(typeof(T),
+                IVsWindowFrame windowFrame = (IVsWindowFrame)CcwVsxPackage.Instance.FindToolWindow(typeof(T),
                                     0,
-                                    false)).Frame;
+                                    false).Frame;
 
                 //Hide the window. this fShow is passed from toogletoolwindow, button. Don't hide when we click create from toolbar
                 if (fShow == (int)__FRAMESHOW.FRAMESHOW_WinShown)
@@ -495,8 +495,7 @@ namespace SELDALOR.Vsx
 
             if (frame != null)
             {
-                // The hard-coded value is passed unchanged as the close options for the frame.
-                frame.CloseFrame(0x10100);
+                frame.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_NoSave);
             }
         }
 

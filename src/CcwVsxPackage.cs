@@ -75,7 +75,7 @@ namespace SELDALOR.Vsx
     [PackageRegistration(UseManagedResourcesOnly = true)]
     [InstalledProductRegistration("#110", "#112", "1.0", IconResourceID = 400)]
     [ProvideMenuResource("Menus.ctmenu", 1)]
-    [Guid("0620fc9e-3fd3-45a2-9d47-c1174b0ade2b")]
+    [Guid(GuidList.GuidCcwVsxPackageString)]
     [AcfTreeNodeType(typeof(ProjectNodeType), AcfCamProjectType = typeof(Micro800CamLibrary.Micro800CamLibrary))]
     [AcfTreeNodeType(typeof(OptimusControllerNodeType), AcfCamProjectType = typeof(Micro800CamLibrary.Micro800CamLibrary))]
     [AcfTreeNodeType(typeof(ResourceNodeTypeExample), AcfCamProjectType = typeof(Micro800CamLibrary.Micro800CamLibrary))]
@@ -732,7 +732,7 @@ namespace SELDALOR.Vsx
                         {
                             // Closes the device tool window without a save prompt before the
                             // device info it shows is torn down.
-                            deviceWindow.CloseFrame(0x10100u);
+                            deviceWindow.CloseFrame((uint)__FRAMECLOSE.FRAMECLOSE_NoSave);
                         }
 
                         CCWSingleton.Instance.GetDeviceInfo().CIPObjectsRefreshed -= HandleCipObjectsRefreshed;
