@@ -564,7 +564,7 @@ namespace SELDALOR.Vsx
         /// Adds an event listener to the supplied <see cref="IAcfPou"/>.
         /// </summary>
         /// <param name="acfPou">The PPU to listen to changes on.</param>
-        public void AdviceVariableEvent(IAcfPou acfPou)
+        public void AdviseVariableEvent(IAcfPou acfPou)
         {
             if (acfPou == null)
                 throw new ArgumentNullException("acfPou");

@@ -615,11 +615,11 @@ namespace SELDALOR.Vsx
             var offsetX = (32 - width) / 2;
             var offsetY = (32 - height) / 2;
             Bitmap imageThumb = new Bitmap(32, 32, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            Graphics onlineGraph = Graphics.FromImage(imageThumb);
-            onlineGraph.Clear(Color.White);
-            onlineGraph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
-            onlineGraph.DrawImage(image, new Rectangle(offsetX, offsetY, width, height), new Rectangle(0, 0, picWidth, picHeight), GraphicsUnit.Pixel);
-            onlineGraph.Dispose();
+            Graphics thumbGraph = Graphics.FromImage(imageThumb);
+            thumbGraph.Clear(Color.White);
+            thumbGraph.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
+            thumbGraph.DrawImage(image, new Rectangle(offsetX, offsetY, width, height), new Rectangle(0, 0, picWidth, picHeight), GraphicsUnit.Pixel);
+            thumbGraph.Dispose();
             return imageThumb;
         }
         // Makes a 38x32 image: the thumbnail moved 6 pixels right, with a 6-pixel light green bar
@@ -1057,9 +1057,9 @@ namespace SELDALOR.Vsx
             }
 
             IList<ICIPConfigObject> cipMismatches, cipProjectBinariesForDownload;
-            // The name is misleading: configMatch is true when the configuration does NOT match,
-            // which is when the mismatch list below is filled.
-            bool configMatch = !ConnectedController.Instance.IsConfigMatchWithController(out cipMismatches, out cipProjectBinariesForDownload);
+            // configMismatch is true when the configuration does NOT match, which is when the
+            // mismatch list below is filled.
+            bool configMismatch = !ConnectedController.Instance.IsConfigMatchWithController(out cipMismatches, out cipProjectBinariesForDownload);
             // The timeout is in microseconds, as the log line below shows: 5,000,000 µs is 5
             // seconds.
             const long liberalTimeout = 5000000L;
@@ -1082,7 +1082,7 @@ namespace SELDALOR.Vsx
             // first as well when the CRC text was already added. For example, a CRC mismatch plus
             // two config mismatches gives "Logic…, A, B".
             bool appended = true;
-            if (configMatch)
+            if (configMismatch)
             {
                 foreach (var item in cipMismatches)
                 {

@@ -54,7 +54,7 @@ namespace SELDALOR.Vsx
         {
             base.PostInit();
             variableEventListener = new VariableEventListener();
-            variableEventListener.AdviceVariableEvent(Pou);
+            variableEventListener.AdviseVariableEvent(Pou);
         }
 
         public override void RenameAcfTreeNode(string label)

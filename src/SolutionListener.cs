@@ -227,7 +227,7 @@ namespace SELDALOR.Vsx
             return VSConstants.E_NOTIMPL;
         }
 
-        public virtual int OnBeforeUnloadProject(IVsHierarchy realHierarchy, IVsHierarchy rtubHierarchy)
+        public virtual int OnBeforeUnloadProject(IVsHierarchy realHierarchy, IVsHierarchy stubHierarchy)
         {
             return VSConstants.E_NOTIMPL;
         }
