@@ -21,7 +21,6 @@ using ISaGRAF.Acf.Vsx.Base;
 using RA.IDF.BasicObjects;
 using RA.IDF.Comm;
 using RA.IDF.Comm.Message;
-using _dndcs = FenlevioAutomation.ConnectedComponentsWorkbench.Micro800Controller;
 using FenlevioAutomation.ConnectedComponentsWorkbench.CCWUtilities;
 using SELDALOR.Logger;
 using RA_CCW_Micro800Controller = SELDALOR.Micro800Controller;
@@ -245,7 +244,7 @@ namespace SELDALOR.Vsx
       public List<IDeviceCatalogItem> GetCatalogItems()
       {
         InitializeToolsOptions();
-         CCWBrowserItemDependency cip = new CCWBrowserItemDependency();
+         CCWBrowserItemDependency browserItemDependency = new CCWBrowserItemDependency();
          
          Dictionary<uint, CCWDeviceCatalogItem> dictItems = new Dictionary<uint, CCWDeviceCatalogItem>();
          foreach (CIPProductID id in SuperTDB.ControllerProductIDs)
@@ -261,13 +260,13 @@ namespace SELDALOR.Vsx
                 // if we find a higher revision, use that one in latest product ids
                 if (dictItems[id.ProductCode].CIPProductID.Revision.MajorRev < id.Revision.MajorRev)
                 {
-                    item = new CCWDeviceCatalogItem(id, cip);
+                    item = new CCWDeviceCatalogItem(id, browserItemDependency);
                 }
 
             }
             else
             {
-                item = new CCWDeviceCatalogItem(id, cip);
+                item = new CCWDeviceCatalogItem(id, browserItemDependency);
             }
 
             if (item != null)
@@ -286,7 +285,7 @@ namespace SELDALOR.Vsx
          try
          {
             // loads when the DTE is instantiated
-            Properties prop = dte_.get_Properties("CCWApp", "CCWPreferences");
+            dte_.get_Properties("CCWApp", "CCWPreferences");
          }
          catch (Exception ex)
          {
@@ -308,9 +307,9 @@ namespace SELDALOR.Vsx
          IList<IAcfProject> projs = acfSol.Projects;
          foreach (IAcfProject proj in projs)
          {
-            IAcfCamProject camPro = proj.CamProject;
+            IAcfCamProject camProject = proj.CamProject;
             // Exact type match: a subclass of camType is not accepted.
-            if (camPro.GetType() == camType)
+            if (camProject.GetType() == camType)
             {
                return proj;
             }
@@ -323,12 +322,12 @@ namespace SELDALOR.Vsx
       public static Dictionary<string,BrowserItemDependency> GetCatalogDependencyList()
       {
          Dictionary<string, BrowserItemDependency> dependencyList = new Dictionary<string, BrowserItemDependency>();
-         CCWBrowserItemDependency cip = new CCWBrowserItemDependency();
+         CCWBrowserItemDependency browserItemDependency = new CCWBrowserItemDependency();
 
          foreach (CIPProductID id in SuperTDB.ControllerProductIDs)
          {
             // Add throws on a duplicate UniqueKey, so SuperTDB keys are expected to be unique.
-            dependencyList.Add(id.UniqueKey, cip);
+            dependencyList.Add(id.UniqueKey, browserItemDependency);
          }
          return dependencyList;
       }
@@ -454,19 +453,19 @@ namespace SELDALOR.Vsx
          // returned unchanged.
          if (productIdList.Count() > 1)
          {
-             bool useLatest_p = CCWPreferencesDataAccess.LatestFirmwareRevision;
+             bool useLatest = CCWPreferencesDataAccess.LatestFirmwareRevision;
              //if the user set the firmware as their personal preference then the dialog must be suppressed
-             if(!useLatest_p)
+             if(!useLatest)
              {
-                 ControllerRevisionSelector rvsn = new ControllerRevisionSelector(productIdList, 0);
+                 ControllerRevisionSelector revisionSelector = new ControllerRevisionSelector(productIdList, 0);
 
                  // if user selects cancel, do not create new project
-                 DialogResult result = rvsn.ShowDialog();
+                 DialogResult result = revisionSelector.ShowDialog();
                  if (result == DialogResult.OK)
                  {
                      // SelectedIndex indexes productIdList, which is sorted by ascending MajorRev,
                      // so index 0 is the oldest revision offered and Count-1 the newest.
-                     int selectedIndex = rvsn.SelectedIndex;
+                     int selectedIndex = revisionSelector.SelectedIndex;
                      ccwCatItem = new CCWDeviceCatalogItem(productIdList[selectedIndex]);
                  }
                  else
@@ -474,7 +473,7 @@ namespace SELDALOR.Vsx
                      ccwCatItem = null;
 
                  }
-                 rvsn.Dispose();
+                 revisionSelector.Dispose();
              }
              else
              {
@@ -661,10 +660,10 @@ namespace SELDALOR.Vsx
             BrowserItemDependency = null;
          }
 
-         public CCWDeviceCatalogItem(CIPProductID id, BrowserItemDependency deviceDependecyInjector)
+         public CCWDeviceCatalogItem(CIPProductID id, BrowserItemDependency browserItemDependency)
          {
             CIPProductID = id;
-            BrowserItemDependency = deviceDependecyInjector;
+            BrowserItemDependency = browserItemDependency;
          }
 
          private string GetTemplateFullPath(string uniqueKey)

@@ -46,10 +46,10 @@ namespace SELDALOR.Vsx
                 this.InitExternalControllerInfoMerge();
             }
 
-            public CcwDeviceCatalogItem(CIPProductID id, BrowserItemDependency deviceDependecyInjector)
+            public CcwDeviceCatalogItem(CIPProductID id, BrowserItemDependency browserItemDependency)
             {
                 this.CipProductID = id;
-                this.BrowserItemDependency = deviceDependecyInjector;
+                this.BrowserItemDependency = browserItemDependency;
 
                 this.catalogDetailsProvider = new CatalogDetailsProvider();
                 this.InitExternalControllerInfoMerge();
@@ -354,8 +354,8 @@ namespace SELDALOR.Vsx
                     {
                         if (node.Selection.CamProject is Micro800CamLibrary.Micro800CamLibrary)
                         {
-                            var fsl = node.Selection.CamProject as Micro800CamLibrary.Micro800CamLibrary;
-                            fsl.IsDirty = true;
+                            var camLibrary = node.Selection.CamProject as Micro800CamLibrary.Micro800CamLibrary;
+                            camLibrary.IsDirty = true;
                         }
                     }
                 }   
@@ -404,13 +404,13 @@ namespace SELDALOR.Vsx
                     }
                 }
 
-                var foundPackage =
+                var foundProductID =
                         SuperTDB.ControllerProductIDs.
                         FirstOrDefault(item => item.UniqueKey == productID.UniqueKey);
 
-                if (foundPackage != null)
+                if (foundProductID != null)
                 {
-                    var catItem = new CcwDeviceCatalog.CcwDeviceCatalogItem(foundPackage);
+                    var catItem = new CcwDeviceCatalog.CcwDeviceCatalogItem(foundProductID);
 
                     string outputMessage = string.Empty;
                     if (this.DoCreateFromCatalogItem(catItem, ref outputMessage))
@@ -476,12 +476,12 @@ namespace SELDALOR.Vsx
                 // they could not be turned into a project.
                 if (!string.IsNullOrWhiteSpace(SuperTDB.Instance.GetTemplateFile(id.UniqueKey, true))) {
                 CcwDeviceCatalogItem catItem = null;
-                    if (catalogItems.ContainsKey((uint)id.ProductCode))
+                    if (catalogItems.ContainsKey(id.ProductCode))
                     {
                         // Only the highest major revision per product code is kept, so the catalog
                         // lists one entry per controller model; revision choice happens later, at
                         // creation time.
-                        if (catalogItems[(uint)id.ProductCode].CipProductID.Revision.MajorRev < id.Revision.MajorRev)
+                        if (catalogItems[id.ProductCode].CipProductID.Revision.MajorRev < id.Revision.MajorRev)
                         {
                             catItem = new CcwDeviceCatalogItem(id, commsDependencies);
                         }
@@ -493,7 +493,7 @@ namespace SELDALOR.Vsx
 
                     if (catItem != null)
                     {
-                        catalogItems[(uint)id.ProductCode] = catItem;
+                        catalogItems[id.ProductCode] = catItem;
                     }
                 }
             }
@@ -502,16 +502,15 @@ namespace SELDALOR.Vsx
             // order.
             return
                 (from item in catalogItems.Values
-                 let catItem = item
-                 select catItem as IDeviceCatalogItem).OrderBy(
-                     c => { return c.Name; }).ToList();
+                 select item as IDeviceCatalogItem).OrderBy(
+                     c => c.Name).ToList();
         }
 
         private void InitializeToolsOptions()
         {
             try
             {
-                Object objCCWApp = this.dte.get_Properties("CCWApp", "CCWPreferences");
+                this.dte.get_Properties("CCWApp", "CCWPreferences");
             }
             catch (Exception e)
             {
@@ -729,10 +728,10 @@ namespace SELDALOR.Vsx
             {
                 if (SELDALOR.ShellInterop.CCWPreferencesDataAccess.LatestFirmwareRevision == false)
                 {
-                    ControllerRevisionSelector cs = new ControllerRevisionSelector(startingCipProductIds, 0);
-                    if (cs.ShowDialog() == DialogResult.OK)
+                    ControllerRevisionSelector revisionSelector = new ControllerRevisionSelector(startingCipProductIds, 0);
+                    if (revisionSelector.ShowDialog() == DialogResult.OK)
                     {
-                        var index = cs.SelectedIndex;
+                        var index = revisionSelector.SelectedIndex;
                         controllerCatalogItem = new CcwDeviceCatalogItem(startingCipProductIds[index]);
                     }
                     else
@@ -741,7 +740,7 @@ namespace SELDALOR.Vsx
                         // nothing.
                         controllerCatalogItem = null;
                     }
-                    cs.Dispose();
+                    revisionSelector.Dispose();
                 }
                 else
                 {
@@ -773,10 +772,10 @@ namespace SELDALOR.Vsx
             {
                 // Matching uses only the major part of selectedVersion; for example 10.0.0 selects
                 // the entry whose MajorRev is 10.
-                var cipProduction = startingCipProductIds.Find(x => x.Revision.MajorRev == selectedVersion.Major);
-                if (cipProduction != null)
+                var selectedProductID = startingCipProductIds.Find(x => x.Revision.MajorRev == selectedVersion.Major);
+                if (selectedProductID != null)
                 {
-                    controllerCatalogItem = new CcwDeviceCatalogItem(cipProduction);
+                    controllerCatalogItem = new CcwDeviceCatalogItem(selectedProductID);
                 }
                 else
                 {
@@ -942,7 +941,7 @@ namespace SELDALOR.Vsx
             {
                 // The base close options are always passed; the save-if-dirty flag is only added
                 // when save is true.
-                uint grfCloseOpts = 64;
+                uint grfCloseOpts = (uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_DocClose;
                 if (save)
                 {
                     grfCloseOpts |= (uint)__VSSLNSAVEOPTIONS.SLNSAVEOPT_SaveIfDirty;
@@ -964,8 +963,8 @@ namespace SELDALOR.Vsx
             string productName = PresentationAndUIRes.ComponentControllerCaption;
             string copyRight = CCWUtilities.ProductInfo.GetCopyright();
             var appVer = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            HelpAboutInformation logicViewHelpAbout = new HelpAboutInformation(productName, copyRight, appVer, null);
-            this.helpAboutInformations.Add(logicViewHelpAbout);
+            HelpAboutInformation helpAboutInformation = new HelpAboutInformation(productName, copyRight, appVer, null);
+            this.helpAboutInformations.Add(helpAboutInformation);
         }
     
         #endregion
