@@ -45,13 +45,13 @@ namespace SELDALOR.Vsx
             lblControlllerName.Text = revisions[0].DisplayName;
             // Sorts in descending order, cipId2 against cipId1, so index 0 is the latest revision.
             // For example, 3.1, 5.0, 4.2 becomes 5.0, 4.2, 3.1.
-            revisions.Sort((CIPProductID cipId1, CIPProductID cipId2) =>
+            revisions.Sort((cipId1, cipId2) =>
                            {
                                return MajorMinorRevision.Compare(cipId2.Revision, cipId1.Revision);
                            });
             // Only major revisions are listed, so entries that differ only in minor revision
             // appear as duplicates.
-            List<ushort> majorRevList = revisions.Select((CIPProductID i) => i.Revision.MajorRev).ToList();
+            List<ushort> majorRevList = revisions.Select(id => id.Revision.MajorRev).ToList();
             this.cbControllerRevision.DataSource = majorRevList;
             // defSelection indexes the sorted list, not the caller's original order.
             this.cbControllerRevision.SelectedIndex = defSelection;
@@ -104,10 +104,10 @@ namespace SELDALOR.Vsx
 
         private void SetMinimumWidthForWin8()
         {
-            var culture = System.Threading.Thread.CurrentThread.CurrentUICulture.LCID;
+            var cultureId = System.Threading.Thread.CurrentThread.CurrentUICulture.LCID;
 
             // Only applies to the 2052 and 1036 locales.
-            if (culture == 2052 || culture == 1036)
+            if (cultureId == 2052 || cultureId == 1036)
             {
                 // Modify the minimum width if the OS is Win 8 or later
                 Version osVer = Environment.OSVersion.Version;

@@ -21,14 +21,14 @@ namespace SELDALOR.Vsx
 
         public void HandleNavigation(INavigationContext context)
         {
-            DataProtectionPageCreator dpp = new DataProtectionPageCreator();
+            DataProtectionPageCreator pageCreator = new DataProtectionPageCreator();
 
             // The window opens only for a DataProtectionPageControlNavigationContext. Any other
             // context returns without showing anything.
             DataProtectionPageControlNavigationContext navContext = context as DataProtectionPageControlNavigationContext;
             if (navContext != null)
             {
-                dpp.ShowDataProtectionWindow(navContext);
+                pageCreator.ShowDataProtectionWindow(navContext);
             }
         }
     }

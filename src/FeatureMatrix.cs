@@ -27,7 +27,7 @@ namespace SELDALOR.Vsx
         /// <summary>
         /// The dictionary keeps the mapping between matrix enum and string.
         /// </summary>
-        private readonly Dictionary<FeatureType, string> matrixNumToString = new Dictionary<FeatureType, string>()
+        private readonly Dictionary<FeatureType, string> featureNames = new Dictionary<FeatureType, string>()
         {
             { FeatureType.FeatureDebug, "Debug" },
             { FeatureType.FeatureBuild, "Build" }
@@ -123,7 +123,7 @@ namespace SELDALOR.Vsx
         /// <param name="types">matrix type</param>
         private void AddFeatures(IEnumerable<FeatureType> types)
         {
-            // Each type must appear in matrixNumToString; only Debug and Build are mapped, and any
+            // Each type must appear in featureNames; only Debug and Build are mapped, and any
             // other type throws KeyNotFoundException.
             foreach (FeatureType featureType in types)
             {
@@ -131,7 +131,7 @@ namespace SELDALOR.Vsx
                 // name, for example "Debug"; the outer New adds it to the local matrix.
                 LocalFeatureMatrix.New(LocalFeatureMatrix.New(
                     ISaGRAF.Acf.Core.Rights.FeatureDefinitionAcfVsx.guidAcfVsxPkg, 
-                    matrixNumToString[featureType]));
+                    featureNames[featureType]));
             }
         }
     }

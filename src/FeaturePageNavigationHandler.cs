@@ -71,11 +71,11 @@ namespace SELDALOR.Vsx
             // stops after selecting the page.
             if (context is Micro800FeaturePageControlNavigationContext)
             {
-                object device;
+                object docView;
                 // Passing true creates the device window if it does not exist yet; its view object
                 // is read through the DocView property.
                 var result = Utility.GetToolWindow<DeviceWindow>(this.currentPackage, true).GetProperty((int)__VSFPROPID.VSFPROPID_DocView, 
-                    out device);
+                    out docView);
 
                 if (result != Microsoft.VisualStudio.VSConstants.S_OK)
                 {
@@ -83,7 +83,7 @@ namespace SELDALOR.Vsx
                     return;
                 }
              
-                DeviceWindow currentDeviceWindow = device as DeviceWindow;
+                DeviceWindow currentDeviceWindow = docView as DeviceWindow;
 
                 if (currentDeviceWindow == null)
                 {
