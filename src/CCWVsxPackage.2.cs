@@ -2930,7 +2930,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             isa5TargetExecutionService.Download.CustomInvoke = new DownloadInvokeAction();
             logger_.DebugFormat("SELDALOR.Vsx: Download After Execution: returning");
 
-            bool isExecutedownloadingByEnterRmc = RmdFacade.GetRmdStatusQuerier().IsExecuteUploadDownloadByEnterRmc();
+            bool isExecutedByEnterRmc = RmdFacade.GetRmdStatusQuerier().IsExecuteUploadDownloadByEnterRmc();
 
             if (this.IsDownloadSuccess())
             {
@@ -2946,7 +2946,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
 
                 // A download started by entering run mode change does not start debugging. The
                 // flag is cleared for the next download.
-                if (isExecutedownloadingByEnterRmc)
+                if (isExecutedByEnterRmc)
                 {
                     RmdFacade.ResetIsExecuteDownlodingByEnterRmc();
                 }
@@ -2962,7 +2962,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
 
             // After a run mode change download in hard program mode, the controller may be offline
             // with its resource started. The flag is still cleared in that case.
-            if (this.DownloadedSuccessByRmcInHardProgramMode(isExecutedownloadingByEnterRmc))
+            if (this.DownloadedSuccessByRmcInHardProgramMode(isExecutedByEnterRmc))
             {
                 RmdFacade.ResetIsExecuteDownlodingByEnterRmc();
             }
@@ -2984,9 +2984,9 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             this.WriteDownloadUploadResultToStatusBar(false, PresentationAndUIRes.DownloadAction);
         }
 
-        private bool DownloadedSuccessByRmcInHardProgramMode(bool isExecutedownloadingByEnterRmc)
+        private bool DownloadedSuccessByRmcInHardProgramMode(bool isExecutedByEnterRmc)
         {
-            return isExecutedownloadingByEnterRmc &&
+            return isExecutedByEnterRmc &&
                 !ConnectedController.Instance.IsOnline && ConnectedController.Instance.ControllerState.IsResourceStarted;
         }
 

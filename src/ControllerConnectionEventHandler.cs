@@ -38,7 +38,7 @@ namespace SELDALOR.Vsx
     public class ControllerConnectionEventHandler : IDisposable
     {
         private static readonly CCWLogger Logger = CCWLogger.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private readonly EventWaitHandle downloadCompletEventWaitHandle;
+        private readonly EventWaitHandle downloadCompleteEventWaitHandle;
         private bool disposed;
 
         public ControllerConnectionEventHandler()
@@ -47,7 +47,7 @@ namespace SELDALOR.Vsx
             // The event is named with the process id, so each workbench process gets its own
             // handle that other code can open by name. It is manual-reset and starts unsignaled.
             // Once Set it stays signaled for every waiter until HandleBeforeDownload resets it.
-            this.downloadCompletEventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, downloadEventName);
+            this.downloadCompleteEventWaitHandle = new EventWaitHandle(false, EventResetMode.ManualReset, downloadEventName);
         }
 
         #region Methods
@@ -146,12 +146,12 @@ namespace SELDALOR.Vsx
         private void HandleBeforeDownload(object sender, EventArgs e)
         {
             StatusBarUtility.ClearStatusBar();
-            if (this.downloadCompletEventWaitHandle != null)
+            if (this.downloadCompleteEventWaitHandle != null)
             {
                 // Waiters must block for the whole download that starts here. Every path after
                 // this point sets the handle again: the build-error return, a failed args result,
                 // or HandleAfterDownload.
-                this.downloadCompletEventWaitHandle.Reset();
+                this.downloadCompleteEventWaitHandle.Reset();
             }
             ErrorListWindowUtility.ClearError(CCWBridgeManager.Instance.ErrorListProvider);
 
@@ -196,7 +196,7 @@ namespace SELDALOR.Vsx
 
                 // The download is abandoned here, so the completion handle is signaled now so
                 // waiters are released.
-                this.downloadCompletEventWaitHandle.Set();
+                this.downloadCompleteEventWaitHandle.Set();
                 return;
             }
 
@@ -205,7 +205,7 @@ namespace SELDALOR.Vsx
             // of in HandleAfterDownload. A null args skips this check.
             if (null != args && args.Failed)
             {
-                this.downloadCompletEventWaitHandle.Set();
+                this.downloadCompleteEventWaitHandle.Set();
             }
         }
 
@@ -233,7 +233,7 @@ namespace SELDALOR.Vsx
 
             // The run-mode flag is read once, before the success check, and the same value drives
             // both branches.
-            bool isExecutedownloadingByEnterRmc = RmdFacade.GetRmdStatusQuerier().IsExecuteUploadDownloadByEnterRmc();
+            bool isExecutedByEnterRmc = RmdFacade.GetRmdStatusQuerier().IsExecuteUploadDownloadByEnterRmc();
 
             if (this.IsDownloadSuccess())
             {
@@ -252,7 +252,7 @@ namespace SELDALOR.Vsx
                 {
                     // A download entered through run-mode change only resets the flag and does not
                     // start debugging.
-                    if (isExecutedownloadingByEnterRmc)
+                    if (isExecutedByEnterRmc)
                     {
                         RmdFacade.ResetIsExecuteDownlodingByEnterRmc();
                     }
@@ -268,7 +268,7 @@ namespace SELDALOR.Vsx
             {
                 // Workround for RmdInHardProgramMode in APD: RmdInHardProgramModeIssueBugInApd001, which will trigger
                 // a real download to controller, so call Reset to clear IsExecuteDownlodingByEnterRmc flag.
-                if (DownloadedSuccessByRmcInHardProgramMode(isExecutedownloadingByEnterRmc))
+                if (DownloadedSuccessByRmcInHardProgramMode(isExecutedByEnterRmc))
                 {
                     RmdFacade.ResetIsExecuteDownlodingByEnterRmc();
                 }
@@ -306,7 +306,7 @@ namespace SELDALOR.Vsx
             DteCommandLineFlags.IsCommandExecutedFromCommandLine = false;
             // This releases waiters on every path that reaches the end of the after-download
             // handler.
-            this.downloadCompletEventWaitHandle.Set();
+            this.downloadCompleteEventWaitHandle.Set();
         }
         #endregion Handle Download Events
 
@@ -499,15 +499,15 @@ namespace SELDALOR.Vsx
                     }
                     else
                     {
-                        bool isExecutedownloadingByEnterRmc = RmdFacade.GetRmdStatusQuerier().IsExecuteUploadDownloadByEnterRmc();
+                        bool isExecutedByEnterRmc = RmdFacade.GetRmdStatusQuerier().IsExecuteUploadDownloadByEnterRmc();
                         // The run-mode flag is cleared before the check. A run-mode upload still
                         // gets the CRC check, but debugging is never started for it.
-                        if (isExecutedownloadingByEnterRmc)
+                        if (isExecutedByEnterRmc)
                         {
                             RmdFacade.ResetIsExecuteDownlodingByEnterRmc();
                         }
 
-                        if (this.CheckCrcBeforeStartDebugForUpload() && !isExecutedownloadingByEnterRmc)
+                        if (this.CheckCrcBeforeStartDebugForUpload() && !isExecutedByEnterRmc)
                         {
                             this.ExecuteDebug(true);
                         }
@@ -673,7 +673,7 @@ namespace SELDALOR.Vsx
                           PresentationAndUIRes.ConnectedComponentsCaption,
                           MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
             }
-            return answer == DialogResult.Yes ? true : false;
+            return answer == DialogResult.Yes;
         }
 
         private void DownloadDeviceConfig(AcfCamProjectMenuCommandEventArgs args)
@@ -772,11 +772,11 @@ namespace SELDALOR.Vsx
             StatusBarUtility.OutputToStatusBar(message);
         }
 
-        private bool DownloadedSuccessByRmcInHardProgramMode(bool isExecutedownloadingByEnterRmc)
+        private bool DownloadedSuccessByRmcInHardProgramMode(bool isExecutedByEnterRmc)
         {
             // This is true only for a run-mode download where the controller ended offline but its
             // resource is started.
-            return isExecutedownloadingByEnterRmc && !ConnectedController.Instance.IsOnline && ConnectedController.Instance.ControllerState.IsResourceStarted;
+            return isExecutedByEnterRmc && !ConnectedController.Instance.IsOnline && ConnectedController.Instance.ControllerState.IsResourceStarted;
         }
 
         // It is ok for controller FW version >= 7
@@ -892,9 +892,9 @@ namespace SELDALOR.Vsx
             {
                 if (isDisposing)
                 {
-                    if (this.downloadCompletEventWaitHandle != null)
+                    if (this.downloadCompleteEventWaitHandle != null)
                     {
-                        this.downloadCompletEventWaitHandle.Dispose();
+                        this.downloadCompleteEventWaitHandle.Dispose();
                     }
                 }
 
