@@ -61,9 +61,9 @@ namespace SELDALOR.Vsx
         public void InitializeCommands(OleMenuCommandService menuservice)
         {
             MenuService = menuservice;
-            // Command id 4096 is registered directly rather than through the enum. It is shown
+            // The device top-level menu is registered directly rather than through the enum. It is shown
             // only in the controller context.
-            CommandID commandID = new CommandID(GuidList.GuidControllerDeviceMenuCmdSet, 4096);
+            CommandID commandID = new CommandID(GuidList.GuidControllerDeviceMenuCmdSet, (int)PkgCmdIDList.DeviceTopLevelMenu);
 
             var rmc_doc_ctx_ctrler_cmd = new OleMenuCommand(DoNothingMenuInvoke, commandID);
             rmc_doc_ctx_ctrler_cmd.BeforeQueryStatus += CCWinSupportedDeviceContextQuery;
@@ -237,9 +237,9 @@ namespace SELDALOR.Vsx
             commandID =
                    new CommandID(GuidList.GuidControllerDeviceMenuCmdSet,
                        (int)Controller_Device_MenuCommand.PLC_RunModeToolBar_CCW);
-            var connectionToolbarRunModeModeMenuCmd = new OleMenuCommand(ConnectionToolbarRunModeInvoke, commandID);
-            connectionToolbarRunModeModeMenuCmd.BeforeQueryStatus += ConnectionToolbarRunModeQuery;
-            menuservice.AddCommand(connectionToolbarRunModeModeMenuCmd);
+            var connectionToolbarRunModeMenuCmd = new OleMenuCommand(ConnectionToolbarRunModeInvoke, commandID);
+            connectionToolbarRunModeMenuCmd.BeforeQueryStatus += ConnectionToolbarRunModeQuery;
+            menuservice.AddCommand(connectionToolbarRunModeMenuCmd);
 
             commandID =
                    new CommandID(GuidList.GuidControllerDeviceMenuCmdSet,
@@ -585,7 +585,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            if (!ValidateAndCoereSecureMenuStatus(menu))
+            if (!ValidateAndCoerceSecureMenuStatus(menu))
             {
                 return;
             }
@@ -633,7 +633,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            if (!ValidateAndCoereSecureMenuStatus(menu))
+            if (!ValidateAndCoerceSecureMenuStatus(menu))
             {
                 return;
             }
@@ -667,7 +667,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            if (!ValidateAndCoereSecureMenuStatus(menu))
+            if (!ValidateAndCoerceSecureMenuStatus(menu))
             {
                 return;
             }
@@ -701,7 +701,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            if (!ValidateAndCoereSecureMenuStatus(menu))
+            if (!ValidateAndCoerceSecureMenuStatus(menu))
             {
                 return;
             }
@@ -723,7 +723,7 @@ namespace SELDALOR.Vsx
         /// with the item hidden outside the controller context. In the simulator it also returns
         /// false, with the item disabled and Visible set to the visible argument.
         /// </summary>
-        public bool ValidateAndCoereSecureMenuStatus(OleMenuCommand menu, bool visible = true)
+        public bool ValidateAndCoerceSecureMenuStatus(OleMenuCommand menu, bool visible = true)
         {
             if (menu == null)
             {
@@ -1363,7 +1363,7 @@ namespace SELDALOR.Vsx
             }
 
             // Passing false hides firmware items in the simulator rather than greying them out.
-            if (!ValidateAndCoereSecureMenuStatus(menu, false))
+            if (!ValidateAndCoerceSecureMenuStatus(menu, false))
             {
                 return;
             }
@@ -1395,7 +1395,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            if (!ValidateAndCoereSecureMenuStatus(menu, false))
+            if (!ValidateAndCoerceSecureMenuStatus(menu, false))
             {
                 return;
             }
@@ -1446,7 +1446,7 @@ namespace SELDALOR.Vsx
                 return;
             }
 
-            if (!ValidateAndCoereSecureMenuStatus(menu))
+            if (!ValidateAndCoerceSecureMenuStatus(menu))
             {
                 return;
             }
@@ -1524,13 +1524,13 @@ namespace SELDALOR.Vsx
         /// <returns>returns if upload and download enabled</returns>
         private bool IsNotUploadNotDownloadNotBuildInProgress()
         {
-            var bIsRunning = ((Utility.GetBuildState() != vsBuildState.vsBuildStateInProgress));
+            var bNotBuilding = Utility.GetBuildState() != vsBuildState.vsBuildStateInProgress;
 
             if (SELDALOR.Micro800Controller.ConnectedController.Instance == null) { return false; }
             var bDownload = SELDALOR.Micro800Controller.ConnectedController.Instance.EnableDownload || SELDALOR.Micro800Controller.ConnectedController.Instance.Debugging;
             var bUpload = SELDALOR.Micro800Controller.ConnectedController.Instance.EnableUpload || SELDALOR.Micro800Controller.ConnectedController.Instance.Debugging;
 
-            return (bDownload && bUpload && bIsRunning);
+            return (bDownload && bUpload && bNotBuilding);
         }
 
         /// <summary>
