@@ -2485,7 +2485,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             {
                 CCWMessageBox.ShowWarning(PresentationAndUIRes.ControllerProjectContentMismatch,
                     PresentationAndUIRes.ConnectedComponentsCaption);
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
                 return false;
             }
 
@@ -2523,7 +2523,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
                     (bNeedBuild && HasBuildErrors()) ||
                     !bBuildSuccess)
             {
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
                 this.OutputUnsuccessfulDownloadMessage(PresentationAndUIRes.PreDownload_Message_BuildError);
             }
             else
@@ -2763,7 +2763,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             ShowMicro800DeviceWindow();
         }
 
-        private static void DisconnectedIfConnected()
+        private static void DisconnectIfConnected()
         {
             if (ConnectionPresenter.Instance != null && ConnectedController.Instance.IsOnline)
             {
@@ -2780,7 +2780,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             else
             {
                 SELDALOR.CCWShellUtilities.CCWShellUtilities.Instance.WriteToOutputWindowGeneralPane(PresentationAndUIRes.PreDownload_Message_Aborted + "\n", false);
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
             }
         }
 
@@ -2939,7 +2939,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
                 if (ConnectedController.Instance.IsProjectDirty)
                 {
                     CCWMessageBox.Show(PresentationAndUIRes.ProjectModifiedDuringDownloadMessage, PresentationAndUIRes.ConnectedComponentsCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    DisconnectedIfConnected();
+                    DisconnectIfConnected();
                     
                     return;
                 }
@@ -3541,7 +3541,7 @@ new EventArrivedEventHandler(HandleOPCServerStarted);
             {
                 if (disconnectIfFailed)
                 {
-                    DisconnectedIfConnected();
+                    DisconnectIfConnected();
                 }
             }
         }

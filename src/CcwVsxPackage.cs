@@ -1221,7 +1221,7 @@ namespace SELDALOR.Vsx
             Utility.ShowMicro800DeviceWindow();
         }
 
-        private static void DisconnectedIfConnected()
+        private static void DisconnectIfConnected()
         {
             if (ConnectionPresenter.Instance != null && ConnectedController.Instance.IsOnline)
             {
@@ -1311,7 +1311,7 @@ namespace SELDALOR.Vsx
             // Disconnect if the debugging failed and flag is set
             if (!isDebugging && disconnectIfFailed)
             {
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
             }
         }
 

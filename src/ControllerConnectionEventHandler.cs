@@ -189,7 +189,7 @@ namespace SELDALOR.Vsx
                 || (needBuildMicro800Prj && this.HasBuildErrors())
                 || (!micro800PrjBuildResult))
             {
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
 
                 this.OutputUnsuccessfulDownloadMessage(PresentationAndUIRes.PreDownload_Message_BuildError);
                 ErrorListWindowUtility.BringUpErrorListWindow(true, true);
@@ -246,7 +246,7 @@ namespace SELDALOR.Vsx
 
                     // Disconnect to prevent making the controller dirty due to a possible redownload
                     // after starting debug mode
-                    DisconnectedIfConnected();
+                    DisconnectIfConnected();
                 }
                 else
                 {
@@ -488,7 +488,7 @@ namespace SELDALOR.Vsx
                             if (RmdFacade.IsRebuildNeededIsaGraf())
                             {
                                 CCWMessageBox.ShowWarning(PresentationAndUIRes.ControllerProjectContentMismatch, PresentationAndUIRes.ConnectedComponentsCaption);
-                                DisconnectedIfConnected();
+                                DisconnectIfConnected();
                             }
                             else
                             {
@@ -634,7 +634,7 @@ namespace SELDALOR.Vsx
             CCWPreCompileTask.IsProjectInDownloadTask = true;
         }
 
-        private static void DisconnectedIfConnected()
+        private static void DisconnectIfConnected()
         {
             // Disconnecting goes through the presenter's toggle action and happens only when a
             // presenter exists and the controller is online.
@@ -649,7 +649,7 @@ namespace SELDALOR.Vsx
             if (!this.IsUserAcceptBuildWarnings())
             {
                 OutputWindowUtility.WriteToGeneralOutputPane(PresentationAndUIRes.PreDownload_Message_Aborted + "\n");
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
                 return;
             }
 
@@ -762,7 +762,7 @@ namespace SELDALOR.Vsx
             // Failing to enter debugging disconnects only when the caller asks for it.
             if (!isDebugging & disconnectIfFailed)
             {
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
             }
         }
 
@@ -788,7 +788,7 @@ namespace SELDALOR.Vsx
                 ConnectedController.Instance.HasUncommittedChanges() || RmdFacade.IsRebuildNeededIsaGraf())
             {
                 CCWMessageBox.ShowWarning(PresentationAndUIRes.ControllerProjectContentMismatch, PresentationAndUIRes.ConnectedComponentsCaption);
-                DisconnectedIfConnected();
+                DisconnectIfConnected();
                 return false;
             }
 
