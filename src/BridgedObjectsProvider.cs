@@ -62,7 +62,7 @@ namespace SELDALOR.Vsx
             CreateBridgedObjectOfNewProject(bridgeMgr);
             CreateBridgedObjectOfUnknownModuleCompileStatus(bridgeMgr);
             CreateBridgedObjectOfDatalogCompileStatus(bridgeMgr);
-            CreateBridgedObjectORecipeCompileStatus(bridgeMgr);
+            CreateBridgedObjectOfRecipeCompileStatus(bridgeMgr);
             CreateBridgedObjectOfModbusCompileStatus(bridgeMgr);
         }
 
@@ -157,7 +157,7 @@ namespace SELDALOR.Vsx
                                        value => { CCWPostCompileTask.DatalogCompileTask = (CompileStatus)value; });
         }
 
-        private void CreateBridgedObjectORecipeCompileStatus(ICCWBridgeManagerServer bridgeMgr)
+        private void CreateBridgedObjectOfRecipeCompileStatus(ICCWBridgeManagerServer bridgeMgr)
         {
             bridgeMgr.AddBridgedObject(CCWBridgeManagerConstants.RecipeCompileStatus,
                                        new BridgedObjectViaDelegate(() => CCWPostCompileTask.RecipeCompileTask),

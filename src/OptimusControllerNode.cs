@@ -32,7 +32,6 @@ using System.Diagnostics;
 using Process = System.Diagnostics.Process;
 using SELDALOR.RunModeDownload;
 using FenlevioAutomation.ConnectedComponentsWorkbench.Micro800DeviceDetailsFeaturePages;
-using INodeStatusProvider = SELDALOR.OrganizerPackage.INodeStatusQuerier;
 using INodeStatusQuerier = SELDALOR.OrganizerPackage.INodeStatusQuerier;
 
 namespace SELDALOR.Vsx
@@ -40,7 +39,7 @@ namespace SELDALOR.Vsx
     public class OptimusControllerNode : NodeConfig, INotifyPropertyChanged, INodeStatusQuerier
     {
         public event PropertyChangedEventHandler PropertyChanged;
-        private const int MaxConfignodelableSize = 32;
+        private const int MaxConfigNodeLabelSize = 32;
         private NodeState state;
         private string deviceNodeName;
         protected virtual void OnPropertyChanged(PropertyChangedEventArgs e)
@@ -266,7 +265,7 @@ namespace SELDALOR.Vsx
                     {
                         throw new ArgumentNullException();
                     }
-                    pouProvider.Pous.ListChanged -= new ListChangedEventHandler(Programms_ListChanged);
+                    pouProvider.Pous.ListChanged -= new ListChangedEventHandler(Pous_ListChanged);
                 }
                 if (resourceProvider.Resources == null)
                 {
@@ -333,7 +332,7 @@ namespace SELDALOR.Vsx
             }
         }
 
-        private void Programms_ListChanged(object sender, ListChangedEventArgs e)
+        private void Pous_ListChanged(object sender, ListChangedEventArgs e)
         {
             // Bridge updates are skipped during uploads and imports, when POUs are added and
             // removed in bulk; only adds and deletes matter, not item edits.
@@ -452,8 +451,8 @@ namespace SELDALOR.Vsx
                     {
                         throw new ArgumentNullException();
                     }
-                    pouProvider.Pous.ListChanged -= new ListChangedEventHandler(Programms_ListChanged);
-                    pouProvider.Pous.ListChanged += new ListChangedEventHandler(Programms_ListChanged);
+                    pouProvider.Pous.ListChanged -= new ListChangedEventHandler(Pous_ListChanged);
+                    pouProvider.Pous.ListChanged += new ListChangedEventHandler(Pous_ListChanged);
                 }
 
                 if (resourceProvider.Resources == null)
@@ -546,9 +545,9 @@ namespace SELDALOR.Vsx
             // trimming leaves the name unchanged.
             string tmpLabel = label.Trim();
             
-            if (tmpLabel.Length > MaxConfignodelableSize)
+            if (tmpLabel.Length > MaxConfigNodeLabelSize)
             {
-                tmpLabel = tmpLabel.Remove(MaxConfignodelableSize);
+                tmpLabel = tmpLabel.Remove(MaxConfigNodeLabelSize);
                 tmpLabel = tmpLabel.Trim();
 
             }
@@ -568,13 +567,13 @@ namespace SELDALOR.Vsx
         public override void Delete()
         {
             // This will delete the whole project.
-            IAcfConfigurationCollectionProvider o = Selection.Configuration.Parent as IAcfConfigurationCollectionProvider;
-            if (o == null)
+            IAcfConfigurationCollectionProvider configurationProvider = Selection.Configuration.Parent as IAcfConfigurationCollectionProvider;
+            if (configurationProvider == null)
             {
                 throw new ArgumentNullException();
             }
-            o.Configurations.BindingList.Remove(Selection.Configuration);
-            o.Configurations.Remove(Selection.Configuration);
+            configurationProvider.Configurations.BindingList.Remove(Selection.Configuration);
+            configurationProvider.Configurations.Remove(Selection.Configuration);
             DTE oDTE = (DTE)GetService(typeof(DTE));
             foreach (EnvDTE.Project pProj in oDTE.Solution.Projects)
             {
@@ -633,8 +632,7 @@ namespace SELDALOR.Vsx
                 return;
 
             ISaGRAF.Acf.Core.DistributedComponents.IAcfImportSession session = host.CreateImportSession(envelope);
-            Isa5Configuration o = Config;
-            session.AddOwnerParameters(o).ImportedElements.AddRange(session.Envelope.GetRootElements());
+            session.AddOwnerParameters(Config).ImportedElements.AddRange(session.Envelope.GetRootElements());
             session.ImportParameterized();
         }
 

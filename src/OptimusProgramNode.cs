@@ -90,17 +90,17 @@ namespace SELDALOR.Vsx
         /// Returns null when nothing is selected or the selected element exposes no variables.
         /// Callers must handle null.
         /// </summary>
-        List<IAcfVariable> GetLocalValues()
+        List<IAcfVariable> GetLocalVariables()
         {
             if (Selection == null ||
                 Selection.Element == null)
             {
                 return null;
             }
-            IAcfVariableCollectionProvider localValues = Selection.Element as IAcfVariableCollectionProvider;
-            if (localValues != null)
+            IAcfVariableCollectionProvider variableProvider = Selection.Element as IAcfVariableCollectionProvider;
+            if (variableProvider != null)
             {
-                return localValues.Variables.ToList();
+                return variableProvider.Variables.ToList();
             }
             return null;
         }
@@ -118,12 +118,12 @@ namespace SELDALOR.Vsx
         public override bool CanDeleteItem()
         {
             // The base result is taken first but ignored while the workbench is busy.
-            bool flag = base.CanDeleteItem();
+            bool baseCanDelete = base.CanDeleteItem();
             if (OptimusNodeUtility.IsCcwBusy())
             {
                 return false;
             }
-            return flag && InnerCanDeleteItem();
+            return baseCanDelete && InnerCanDeleteItem();
         }
 
         public override void Delete()
@@ -147,7 +147,7 @@ namespace SELDALOR.Vsx
             IAcfRmdStatusQuerier querier = RmdFacade.GetRmdStatusQuerier();
             bool isInRmd = querier.IsInRmd();
 
-            return !RmdFacade.DoesAnyVariableMatched(GetLocalValues(), VariableUtility.IsMarkedVariable) || 
+            return !RmdFacade.DoesAnyVariableMatched(GetLocalVariables(), VariableUtility.IsMarkedVariable) || 
                      (!isInRmd && checkRmdInProgress);
         }
 
@@ -159,7 +159,7 @@ namespace SELDALOR.Vsx
         {
             IAcfRmdStatusQuerier querier = RmdFacade.GetRmdStatusQuerier();
             bool isInRmd = querier.IsInRmd();
-            return (!RmdFacade.DoesAnyVariableMatched(GetLocalValues(), VariableUtility.IsMarkedVariable) &&
+            return (!RmdFacade.DoesAnyVariableMatched(GetLocalVariables(), VariableUtility.IsMarkedVariable) &&
                        !RmdFacade.IsInterruptPou(GetAcfPou())) ||
                        (!isInRmd && checkRmdInProgress);
         }
@@ -170,7 +170,7 @@ namespace SELDALOR.Vsx
         /// </summary>
         bool UnmarkVariables()
         {
-            List<IAcfVariable> localVariableList = GetLocalValues();
+            List<IAcfVariable> localVariableList = GetLocalVariables();
             if (localVariableList == null || !localVariableList.Any())
             {
                 return false;
