@@ -134,15 +134,15 @@ namespace SELDALOR.Vsx
         protected override void RegisterProject(IAcfProject acfProject)
         {
             base.RegisterProject(acfProject);
-            IAcfCamProject mem = acfProject.CamProject;
+            IAcfCamProject camProject = acfProject.CamProject;
             // Every strong element that provides configurations gets this handler, so import
             // completion is seen for each project.
-            foreach (IAcfElement acfElement in IterateStrongElements(mem))
+            foreach (IAcfElement acfElement in IterateStrongElements(camProject))
             {
-                IAcfConfigurationCollectionProvider conf = acfElement as IAcfConfigurationCollectionProvider;
-                if (conf != null)
+                IAcfConfigurationCollectionProvider configurationProvider = acfElement as IAcfConfigurationCollectionProvider;
+                if (configurationProvider != null)
                 {
-                    conf.Configurations.CollectionChanged += Configurations_CollectionChanged;
+                    configurationProvider.Configurations.CollectionChanged += Configurations_CollectionChanged;
                 }
             }
         }

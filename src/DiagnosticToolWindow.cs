@@ -66,11 +66,11 @@ namespace SELDALOR.Vsx
 
         public int OnShow(int fShow)
         {
-            // An uninitialized device makes the helper clean up the window, and 1 is returned
-            // instead of S_OK.
+            // An uninitialized device makes the helper clean up the window, and S_FALSE is
+            // returned instead of S_OK.
             if (Utility.CleanToolWindowForUninitializedDevice<DiagnosticToolWindow>(fShow))
             {
-                return 1;
+                return VSConstants.S_FALSE;
             }
 
             // Only hidden and tab-deactivated states count as invisible. Any other show code

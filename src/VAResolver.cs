@@ -19,7 +19,7 @@ namespace SELDALOR.Vsx
 		{
 			string projectPath = SELDALOR.CCWShellUtilities.Micro800Utility.Micro800ProjectPath;
 			projectPath += "\\";
-			projectPath += "PrjLibrary.mdb";
+			projectPath += projectDataBase;
 			this.prjHandle = HabProImport.HabProInvoke.hplcOpen(projectPath);
 			this.resHandle = HabProImport.HabProInvoke.hplcGetFirstRes(this.prjHandle);
 			// A zero handle only logs a message; construction goes on.
@@ -45,13 +45,11 @@ namespace SELDALOR.Vsx
 
 		public uint GetVA(string variableAccessName)
 		{
-			uint result = 0u;
 			HabProImport.HabProInvoke.str_HabPlcVD aVarRD = default(HabProImport.HabProInvoke.str_HabPlcVD);
 			HabProImport.HabProInvoke.hplcGetVarDescription(this.resHandle, variableAccessName, ref aVarRD);
 			Console.WriteLine(string.Format(ShellAndIFRes.VAResolverGetVaMessage, variableAccessName), true);
 			// Stays zero when the lookup fills nothing in.
-			result = aVarRD.ulAddr;
-			return result;
+			return aVarRD.ulAddr;
 		}
 	}
 }

@@ -96,7 +96,7 @@ namespace SELDALOR.Vsx.Standard
                 return true;
             }
 
-            if (this.BackProjectVersion(file, versionNum))
+            if (this.BackUpProjectVersion(file, versionNum))
             {
                 return true;
             }
@@ -108,7 +108,7 @@ namespace SELDALOR.Vsx.Standard
         /// Copies the folder three levels above the file into a sibling backup folder. Returns true
         /// (stop) when the tree is too shallow or the copy fails or throws.
         /// </summary>
-        private bool BackProjectVersion(FileInfo file, string versionNum)
+        private bool BackUpProjectVersion(FileInfo file, string versionNum)
         {
             DirectoryInfo projectFileDir = Directory.GetParent(file.FullName);
 
@@ -169,13 +169,13 @@ namespace SELDALOR.Vsx.Standard
         /// </summary>
         private string GetDirPath(string path, string dirName, string versionNum)
         {
-            int num = 1;
+            int backupNumber = 1;
             string backUpDirPath = Path.Combine(path, string.Format(dirName + "_Backup_{0}", versionNum));
 
             while (Directory.Exists(backUpDirPath))
             {
-                num++;
-                backUpDirPath = Path.Combine(path, string.Format(dirName + "_Backup_{0}({1})", versionNum, num.ToString()));
+                backupNumber++;
+                backUpDirPath = Path.Combine(path, string.Format(dirName + "_Backup_{0}({1})", versionNum, backupNumber.ToString()));
             }
 
             return backUpDirPath;
