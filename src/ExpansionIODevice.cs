@@ -50,7 +50,7 @@ namespace SELDALOR.Micro800CamLibrary
         {
             // Expansion devices use index slot + 201, so slot 0 maps to 201 and slot 2 to 203;
             // InitChannelName and FindSimpleDevices rely on values above 200 meaning expansion.
-            int parentIndex = slot + 201;
+            int parentIndex = slot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex;
             // Any existing complex device in the slot is removed first with all its children, so
             // calling Create twice leaves one device, not two with the same index.
             IIsa5IODeviceInstance complexDevInstance = FindComplexDevice(slot);
@@ -61,7 +61,7 @@ namespace SELDALOR.Micro800CamLibrary
 
             IAcfResource resource = Micro800Utility.GetMicro800Resource();
             string strDevKind = (ioModule.Type == eExpansionIOAnalogDigital.Analog) ?
-                    "IOEX_Analog" : "IOEX_Digit";
+                    ExpansionIODeviceTypeConstants.ComplexDeviceNameAnalog : ExpansionIODeviceTypeConstants.ComplexDeviceNameDigital;
             // Looks for a complex device type; returns null if the package holds no type of that
             // name, and CreateComplexIODeviceInstance would then fail on NbMaxChannel.
             IIsa5IODevice isa5DeviceType = FindDeviceType(strDevKind, false);
@@ -93,12 +93,12 @@ namespace SELDALOR.Micro800CamLibrary
                 if (boardList.SimpleIODevice.Direction == Isa5Direction.Input)
                 {
                     simpleIODevice = CreateSimpleExpansionIODeviceInstance(ExpansionIODeviceTypeConstants.eInputOutput.input,
-                        ioModule.Type, ioModule.NumInputChan, slot + 201);
+                        ioModule.Type, ioModule.NumInputChan, slot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex);
                 }
                 else if (boardList.SimpleIODevice.Direction == Isa5Direction.Output)
                 {
                     simpleIODevice = CreateSimpleExpansionIODeviceInstance(ExpansionIODeviceTypeConstants.eInputOutput.output,
-                        ioModule.Type, ioModule.NumOutputChan, slot + 201);
+                        ioModule.Type, ioModule.NumOutputChan, slot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex);
                 }
 
                 if (simpleIODevice != null)
@@ -149,9 +149,8 @@ namespace SELDALOR.Micro800CamLibrary
 
                 int startingStatus;
                 int numStatus;
-                // 1 is compared as the input value of eInputOutput; every other value takes the
-                // output and control layout.
-                if (index == 1) // input type
+                // Every value other than input takes the output and control layout.
+                if (index == (int)ExpansionIODeviceTypeConstants.eInputOutput.input)
                 {
                     start = expansionIOModule.InputsOffset;
                     number = expansionIOModule.NumOfInputs;
@@ -223,7 +222,7 @@ namespace SELDALOR.Micro800CamLibrary
 
         public static IIsa5IODeviceInstance FindComplexDevice(int slot)
         {
-            int parentIndex = slot + 201;
+            int parentIndex = slot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex;
 
             IIsa5IODeviceInstance filteredDevice = null;
 
@@ -252,7 +251,7 @@ namespace SELDALOR.Micro800CamLibrary
         {
             // Indexes up to 200 belong to embedded and plug-in devices, so expansion lookups
             // refuse them with an exception.
-            if (parentIndex < 201)
+            if (parentIndex < ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex)
             {
                 Logger.Error("Index out of range");
                 throw new NotSupportedException("Index out of range");
@@ -508,14 +507,14 @@ namespace SELDALOR.Micro800CamLibrary
             if (ExpansionIODeviceTypeConstants.eInputOutput.input == (ExpansionIODeviceTypeConstants.eInputOutput)index)
             {
                 return ((eExpansionIOAnalogDigital.Analog == analogDigital)
-                    ? "analogIn_EX"
-                    : "digitIn_EX");
+                    ? ExpansionIODeviceTypeConstants.SimpleDeviceAnalogInput
+                    : ExpansionIODeviceTypeConstants.SimpleDeviceDigitalInput);
             }
             else
             {
                 return ((eExpansionIOAnalogDigital.Analog == analogDigital)
-                    ? "analogOut_EX"
-                    : "digitOut_EX");
+                    ? ExpansionIODeviceTypeConstants.SimpleDeviceAnalogOutput
+                    : ExpansionIODeviceTypeConstants.SimpleDeviceDigitalOutput);
             }
         }
 
@@ -539,7 +538,7 @@ namespace SELDALOR.Micro800CamLibrary
             }
             // Gives the slot number counted from 1: parent index 203 gives "3". For indexes of 200
             // or less the result is zero or negative.
-            varName += (parentIndex - 201 + 1).ToString() + "_";
+            varName += (parentIndex - ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex + 1).ToString() + "_";
 
             if (DataType == AcfStandardDataType.DigitalBool)
             {
@@ -647,12 +646,12 @@ namespace SELDALOR.Micro800CamLibrary
                                 // Old names are rebuilt from the old slot so symbols can be found
                                 // by either their wiring name or their variable name.
                                 InitChannelName(simpleDev.IODevice.Direction, simpleDev.IODevice.DataType.StandardDataType,
-                                                oldSlot + 201, channelIndex, out oldWiringName, out oldVarName, oldSlot + 201);
+                                                oldSlot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex, channelIndex, out oldWiringName, out oldVarName, oldSlot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex);
 
                                 string newWiringName = string.Empty;
                                 string newVarName = string.Empty;
                                 InitChannelName(simpleDev.IODevice.Direction, simpleDev.IODevice.DataType.StandardDataType,
-                                                newSlot + 201, channelIndex, out newWiringName, out newVarName, newSlot + 201);
+                                                newSlot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex, channelIndex, out newWiringName, out newVarName, newSlot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex);
 
                                 Micro800CamLibrary micro800CAM = Micro800CamLibrary.GetMicro800Document();
                                 // The new variable name comes from the wiring protocol rule, not
@@ -683,14 +682,14 @@ namespace SELDALOR.Micro800CamLibrary
                             }
                             // The index changes only after all channels are renamed, since later
                             // lookups here rely on the old index.
-                            simpleDev.Index = newSlot + 201;
+                            simpleDev.Index = newSlot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex;
                         }
                     }
 
                 }
                 // The parent index is moved after its children, so children found through the old
                 // index are all handled first.
-                complexDevInstance.Index = (newSlot + 201);
+                complexDevInstance.Index = (newSlot + ExpansionIODeviceTypeConstants.ExpansionIOSlotZeroIndex);
             }
             else
             {
@@ -780,8 +779,8 @@ namespace SELDALOR.Micro800CamLibrary
             }
 
             deviceTypeName = ((module.Type == eExpansionIOAnalogDigital.Analog) ?
-            "IOEX_Analog" :
-            "IOEX_Digit");
+            ExpansionIODeviceTypeConstants.ComplexDeviceNameAnalog :
+            ExpansionIODeviceTypeConstants.ComplexDeviceNameDigital);
 
             // Only the type name is compared, so an analog module in the place of a digital one,
             // or the reverse, forces the slot to be rebuilt.

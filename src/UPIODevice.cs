@@ -41,7 +41,7 @@ namespace SELDALOR.Micro800CamLibrary
 
 			// Slot 0 maps to index 101, slot 1 to 102. InitChannelName treats indexes 101 to 200
 			// as plug-in modules.
-			int index = slot + 101;
+			int index = slot + UPDeviceTypeConstants.UPSlotZeroIndex;
 
 			IIsa5IODeviceInstance complexIODevInstance = FindComplexDevice(slot);
 			if (null != complexIODevInstance)
@@ -53,7 +53,7 @@ namespace SELDALOR.Micro800CamLibrary
 
 			// This name must match the complex device type lookup in IsSameDevice, or every module
 			// would count as changed.
-			string strDevTypeString = ioModule.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? "IOUP_Analog" : "IOUP_Digit";
+			string strDevTypeString = ioModule.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.ComplexDeviceNameAnalog : UPDeviceTypeConstants.ComplexDeviceNameDigital;
 			IIsa5IODevice devType = FindDeviceType(strDevTypeString, false);
 
 			// The complex device must exist before its OEM values and simple devices are added,
@@ -111,12 +111,12 @@ namespace SELDALOR.Micro800CamLibrary
                     // The simple device gets the parent's index rather than its own, so
                     // FindSimpleDevices can locate it by slot + 101.
                     simpleIODevInstance = CreateSimpleUPDeviceInstance(UPDeviceTypeConstants.eInputOutput.input, ioModule.Type,
-                                                                        ioModule.NumInputChan, (slot + 101));
+                                                                        ioModule.NumInputChan, (slot + UPDeviceTypeConstants.UPSlotZeroIndex));
                 }
                 else if (Isa5Direction.Output == isa5BoardList.SimpleIODevice.Direction)
                 {
                     simpleIODevInstance = CreateSimpleUPDeviceInstance(UPDeviceTypeConstants.eInputOutput.output, ioModule.Type,
-                                                                        ioModule.NumOutputChan, (slot + 101));
+                                                                        ioModule.NumOutputChan, (slot + UPDeviceTypeConstants.UPSlotZeroIndex));
                 }
                 else
                 {
@@ -199,7 +199,7 @@ namespace SELDALOR.Micro800CamLibrary
 
         public static IIsa5IODeviceInstance FindComplexDevice(int slot)
         {
-            int index = slot + 101;
+            int index = slot + UPDeviceTypeConstants.UPSlotZeroIndex;
             IIsa5IODeviceInstance device = null;
             IAcfResource resource = Micro800Utility.GetMicro800Resource();
             IIsa5IODeviceInstanceCollectionProvider isaRes = resource as IIsa5IODeviceInstanceCollectionProvider;
@@ -219,7 +219,7 @@ namespace SELDALOR.Micro800CamLibrary
         public static IEnumerable<IIsa5IODeviceInstance> FindSimpleDevices(int parentIndex)
         {
             // Indexes below 101 are rejected, so embedded devices cannot be looked up here.
-            if (parentIndex < 101)
+            if (parentIndex < UPDeviceTypeConstants.UPSlotZeroIndex)
                 throw new NotSupportedException("Index out of range");
 
             IEnumerable<IIsa5IODeviceInstance> deviceList = null;
@@ -436,14 +436,13 @@ namespace SELDALOR.Micro800CamLibrary
         /// <param name="analogDigital"></param>
         private static string GetDeviceTypeNameString(int index, InfoModelBase.eUPIOAnalogDigital analogDigital)
         {
-            // eInputOutput.input
-            if (1 == index)
+            if ((int)UPDeviceTypeConstants.eInputOutput.input == index)
             {
-                return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? "analogIn_UP" :
-                                                                                    "digitIn_UP";
+                return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.SimpleDeviceAnalogInput :
+                                                                                    UPDeviceTypeConstants.SimpleDeviceDigitalInput;
             }
-            return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? "analogOut_UP" :
-                                                                                 "digitOut_UP";
+            return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.SimpleDeviceAnalogOutput :
+                                                                                 UPDeviceTypeConstants.SimpleDeviceDigitalOutput;
         }
 
         private static void AddComplexInstanceList(IIsa5ComplexInstanceListCollectionProvider resource, IIsa5IODeviceInstance parentDev, IIsa5IODeviceInstance simpleDev, int order)
@@ -487,7 +486,7 @@ namespace SELDALOR.Micro800CamLibrary
                 varName += "Embedded";
 
 
-            varName += (parentIndex - 101 + 1).ToString() + "_";
+            varName += (parentIndex - UPDeviceTypeConstants.UPSlotZeroIndex + 1).ToString() + "_";
 
             // Any type other than Bool is named Analog.
             if (DataType == AcfStandardDataType.Bool)
@@ -589,7 +588,7 @@ namespace SELDALOR.Micro800CamLibrary
             if (null == curDevInstance)
                 return false;
 
-            var complexName = module.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? "IOUP_Analog" : "IOUP_Digit";
+            var complexName = module.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.ComplexDeviceNameAnalog : UPDeviceTypeConstants.ComplexDeviceNameDigital;
 
             var curModName = curDevInstance.IODevice.Name;
 
