@@ -81,13 +81,11 @@ namespace SELDALOR.Micro800CamLibrary
         public static void CreateSimpleExpansionIODevice(IExpansionIOModule ioModule, 
             int slot, IIsa5IODeviceInstance complexIODevice, IAcfResource resource)
         {
-            IIsa5ComplexInstanceListCollectionProvider compInstListB = resource as IIsa5ComplexInstanceListCollectionProvider;
-            IIsa5BoardList boardList;
+            IIsa5ComplexInstanceListCollectionProvider complexInstanceListProvider = resource as IIsa5ComplexInstanceListCollectionProvider;
 
             IEnumerable<IIsa5BoardList> cpxBoardsList = (complexIODevice.IODevice as IIsa5BoardListCollectionProvider).BoardLists;
-            foreach (var item in cpxBoardsList)
+            foreach (IIsa5BoardList boardList in cpxBoardsList)
             {
-                boardList = item;
                 int order = boardList.Order;
                 IIsa5IODeviceInstance simpleIODevice = null;
                 if (boardList.SimpleIODevice.Direction == Isa5Direction.Input)
@@ -105,7 +103,7 @@ namespace SELDALOR.Micro800CamLibrary
                 {
                     // The board list order is copied to the link, so the simple device takes the
                     // position the complex device type defines for that board.
-                    AddComplexInstanceList(compInstListB, complexIODevice, simpleIODevice, order);
+                    AddComplexInstanceList(complexInstanceListProvider, complexIODevice, simpleIODevice, order);
                 }
             }
         }
@@ -173,7 +171,7 @@ namespace SELDALOR.Micro800CamLibrary
                     InitChannelName(simpleIODevInst.IODevice.Direction, simpleIODevInst.IODevice.DataType.StandardDataType,
                                     simpleIODevInst.Index, channelIndex, out wiringName, out varName, parentIndex);
 
-                    var ioSymbol = (IIsa5IOSymbol)((IIsa5DirectVariableCollectionProvider)simpleIODevInst).AddNewDirectVariable(wiringName);                    
+                    _ = (IIsa5IOSymbol)((IIsa5DirectVariableCollectionProvider)simpleIODevInst).AddNewDirectVariable(wiringName);                    
                 }
                 // Status (input) or control (output) points get wiring names from the same
                 // numbering as data channels, so their offsets must not overlap the channel range
@@ -185,7 +183,7 @@ namespace SELDALOR.Micro800CamLibrary
                     InitChannelName(simpleIODevInst.IODevice.Direction, simpleIODevInst.IODevice.DataType.StandardDataType,
                                     simpleIODevInst.Index, statusIndex, out wiringName, out varName, parentIndex);
 
-                    var ioSymbol = (IIsa5IOSymbol)((IIsa5DirectVariableCollectionProvider)simpleIODevInst).AddNewDirectVariable(wiringName);
+                    _ = (IIsa5IOSymbol)((IIsa5DirectVariableCollectionProvider)simpleIODevInst).AddNewDirectVariable(wiringName);
                 }
             }
             else
@@ -197,7 +195,7 @@ namespace SELDALOR.Micro800CamLibrary
                     InitChannelName(simpleIODevInst.IODevice.Direction, simpleIODevInst.IODevice.DataType.StandardDataType,
                                     simpleIODevInst.Index, i, out wiringName, out varName, parentIndex);
 
-                    var ioSymbol = (IIsa5IOSymbol)((IIsa5DirectVariableCollectionProvider)simpleIODevInst).AddNewDirectVariable(wiringName);
+                    _ = (IIsa5IOSymbol)((IIsa5DirectVariableCollectionProvider)simpleIODevInst).AddNewDirectVariable(wiringName);
                 }
             }
 
@@ -301,9 +299,9 @@ namespace SELDALOR.Micro800CamLibrary
             {
                 RemoveSimpleDevices(isa5IODevInstance);
 
-                IIsa5IODeviceInstanceCollectionProvider resIODevicCollProvStart = (Micro800Utility.GetMicro800Resource())
+                IIsa5IODeviceInstanceCollectionProvider resourceIoDeviceCollection = (Micro800Utility.GetMicro800Resource())
                     as IIsa5IODeviceInstanceCollectionProvider;
-                resIODevicCollProvStart.ResourceIODevices.Remove(isa5IODevInstance);
+                resourceIoDeviceCollection.ResourceIODevices.Remove(isa5IODevInstance);
             }
             else
             {
@@ -312,24 +310,24 @@ namespace SELDALOR.Micro800CamLibrary
             }
         }
 
-        private static void AddComplexInstanceList(IIsa5ComplexInstanceListCollectionProvider isa5ComplexInstanceLisSp,
+        private static void AddComplexInstanceList(IIsa5ComplexInstanceListCollectionProvider complexInstanceListProvider,
             IIsa5IODeviceInstance parentDev, IIsa5IODeviceInstance simpleDev, int order)
         {
-            IIsa5ComplexInstanceList compinst = isa5ComplexInstanceLisSp.CreateComplexInstanceList();
-            if (compinst != null)
+            IIsa5ComplexInstanceList complexInstanceList = complexInstanceListProvider.CreateComplexInstanceList();
+            if (complexInstanceList != null)
             {
-                compinst.RefSpleInstance = (int)simpleDev.Id.ToInt64();
-                compinst.RefCpxInstance = (int)parentDev.Id.ToInt64();
-                compinst.Order = order;
+                complexInstanceList.RefSpleInstance = (int)simpleDev.Id.ToInt64();
+                complexInstanceList.RefCpxInstance = (int)parentDev.Id.ToInt64();
+                complexInstanceList.Order = order;
 
-                isa5ComplexInstanceLisSp.AddComplexInstanceList(compinst);
+                complexInstanceListProvider.AddComplexInstanceList(complexInstanceList);
             }
         }
 
-        private static void RemoveComplexInstanceListSimpleDevice(IIsa5ComplexInstanceListCollectionProvider isa5ComplexInstanceLisSp,
+        private static void RemoveComplexInstanceListSimpleDevice(IIsa5ComplexInstanceListCollectionProvider complexInstanceListProvider,
             IIsa5IODeviceInstance simpleDev)
         {
-            isa5ComplexInstanceLisSp.DeleteComplexInstanceList((int)simpleDev.Id.ToInt64());
+            complexInstanceListProvider.DeleteComplexInstanceList((int)simpleDev.Id.ToInt64());
         }
 
         /// <summary>
@@ -700,8 +698,8 @@ namespace SELDALOR.Micro800CamLibrary
 
         private static IIOModuleManager GetIOModuleManager()
         {
-            var microKeeper = (IModuleKeeper)CCWSingleton.Instance.GetServiceProvider(CCWSingleton.Provider_IOModuleKeeper);
-            return microKeeper.IOModuleMgr;
+            var moduleKeeper = (IModuleKeeper)CCWSingleton.Instance.GetServiceProvider(CCWSingleton.Provider_IOModuleKeeper);
+            return moduleKeeper.IOModuleMgr;
         }
 
         private static IIOModule GetExpansionIOModule(IIOModuleManager ioMgr, int slot)
@@ -728,9 +726,7 @@ namespace SELDALOR.Micro800CamLibrary
 
 
 
-            var ioModule = ioMgr.GetIOModule(null, ioElem.VendorID, ioElem.ProductType, ioElem.ProductCode, ioElem.SeriesRev);
-
-            return ioModule;
+            return ioMgr.GetIOModule(null, ioElem.VendorID, ioElem.ProductType, ioElem.ProductCode, ioElem.SeriesRev);
         }
 
         public static bool IsExpansionStatusOrControlVariable(int slot, int channel, ref string nameString,

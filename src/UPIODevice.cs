@@ -138,9 +138,9 @@ namespace SELDALOR.Micro800CamLibrary
                                 InfoModelBase.eUPIOAnalogDigital analogDigital, int nbOfChannels, int parentIndex)
         {
             IAcfResource resource = Micro800Utility.GetMicro800Resource();
-            string str = GetDeviceTypeNameString((int)inOut, analogDigital);
+            string deviceTypeName = GetDeviceTypeNameString((int)inOut, analogDigital);
 
-            IIsa5IODevice isa5DeviceType = FindDeviceType(str, true);
+            IIsa5IODevice isa5DeviceType = FindDeviceType(deviceTypeName, true);
 
             return CreateSimpleIODeviceInstance(resource, isa5DeviceType, (int)inOut, nbOfChannels, parentIndex);
         }
@@ -268,12 +268,12 @@ namespace SELDALOR.Micro800CamLibrary
         {
             if (null != parent && !parent.IODevice.IsSimple)
             {
-                var isa5SpleIODevInstance = FindSimpleDevices(parent.Index);
-                if (null != isa5SpleIODevInstance)
+                var simpleDevices = FindSimpleDevices(parent.Index);
+                if (null != simpleDevices)
                 {
                     // ToList takes a snapshot, because RemoveSimpleDevice changes ResourceIODevices
                     // while the query is still live.
-                    foreach (IIsa5IODeviceInstance simpleDev in isa5SpleIODevInstance.ToList())
+                    foreach (IIsa5IODeviceInstance simpleDev in simpleDevices.ToList())
                     {
                         RemoveSimpleDevice(simpleDev, parent.Index);
                     }
@@ -308,7 +308,7 @@ namespace SELDALOR.Micro800CamLibrary
                 if (true == keep)
                 {
                     var toDelete = c.Channel as IIsa5IOSymbol;
-                    keep = toDelete.IODevice.Direction == refDir ? true : false;
+                    keep = toDelete.IODevice.Direction == refDir;
                 }
 
                 return keep;
@@ -403,13 +403,13 @@ namespace SELDALOR.Micro800CamLibrary
 
         private static void CreateIODeviceOEMParam(IIsa5IODeviceInstance complexDevInstance)
         {
-            IIsa5OemParameterValueCollectionProvider cplColPr = complexDevInstance;
+            IIsa5OemParameterValueCollectionProvider complexDevOemParamCollection = complexDevInstance;
             foreach (var oemParameter in complexDevInstance.IODevice.OemParameters)
             {
-                IIsa5OemParameterValue isaOemParameterValue = cplColPr.CreateOemParameterValue();
+                IIsa5OemParameterValue isaOemParameterValue = complexDevOemParamCollection.CreateOemParameterValue();
                 isaOemParameterValue.Value = oemParameter.Default;
                 isaOemParameterValue.OemParameter = oemParameter;
-                cplColPr.OemParameterValues.Add(isaOemParameterValue);
+                complexDevOemParamCollection.OemParameterValues.Add(isaOemParameterValue);
             }
         }
 
@@ -420,9 +420,9 @@ namespace SELDALOR.Micro800CamLibrary
         public static IIsa5IODevice FindDeviceType(string strDevType, bool bIsSimple)
         {
             IIsa5Configuration device = Micro800Utility.GetMicro800Device() as IIsa5Configuration;
-            IIsa5Target roboTarget = device.Info as IIsa5Target;
+            IIsa5Target target = device.Info as IIsa5Target;
 
-            IIsa5IODevice isa5DeviceType = roboTarget.GetCollectionsItems<IIsa5IODevice>().FirstOrDefault(
+            IIsa5IODevice isa5DeviceType = target.GetCollectionsItems<IIsa5IODevice>().FirstOrDefault(
                 c => c.IsSimple == bIsSimple && c.Name == strDevType && c.PackageName == Utility.PackageName &&
                 c.DriverName == Utility.DriverName);
 
@@ -447,16 +447,15 @@ namespace SELDALOR.Micro800CamLibrary
 
         private static void AddComplexInstanceList(IIsa5ComplexInstanceListCollectionProvider resource, IIsa5IODeviceInstance parentDev, IIsa5IODeviceInstance simpleDev, int order)
         {
-			IIsa5ComplexInstanceListCollectionProvider isa5ComplexInstanceListSp = resource;
-				IIsa5ComplexInstanceList isa5ComplexInstanceLis = isa5ComplexInstanceListSp.CreateComplexInstanceList();
-            if (null != isa5ComplexInstanceLis)
+            IIsa5ComplexInstanceList isa5ComplexInstanceList = resource.CreateComplexInstanceList();
+            if (null != isa5ComplexInstanceList)
             {
                 // Ids are truncated from long to int when stored in the link, and removal uses the
                 // same truncation.
-                isa5ComplexInstanceLis.RefSpleInstance = (int)simpleDev.Id.ToInt64();
-                isa5ComplexInstanceLis.RefCpxInstance = (int)parentDev.Id.ToInt64();
-                isa5ComplexInstanceLis.Order = order;
-                isa5ComplexInstanceListSp.AddComplexInstanceList(isa5ComplexInstanceLis);
+                isa5ComplexInstanceList.RefSpleInstance = (int)simpleDev.Id.ToInt64();
+                isa5ComplexInstanceList.RefCpxInstance = (int)parentDev.Id.ToInt64();
+                isa5ComplexInstanceList.Order = order;
+                resource.AddComplexInstanceList(isa5ComplexInstanceList);
             }
         }
 
