@@ -82,14 +82,12 @@ namespace SELDALOR.Vsx
         #region Get ModuleConfig object
         private IOConfig GetIOConfigObj()
         {
-            IOConfig ioConfig = DeviceInfo.Instance.FindObject<IOConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_IOConfig);
-            return ioConfig;
+            return DeviceInfo.Instance.FindObject<IOConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_IOConfig);
         }
 
         private UniversalPortConfig GetUPConfigObj()
         {
-            UniversalPortConfig upConfig = DeviceInfo.Instance.FindObject<UniversalPortConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_UPConfig);
-            return upConfig;
+            return DeviceInfo.Instance.FindObject<UniversalPortConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_UPConfig);
         }
 
         /// <summary>
@@ -129,8 +127,7 @@ namespace SELDALOR.Vsx
 
         private ExpansionIOConfig GetExpConfigObj()
         {
-            ExpansionIOConfig expConfig = DeviceInfo.Instance.FindObject<ExpansionIOConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_ExpansionIOConfig);
-            return expConfig;
+            return DeviceInfo.Instance.FindObject<ExpansionIOConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_ExpansionIOConfig);
         }
         #endregion Get ModuleConfig Object
 
@@ -591,10 +588,10 @@ namespace SELDALOR.Vsx
                 {
                     // Unlike the direct UPM index used elsewhere, IOConfig.FindModule takes a
                     // 0-based position, hence slotID - 1.
-                    var upConfim = ioConfigObj.FindModule(IOObjectStructureElement.eIOType.eTypeUP, (int)slotID - 1) as IOObjectUP;
-                    if (upConfim != null)
+                    var upObject = ioConfigObj.FindModule(IOObjectStructureElement.eIOType.eTypeUP, (int)slotID - 1) as IOObjectUP;
+                    if (upObject != null)
                     {
-                        dataAccessor = upConfim;
+                        dataAccessor = upObject;
                     }
                     else
                     {
@@ -867,8 +864,7 @@ namespace SELDALOR.Vsx
         /// <returns>Object contains UPM configuration</returns>
         private UniversalPortConfig GetUniversalPortConfig()
         {
-            UniversalPortConfig upConfig = DeviceInfo.Instance.FindObject<UniversalPortConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_UPConfig);
-            return upConfig;
+            return DeviceInfo.Instance.FindObject<UniversalPortConfig>(i => i.GetGuid() == SuperTDBConstants.GUID_UPConfig);
         }
 
         /// <summary>

@@ -51,7 +51,7 @@ namespace SELDALOR.Vsx
 
         #endregion
 
-        #region 
+        #region Visual Studio Shell
 
         public void SetModeVisualStudioShell(int setDialogID, Package setPackage)
         {
@@ -121,7 +121,7 @@ namespace SELDALOR.Vsx
         }
         #endregion
 
-        #region Diposing Resources
+        #region Disposing Resources
         protected override void Dispose(Boolean disposing)
         {
 
@@ -138,7 +138,7 @@ namespace SELDALOR.Vsx
         }
         #endregion
 
-        #region Utitlities
+        #region Utilities
         public void ChangeConnectBtnFocus()
         {
             devicePropsCtrl.ChangeConnectBtnFocus();

@@ -218,7 +218,7 @@ namespace SELDALOR.Vsx
       {
          // Each operation needs its own slot arguments. A missing index makes that case do
          // nothing. Insert carries no slot of its own and only renames the modules that slid.
-         switch ((NEOConfigChangedEventArgs.eOperationType)operationType)
+         switch (operationType)
          {
             case NEOConfigChangedEventArgs.eOperationType.Discard:
                if (oldSlotIndex.HasValue)
@@ -432,7 +432,7 @@ namespace SELDALOR.Vsx
       {
          // The slot count is one past any real logical slot. It serves as a parking slot, so the
          // moved module's names can step aside while the other modules slide into its old slot.
-         int powerSupplyCount = ExpansionIOPresenter.Instance.NumSlotsProp.GetCurrValue();
+         int parkingSlot = ExpansionIOPresenter.Instance.NumSlotsProp.GetCurrValue();
          IExpansionIOModule expansionIOModule = this.GetExpansionIOModuleBySlotId((uint)(physicalNewSlotIndex + 1));
          int oldSlot = ExpansionIOUtility.GetExpansionIOLogicalSlotIndex(ExpansionConfig, physicalOldSlotIndex);
          int newSlot = ExpansionIOUtility.GetExpansionIOLogicalSlotIndex(ExpansionConfig, physicalNewSlotIndex);
@@ -458,9 +458,9 @@ namespace SELDALOR.Vsx
             // The order matters. The moved module is renamed to the parking slot first, then the
             // others slide, then it is renamed into its new slot. Renaming it directly could
             // collide with a module that still holds the target name.
-            this.RenameExpansionIOForMoveInsert(oldSlot, powerSupplyCount, expansionIOModule);
+            this.RenameExpansionIOForMoveInsert(oldSlot, parkingSlot, expansionIOModule);
             this.SlidingVariables(slidingActions);
-            this.RenameExpansionIOForMoveInsert(powerSupplyCount, newSlot, expansionIOModule);
+            this.RenameExpansionIOForMoveInsert(parkingSlot, newSlot, expansionIOModule);
          }
       }
 

@@ -93,36 +93,36 @@ namespace SELDALOR.Micro800CamLibrary
 
             // The complex number picks the prefix: below 100 gives "EM", 100 to 199 gives "P" plus
             // the offset from 100, and 200 and above gives "X" plus the offset from 200.
-            string para1;
+            string prefix;
             if (nComplex < 100)
             {
-                para1 = "EM";
+                prefix = "EM";
             }
             else if (nComplex < 200)
             {
-                para1 = "P" + (nComplex - 100);
+                prefix = "P" + (nComplex - 100);
             }
             else
             {
-                para1 = "X" + (nComplex - 200);
+                prefix = "X" + (nComplex - 200);
             }
 
             //test status and control variable.
             string pointGroup = string.Empty;
-            int para3 = -1;
+            int pointNumber = -1;
             // Only complex numbers of 201 and above are checked for status or control variables,
             // so complex 200 ("X0") is always named as a plain point.
-            if (nComplex >= 201 && ExpansionIODevice.IsExpansionStatusOrControlVariable(nComplex - 200, nChannel, ref pointGroup, ref para3, strDirection))
+            if (nComplex >= 201 && ExpansionIODevice.IsExpansionStatusOrControlVariable(nComplex - 200, nChannel, ref pointGroup, ref pointNumber, strDirection))
             {
                 // The two-digit pad turns a point number like 3 into "03".
-                return string.Format("_IO_{0}_{1}_{2,2:00}", para1, pointGroup, para3);
+                return string.Format("_IO_{0}_{1}_{2,2:00}", prefix, pointGroup, pointNumber);
             }
             else
             {
                 // For example, "%IX102.3.5" gives complex 102, prefix "P2", type "D", direction
                 // "I" and channel 5, so the name is "_IO_P2_DI_05". The simple number is parsed
                 // but does not appear in the name.
-                return string.Format("_IO_{0}_{1}{2}_{3,2:00}", para1, strType, strDirection, nChannel);
+                return string.Format("_IO_{0}_{1}{2}_{3,2:00}", prefix, strType, strDirection, nChannel);
             }
         }
 
