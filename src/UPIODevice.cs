@@ -41,7 +41,7 @@ namespace SELDALOR.Micro800CamLibrary
 
 			// Slot 0 maps to index 101, slot 1 to 102. InitChannelName treats indexes 101 to 200
 			// as plug-in modules.
-			int index = slot + 101;
+			int index = slot + UPDeviceTypeConstants.UPSlotZeroIndex;
 
 			IIsa5IODeviceInstance complexIODevInstance = FindComplexDevice(slot);
 			if (null != complexIODevInstance)
@@ -53,7 +53,7 @@ namespace SELDALOR.Micro800CamLibrary
 
 			// This name must match the complex device type lookup in IsSameDevice, or every module
 			// would count as changed.
-			string strDevTypeString = ioModule.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? "IOUP_Analog" : "IOUP_Digit";
+			string strDevTypeString = ioModule.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.ComplexDeviceNameAnalog : UPDeviceTypeConstants.ComplexDeviceNameDigital;
 			IIsa5IODevice devType = FindDeviceType(strDevTypeString, false);
 
 			// The complex device must exist before its OEM values and simple devices are added,
@@ -111,12 +111,12 @@ namespace SELDALOR.Micro800CamLibrary
                     // The simple device gets the parent's index rather than its own, so
                     // FindSimpleDevices can locate it by slot + 101.
                     simpleIODevInstance = CreateSimpleUPDeviceInstance(UPDeviceTypeConstants.eInputOutput.input, ioModule.Type,
-                                                                        ioModule.NumInputChan, (slot + 101));
+                                                                        ioModule.NumInputChan, (slot + UPDeviceTypeConstants.UPSlotZeroIndex));
                 }
                 else if (Isa5Direction.Output == isa5BoardList.SimpleIODevice.Direction)
                 {
                     simpleIODevInstance = CreateSimpleUPDeviceInstance(UPDeviceTypeConstants.eInputOutput.output, ioModule.Type,
-                                                                        ioModule.NumOutputChan, (slot + 101));
+                                                                        ioModule.NumOutputChan, (slot + UPDeviceTypeConstants.UPSlotZeroIndex));
                 }
                 else
                 {
@@ -138,9 +138,9 @@ namespace SELDALOR.Micro800CamLibrary
                                 InfoModelBase.eUPIOAnalogDigital analogDigital, int nbOfChannels, int parentIndex)
         {
             IAcfResource resource = Micro800Utility.GetMicro800Resource();
-            string str = GetDeviceTypeNameString((int)inOut, analogDigital);
+            string deviceTypeName = GetDeviceTypeNameString((int)inOut, analogDigital);
 
-            IIsa5IODevice isa5DeviceType = FindDeviceType(str, true);
+            IIsa5IODevice isa5DeviceType = FindDeviceType(deviceTypeName, true);
 
             return CreateSimpleIODeviceInstance(resource, isa5DeviceType, (int)inOut, nbOfChannels, parentIndex);
         }
@@ -199,7 +199,7 @@ namespace SELDALOR.Micro800CamLibrary
 
         public static IIsa5IODeviceInstance FindComplexDevice(int slot)
         {
-            int index = slot + 101;
+            int index = slot + UPDeviceTypeConstants.UPSlotZeroIndex;
             IIsa5IODeviceInstance device = null;
             IAcfResource resource = Micro800Utility.GetMicro800Resource();
             IIsa5IODeviceInstanceCollectionProvider isaRes = resource as IIsa5IODeviceInstanceCollectionProvider;
@@ -219,7 +219,7 @@ namespace SELDALOR.Micro800CamLibrary
         public static IEnumerable<IIsa5IODeviceInstance> FindSimpleDevices(int parentIndex)
         {
             // Indexes below 101 are rejected, so embedded devices cannot be looked up here.
-            if (parentIndex < 101)
+            if (parentIndex < UPDeviceTypeConstants.UPSlotZeroIndex)
                 throw new NotSupportedException("Index out of range");
 
             IEnumerable<IIsa5IODeviceInstance> deviceList = null;
@@ -268,12 +268,12 @@ namespace SELDALOR.Micro800CamLibrary
         {
             if (null != parent && !parent.IODevice.IsSimple)
             {
-                var isa5SpleIODevInstance = FindSimpleDevices(parent.Index);
-                if (null != isa5SpleIODevInstance)
+                var simpleDevices = FindSimpleDevices(parent.Index);
+                if (null != simpleDevices)
                 {
                     // ToList takes a snapshot, because RemoveSimpleDevice changes ResourceIODevices
                     // while the query is still live.
-                    foreach (IIsa5IODeviceInstance simpleDev in isa5SpleIODevInstance.ToList())
+                    foreach (IIsa5IODeviceInstance simpleDev in simpleDevices.ToList())
                     {
                         RemoveSimpleDevice(simpleDev, parent.Index);
                     }
@@ -308,7 +308,7 @@ namespace SELDALOR.Micro800CamLibrary
                 if (true == keep)
                 {
                     var toDelete = c.Channel as IIsa5IOSymbol;
-                    keep = toDelete.IODevice.Direction == refDir ? true : false;
+                    keep = toDelete.IODevice.Direction == refDir;
                 }
 
                 return keep;
@@ -403,13 +403,13 @@ namespace SELDALOR.Micro800CamLibrary
 
         private static void CreateIODeviceOEMParam(IIsa5IODeviceInstance complexDevInstance)
         {
-            IIsa5OemParameterValueCollectionProvider cplColPr = complexDevInstance;
+            IIsa5OemParameterValueCollectionProvider complexDevOemParamCollection = complexDevInstance;
             foreach (var oemParameter in complexDevInstance.IODevice.OemParameters)
             {
-                IIsa5OemParameterValue isaOemParameterValue = cplColPr.CreateOemParameterValue();
+                IIsa5OemParameterValue isaOemParameterValue = complexDevOemParamCollection.CreateOemParameterValue();
                 isaOemParameterValue.Value = oemParameter.Default;
                 isaOemParameterValue.OemParameter = oemParameter;
-                cplColPr.OemParameterValues.Add(isaOemParameterValue);
+                complexDevOemParamCollection.OemParameterValues.Add(isaOemParameterValue);
             }
         }
 
@@ -420,9 +420,9 @@ namespace SELDALOR.Micro800CamLibrary
         public static IIsa5IODevice FindDeviceType(string strDevType, bool bIsSimple)
         {
             IIsa5Configuration device = Micro800Utility.GetMicro800Device() as IIsa5Configuration;
-            IIsa5Target roboTarget = device.Info as IIsa5Target;
+            IIsa5Target target = device.Info as IIsa5Target;
 
-            IIsa5IODevice isa5DeviceType = roboTarget.GetCollectionsItems<IIsa5IODevice>().FirstOrDefault(
+            IIsa5IODevice isa5DeviceType = target.GetCollectionsItems<IIsa5IODevice>().FirstOrDefault(
                 c => c.IsSimple == bIsSimple && c.Name == strDevType && c.PackageName == Utility.PackageName &&
                 c.DriverName == Utility.DriverName);
 
@@ -436,28 +436,26 @@ namespace SELDALOR.Micro800CamLibrary
         /// <param name="analogDigital"></param>
         private static string GetDeviceTypeNameString(int index, InfoModelBase.eUPIOAnalogDigital analogDigital)
         {
-            // eInputOutput.input
-            if (1 == index)
+            if ((int)UPDeviceTypeConstants.eInputOutput.input == index)
             {
-                return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? "analogIn_UP" :
-                                                                                    "digitIn_UP";
+                return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.SimpleDeviceAnalogInput :
+                                                                                    UPDeviceTypeConstants.SimpleDeviceDigitalInput;
             }
-            return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? "analogOut_UP" :
-                                                                                 "digitOut_UP";
+            return analogDigital == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.SimpleDeviceAnalogOutput :
+                                                                                 UPDeviceTypeConstants.SimpleDeviceDigitalOutput;
         }
 
         private static void AddComplexInstanceList(IIsa5ComplexInstanceListCollectionProvider resource, IIsa5IODeviceInstance parentDev, IIsa5IODeviceInstance simpleDev, int order)
         {
-			IIsa5ComplexInstanceListCollectionProvider isa5ComplexInstanceListSp = resource;
-				IIsa5ComplexInstanceList isa5ComplexInstanceLis = isa5ComplexInstanceListSp.CreateComplexInstanceList();
-            if (null != isa5ComplexInstanceLis)
+            IIsa5ComplexInstanceList isa5ComplexInstanceList = resource.CreateComplexInstanceList();
+            if (null != isa5ComplexInstanceList)
             {
                 // Ids are truncated from long to int when stored in the link, and removal uses the
                 // same truncation.
-                isa5ComplexInstanceLis.RefSpleInstance = (int)simpleDev.Id.ToInt64();
-                isa5ComplexInstanceLis.RefCpxInstance = (int)parentDev.Id.ToInt64();
-                isa5ComplexInstanceLis.Order = order;
-                isa5ComplexInstanceListSp.AddComplexInstanceList(isa5ComplexInstanceLis);
+                isa5ComplexInstanceList.RefSpleInstance = (int)simpleDev.Id.ToInt64();
+                isa5ComplexInstanceList.RefCpxInstance = (int)parentDev.Id.ToInt64();
+                isa5ComplexInstanceList.Order = order;
+                resource.AddComplexInstanceList(isa5ComplexInstanceList);
             }
         }
 
@@ -487,7 +485,7 @@ namespace SELDALOR.Micro800CamLibrary
                 varName += "Embedded";
 
 
-            varName += (parentIndex - 101 + 1).ToString() + "_";
+            varName += (parentIndex - UPDeviceTypeConstants.UPSlotZeroIndex + 1).ToString() + "_";
 
             // Any type other than Bool is named Analog.
             if (DataType == AcfStandardDataType.Bool)
@@ -589,7 +587,7 @@ namespace SELDALOR.Micro800CamLibrary
             if (null == curDevInstance)
                 return false;
 
-            var complexName = module.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? "IOUP_Analog" : "IOUP_Digit";
+            var complexName = module.Type == InfoModelBase.eUPIOAnalogDigital.Analog ? UPDeviceTypeConstants.ComplexDeviceNameAnalog : UPDeviceTypeConstants.ComplexDeviceNameDigital;
 
             var curModName = curDevInstance.IODevice.Name;
 
